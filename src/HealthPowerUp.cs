@@ -1,0 +1,24 @@
+using PowerUp;
+using UnityEngine;
+
+/// <summary>
+/// Forwards the Unity lifecycle to the actor; its info is found by reflection on the name
+/// "HealthPowerUpInfo".
+/// </summary>
+public class HealthPowerUp : ThugPowerUp
+{
+	private void Start()
+	{
+	    BeginPlay();
+	}
+
+	private void Update()
+	{
+	    InternalTick();
+	}
+
+	private void OnDestroy()
+	{
+	    EndPlay();
+	}
+}

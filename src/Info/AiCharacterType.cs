@@ -1,0 +1,9 @@
+namespace Info
+{
+    public enum AiCharacterType
+    {
+        Enemy,
+        Npc,
+        Boss
+    }
+}

@@ -1,0 +1,7 @@
+namespace Info
+{
+    public enum BoxItemType
+    {
+        PurchasableItem, Coin
+    }
+}

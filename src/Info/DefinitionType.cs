@@ -1,0 +1,8 @@
+namespace Info
+{
+    public enum DefinitionType
+    {
+        Automatic,
+        Manual
+    }
+}

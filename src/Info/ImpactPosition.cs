@@ -1,0 +1,7 @@
+namespace Info
+{
+    public enum ImpactPosition
+    {
+        Up, Middle, Down
+    }
+}

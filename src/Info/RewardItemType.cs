@@ -1,0 +1,7 @@
+namespace Info
+{
+    public enum RewardItemType
+    {
+        PurchasableItem, Coin
+    }
+}

@@ -1,0 +1,4 @@
+namespace Info {
+	public class ThugInfoAsest {
+	}
+}

@@ -1,0 +1,22 @@
+using UnityEngine;
+
+/// <summary>
+/// Enemy pawn that only passes the Unity lifecycle on to the base pawn.
+/// </summary>
+public class L4Pawn : BaseRegularAiPawn {
+
+    void Start()
+    {
+        BeginPlay();
+    }
+	
+	void Update ()
+    {
+        InternalTick();
+    }
+	
+	void OnDestroy()
+	{
+        EndPlay();
+	}
+}

@@ -1,0 +1,7 @@
+namespace Purchase
+{
+    public enum BazzarPurchaseResult
+    {
+        Succeded, Canceled, Error
+    }
+}

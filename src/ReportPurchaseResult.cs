@@ -1,0 +1,7 @@
+/// <summary>
+/// Reports why a purchase report did not succeed; there is no success member in this enum.
+/// </summary>
+public enum ReportPurchaseResult
+{
+    Failed, InvalidPurchaseToken, TokenUsed
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Vertical placement has only two positions; there is no centred option.
+/// </summary>
+public enum WallAdvertisementVerticalAlignment
+{
+    Top, Bottom
+}
