@@ -8,7 +8,7 @@ public static class AchievementExtensions
     /// </summary>
     public static AchivementLevelInfo GetLevelInfo<T>(this ClaimedAchievment<T> claimedAchievment) where T : AchievementInfo
     {
-        var achievementInfo = (LevelBaseAchievementInfo) claimedAchievment.AchievementInfo;
+        var achievementInfo = (LevelBaseAchievementInfo)(object) claimedAchievment.AchievementInfo;
         var achievementLevelInfos = achievementInfo.GetAchivementLevelInfos();
         if (achievementLevelInfos.Length == 0)
             return null;
@@ -20,11 +20,11 @@ public static class AchievementExtensions
         // Non-levelled achievements are claimed without an index, levelled ones at the held index.
         if (claimedAchievment.AchievementInfo is NoneLevelBaseAchievementInfo)
         {
-            ServiceLocator.Resolve<IUserProfileService>().ClaimAchievement((NoneLevelBaseAchievementInfo)claimedAchievment.AchievementInfo);
+            ServiceLocator.Resolve<IUserProfileService>().ClaimAchievement((NoneLevelBaseAchievementInfo)(object)claimedAchievment.AchievementInfo);
         }
         else
         {
-            ServiceLocator.Resolve<IUserProfileService>().ClaimAchievement((LevelBaseAchievementInfo)claimedAchievment.AchievementInfo, claimedAchievment.AchievmentIndex);
+            ServiceLocator.Resolve<IUserProfileService>().ClaimAchievement((LevelBaseAchievementInfo)(object)claimedAchievment.AchievementInfo, claimedAchievment.AchievmentIndex);
         }
     }
 }

@@ -116,11 +116,3 @@ public class AnalyticsService : MonoBehaviour,IAnalyticsService{
 	}
 }
 
-/// <summary>
-/// This attribute can be applied only to enum types.
-/// </summary>
-[AttributeUsage(AttributeTargets.Enum)]
-public class AnalyticPurchasableAttribute : Attribute
-{
-    public String Category { get; set; }
-}

@@ -51,8 +51,8 @@ public class AssetBundleManager : MonoBehaviour, IAssetBundleManager {
     }
     private Action _assetBundleLoadingAction;
 
-    public Object ResolveObject( AssetPrefabInfo assetPrefabInfo ) {
-        return ResolveObject<Object>( assetPrefabInfo );
+    public Texture ResolveObject( AssetPrefabInfo assetPrefabInfo ) {
+        return ResolveObject<Texture>( assetPrefabInfo );
     }
 
     public Object ResolveObject( string address ) {

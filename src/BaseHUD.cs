@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Almond.Threading;
 using Audio;
 using Info;
 using Newtonsoft.Json;
@@ -11,6 +10,7 @@ using UserProfile;
 
 public class BaseHUD : HUD
 {
+    private new BaseGameInfo GameInfo { get { return base.GameInfo.Cast<BaseGameInfo>(); } }
     /// <summary>
     /// GoGo Alpha Changing Curve 
     /// </summary>
@@ -829,7 +829,7 @@ public class BaseHUD : HUD
     {
         // Only the first living boss pawn is shown; with none the boss name and bar are hidden.
         var bossController = this.GameInfo.AiControllers
-            .FirstOrDefault(controller => controller.Pawn != null && controller.Pawn.Cast<BasePawn>().CharacterInfo.CharacterType == AiCharacterType.Boss);
+            .FirstOrDefault(controller => controller.Pawn != null && controller.Pawn.Cast<BasePawn>().CharacterInfo.Cast<AiCharacterInfo>().CharacterType == AiCharacterType.Boss);
         if (bossController != null)
         {
             this._bossName.gameObject.SetActive(true);

@@ -1,18 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.Helpers;
-using Assets.Scripts.Pawns;
 using Audio;
-using CoroutineHelper;
-using Gameplay;
-using GooglePlayGames;
 using Info;
 using UnityEngine;
 using Task;
-using CallanixGames.Gameplay;
+using UserProfile;
 using Random = UnityEngine.Random;
-using Weapons;
 
 /// <summary>
 /// BasePawn
@@ -1080,7 +1074,7 @@ public abstract class BasePawn : Pawn
                         {
                             // The base ReviveAfterDie always gives false, so only subclasses can
                             // turn dying into a revive.
-                            ReviveAfterDie().Then(revive => CallStateEvent(revive ? "RevivingStatrted" : "Died"));
+                            ReviveAfterDie().Then(revive => CallStateEvent(revive ? "RevivingStarted" : "Died"));
                         };
                         PlayAnimation(DyingAnimation, false).Then(finishState => finished(), finished);
                     }

@@ -295,7 +295,7 @@ public abstract class BasePowerAction<TPurchasable, TPurchasableLevel> : BasePow
 
                     // Normal enemies take damage equal to their full Health. Bosses take the
                     // BossDamage for the current level instead.
-                    if (characterInfo.CharacterType == AiCharacterType.Normal)
+                    if (characterInfo.CharacterType == AiCharacterType.Enemy)
                     {
                         pawn.ApplyDamage(new DamageInfo
                         {

@@ -1,5 +1,4 @@
 using System;
-using Core;
 using Info;
 using UnityEngine;
 
@@ -27,9 +26,9 @@ public class CoatWeapon : RegularBossWeapon, IInventoryPowerBehaviour
     {
         // Return to the stand loop only if the swing played through. An interrupted swing leaves
         // whatever animation replaced it.
-        _animationHelper.PlayAnimation(AttackAnimation).Then(state =>
+        _animationHelper.PlayAnimation(AttackAnimation, false).Then(state =>
         {
-            if (state == AnimationFinishState.Full)
+            if (state == AnimationFinishState.Finished)
             {
                 _animationHelper.PlayAnimation(StandAnimation, true);
             }

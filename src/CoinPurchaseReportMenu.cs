@@ -1,5 +1,4 @@
 using System.Linq;
-using MainMenu.UI;
 using UserManagement;
 using UnityEngine;
 using Info;

@@ -1,5 +1,4 @@
 using UserManagement;
-using MainMenu.UI;
 using UnityEngine;
 using Info;
 using Random = UnityEngine.Random;

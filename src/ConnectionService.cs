@@ -277,7 +277,7 @@ public class ConnectionService : MonoBehaviour, IConnectionService
 
             for (int i = 0; i < timeBytes.Length; i++)
             {
-                timeBytes[i] = AlneNixEncryptionKey.Change(timeBytes[i]);
+                timeBytes[i] = Change(timeBytes[i]);
             }
 
             var secureCode = Convert.ToBase64String(timeBytes);

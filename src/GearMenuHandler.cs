@@ -3,11 +3,6 @@ using System.Linq;
 using Info;
 using UnityEngine;
 using UserProfile;
-using Dravolia.Protobuf.Swallow;
-using Dravolia.Protobuf.Swallow.dtos;
-using CWrapper;
-using Protobuf.Swallow;
-using Assets.Protobuf.Swallow;
 using System.Collections.Generic;
 /// <summary>
 /// Lets the player choose one weapon level, one power mode and one camera effect, each saved

@@ -1,5 +1,4 @@
 using System;
-using LantaDex.Systems;
 using UnityEngine;
 
 public interface IThugStoreService

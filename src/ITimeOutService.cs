@@ -1,4 +1,3 @@
-using LantaDex.Systems;
 using System;
 
 public interface ITimeOutService

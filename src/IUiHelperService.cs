@@ -1,4 +1,3 @@
-using LantaDex.Systems;
 using Newtonsoft.Json.Linq;
 
 public interface IUiHelperService {

@@ -268,7 +268,7 @@ public class ItemPurchaseHandler : MonoBehaviour
                                 (error) =>
                                 {
                                     _uiHelperService.HideLoading();
-                                    if (error == PurchaseErrorType.NotCredit)
+                                    if (error == PurchaseErrorType.InsufficientCash)
                                     {
                                         _uiHelperService.ShowMessage("خطا در خرید".Persian(),
                                         "خطا".Persian(), MessageBoxButtonType.Ok,
@@ -338,7 +338,7 @@ public class ItemPurchaseHandler : MonoBehaviour
                         (error) =>
                         {
                             _uiHelperService.HideLoading();
-                            if (error == PurchaseErrorType.NotCredit)
+                            if (error == PurchaseErrorType.InsufficientCash)
                             {
                                 _uiHelperService.ShowMessage("خطا در خرید".Persian(),
                                 "خطا".Persian(), MessageBoxButtonType.Ok,
@@ -405,7 +405,7 @@ public class ItemPurchaseHandler : MonoBehaviour
                         (error) =>
                         {
                             _uiHelperService.HideLoading();
-                            if (error == PurchaseErrorType.NotCredit)
+                            if (error == PurchaseErrorType.InsufficientCash)
                             {
                                 _uiHelperService.ShowMessage("خطا در خرید".Persian(),
                                 "خطا".Persian(), MessageBoxButtonType.Ok,
@@ -719,7 +719,7 @@ public class ItemPurchaseHandler : MonoBehaviour
                         }, (error) =>
                         {
                             _uiHelperService.HideLoading();
-                            if (error == PurchaseErrorType.NotCredit)
+                            if (error == PurchaseErrorType.InsufficientCash)
                             {
                                 _uiHelperService.ShowMessage("خطا در خرید".Persian(),
                                 "خطا".Persian(), MessageBoxButtonType.Ok,
@@ -776,7 +776,7 @@ public class ItemPurchaseHandler : MonoBehaviour
                         (error) =>
                         {
                             _uiHelperService.HideLoading();
-                            if (error == PurchaseErrorType.NotCredit)
+                            if (error == PurchaseErrorType.InsufficientCash)
                             {
                                 _uiHelperService.ShowMessage("خطا در خرید".Persian(),
                                "خطا".Persian(), MessageBoxButtonType.Ok,

@@ -120,14 +120,14 @@ public class LevelSelectionMenuHandler : MonoBehaviour
 				}
 				
 				
-				if (levelInfo.LevelOverideType == GameLevelInfo.OveridingLevelNameType.EndLess) 
+				if (levelInfo.LevelOverideType == LevelOverideType.Endless) 
 				{
 					starsCategory.SetActive (false);
 					endlessLabelGo.SetActive (true);
 					levelNumberLabel.gameObject.SetActive (false);
 				}
 				
-				if (levelInfo.LevelOverideType != GameLevelInfo.OveridingLevelNameType.EndLess) 
+				if (levelInfo.LevelOverideType != LevelOverideType.Endless) 
 				{
 					levelNumberLabel.text = (gameLevelCounter++).ToString ();
 				}

@@ -1,23 +1,10 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using Assets.Scripts.Assets;
-using Assets.Scripts.Audio;
-using Assets.Scripts.GUI.GUIHelpers;
-using Assets.Scripts.GUI.LeaderBoard;
-using Assets.Scripts.GUI.PlayerGear.SkinnerMachine;
-using Assets.Scripts.Info;
-using Assets.Scripts.Info.Interface.Scopes;
-using Assets.Scripts.Levels;
-using Assets.Scripts.Levels.GameSave;
-using Assets.Scripts.Model;
-using Assets.Scripts.ServerSettings;
-using Assets.Scripts.Services;
-using Assets.Scripts.Services.PushNotifications;
-using Assets.Scripts.User;
-using Assets.Scripts.User.Rewarding;
-using Assets.Scripts.User.ThugStore;
 using UnityEngine;
+using UserManagement;
+using Audio;
+using Info;
 
 public class MainMenuHandler : MonoBehaviour
 {

@@ -1,4 +1,3 @@
-using Core;
 using Info;
 using UnityEngine;
 

@@ -29,6 +29,11 @@ public abstract class Pawn : Actor, IRenderable
 
     public float MaxHealth { get; set; }
 
+    public float GetTransformZOffset(Transform bone)
+    {
+        return bone.position.z - transform.position.z;
+    }
+
     public InventoryManager InventoryManager
     {
         get

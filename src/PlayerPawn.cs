@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Audio;
 using Info;
-using InfoType;
-using UI.Flow.HUD;
 using UnityEngine;
-using UserProfile.Server;
 
 /// <summary>
 /// Player-controlled pawn: picks up power-ups and coin packs in reach, runs timed power-ups, scales

@@ -379,7 +379,7 @@ public class ProfileMenuHandler : MonoBehaviour
                                       ServiceLocator.Resolve<IUiHelperService>().HideLoading();
                                       // Only the Other error type shows a message here; any other
                                       // error type only closes the loading overlay.
-                                      if (error == PurchaseErrorType.Other)
+                                      if (error == PurchaseErrorType.ServerError)
                                       {
                                           ServiceLocator.Resolve<IUiHelperService>()
                                               .ShowMessage("خطا در ارتباط با سرور".Persian(), "خطا".Persian(),
@@ -498,7 +498,7 @@ public class ProfileMenuHandler : MonoBehaviour
                                 }, error =>
                                     {
                                         ServiceLocator.Resolve<IUiHelperService>().HideLoading();
-                                        if (error == PurchaseErrorType.Other)
+                                        if (error == PurchaseErrorType.ServerError)
                                         {
                                             ServiceLocator.Resolve<IUiHelperService>()
                                                 .ShowMessage("خطا در ارتباط با سرور".Persian(), "خطا".Persian(),
@@ -559,7 +559,7 @@ public class ProfileMenuHandler : MonoBehaviour
 
             protected override ProfileMenuData ResolveProfileMenuData()
             {
-                var cost = CustomPurchasableItem.Cost;
+                long cost = CustomPurchasableItem.Cost;
                 if (_purchaseItemManager._serverPurchaseItemCollection.PurchaseItemInfos.ContainsKey(CustomPurchasableItem.Id))
                 {
                     cost =

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Controller.Ai;
 using Info;
 using PowerUp;
 using UnityEngine;

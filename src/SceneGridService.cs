@@ -1,5 +1,4 @@
 using System;
-using Scripts;
 using UnityEngine;
 
 #region using

@@ -1,6 +1,5 @@
 using System;
 using Audio;
-using PlayerInput;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

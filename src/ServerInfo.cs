@@ -1,4 +1,3 @@
-using PlayerInput;
 #region using
 using UnityEngine;
 #endregion

@@ -32,7 +32,7 @@ public class SiaBoghchePawn : RegularBossPawn
         if (this.Health <= 0)
         {
             this.SceneCutSpawner.ClearEnemySpawnCache();
-            var controllers = this.GameInfo.AiControllers.Where(controller => controller.Pawn != null && controller.Pawn.Cast<BasePawn>().CharacterInfo.CharacterType == AiCharacterType.Enemy);
+            var controllers = this.GameInfo.AiControllers.Where(controller => controller.Pawn != null && controller.Pawn.Cast<BasePawn>().CharacterInfo.Cast<Info.AiCharacterInfo>().CharacterType == AiCharacterType.Enemy);
             foreach (var controller in controllers)
             {
                 controller.Pawn.ApplyDamage(new DamageInfo()

@@ -95,7 +95,7 @@ public class SkinnerBoxHandler : Actor
                 // Keeps only chest-type packages for the purchasable chest; packages whose info is
                 // null are skipped.
                 var coinpackageInfo = infos
-                    .Where(info => info.info != null && info.info.PackageType == Info.PackageType.SkinnerBox &&
+                    .Where(info => info.info != null && info.info.PackageType == PackageType.SkinnerBox &&
                                    info.info.SkinnerBoxId == InfoResolver.ThugInfo.SkinnerBoxInfo.Purchasable.Id).ToArray();
 
                 // Rows are added in ascending chest count, so the grid shows the smallest pack

@@ -1,4 +1,3 @@
-using support.util;
 using System;
 using UnityEngine;
 

@@ -39,7 +39,7 @@ namespace Info {
             if (!Image.IsEmpty()) {
                 return Image;
             }
-            if (RewardItemType == RewardItemType.PURCHASE_ITEM) {
+            if (RewardItemType == RewardItemType.PurchasableItem) {
                 if (IsSet) {
                     // Throws when the set id is missing; item ids that match nothing throw from
                     // GetPurchaseItemInfoImage.

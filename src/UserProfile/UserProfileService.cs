@@ -1,20 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Coimbra;
 using UnityEngine;
-using Application.Pool;
-using Application.Player;
-using Application.Web;
-using SELRERIX.Coimbra.Valence;
 using Info;
 using Newtonsoft.Json;
-using UI;
-using Application.PostProcess;
-using UI.Localization;
-using UIComponent;
 using UserManagement;
-using Weapons;
 using Random = System.Random;
 
 namespace UserProfile

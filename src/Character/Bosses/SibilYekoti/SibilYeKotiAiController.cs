@@ -1,5 +1,4 @@
 using System.Linq;
-using Core;
 using UnityEngine;
 
 namespace Character.Bosses.SibilYekoti

@@ -1,0 +1,6 @@
+/// <summary>
+/// Player melee weapon bought as CleaverPurchasableItem.
+/// </summary>
+public class CleaverWeapon : MeleeWeapon<Info.CleaverPurchasableItem, Info.CleaverPurchasableLevelInfo>
+{
+}

@@ -1,0 +1,4 @@
+public interface IAchievementUiService
+{
+    void AchievementClaimed(Info.AchievementInfo achievement, int levelIndex);
+}

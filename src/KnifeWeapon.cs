@@ -1,0 +1,6 @@
+/// <summary>
+/// Player melee weapon bought as KnifePurchasableItem.
+/// </summary>
+public class KnifeWeapon : MeleeWeapon<Info.KnifePurchasableItem, Info.KnifePurchasableItemLevelInfo>
+{
+}

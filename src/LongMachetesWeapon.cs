@@ -1,0 +1,6 @@
+/// <summary>
+/// Player melee weapon bought as LongMachetesPurchasableItem.
+/// </summary>
+public class LongMachetesWeapon : MeleeWeapon<Info.LongMachetesPurchasableItem, Info.LongMachetesPurchasableLevelInfo>
+{
+}

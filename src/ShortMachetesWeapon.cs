@@ -1,0 +1,6 @@
+/// <summary>
+/// Player melee weapon bought as ShortMachetesPurchasableItem.
+/// </summary>
+public class ShortMachetesWeapon : MeleeWeapon<Info.ShortMachetesPurchasableItem, Info.ShortMachetesPurchasableLevelInfo>
+{
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace UserProfile
+{
+    [Serializable]
+    public class PurchasedItem
+    {
+    }
+}

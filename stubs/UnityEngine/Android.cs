@@ -1,0 +1,34 @@
+// Stand-in for Unity's Android side (AndroidJavaObject/Class/Proxy, Handheld): logs each call, returns the type's default.
+using System.Linq;
+namespace UnityEngine
+{
+    public class AndroidJavaObject
+    {
+        protected readonly string className;
+        public AndroidJavaObject(string className, params object[] args) { this.className = className; Log("new", args); }
+        protected void Log(string member, object[] args) => Debug.Log($"{GetType().Name}({className}).{member}({string.Join(", ", args ?? new object[0])})");
+        public void Call(string methodName, params object[] args) => Log(methodName, args);
+        public T Call<T>(string methodName, params object[] args) { Log(methodName, args); return default; }
+        public void CallStatic(string methodName, params object[] args) => Log(methodName, args);
+        public T CallStatic<T>(string methodName, params object[] args) { Log(methodName, args); return default; }
+        public T GetStatic<T>(string fieldName) { Log(fieldName, null); return default; }
+    }
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        public AndroidJavaClass(string className) : base(className) { }
+    }
+    /// <summary>Java would call the proxy's methods by name; nothing calls them here.</summary>
+    public class AndroidJavaProxy
+    {
+        protected AndroidJavaProxy(string javaInterface) { }
+    }
+
+    public enum FullScreenMovieControlMode { Full, Minimal, CancelOnInput, Hidden }
+    public enum FullScreenMovieScalingMode { None, AspectFit, AspectFill, Fill }
+    public static class Handheld
+    {
+        public static void Vibrate() => Debug.Log("Handheld.Vibrate");
+        public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode, FullScreenMovieScalingMode scalingMode)
+        { Debug.Log($"Handheld.PlayFullScreenMovie: {path}"); return true; }
+    }
+}

@@ -1,0 +1,167 @@
+// Stand-in for Unity's UnityEngine.Object, Component, Behaviour, MonoBehaviour, ScriptableObject, TextAsset and attributes.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+namespace UnityEngine
+{
+    public class Object
+    {
+        internal bool destroyed;
+        string _name;
+        public string name
+        {
+            get => this is Component c && c.gameObject is GameObject g && !ReferenceEquals(g, this) ? g.name : _name;
+            set { if (this is Component c && c.gameObject != null) c.gameObject.name = value; else _name = value; }
+        }
+        public int GetInstanceID() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
+        static bool Dead(Object o) => ReferenceEquals(o, null) || o.destroyed;
+        public static bool operator ==(Object a, Object b) => Dead(a) || Dead(b) ? Dead(a) && Dead(b) : ReferenceEquals(a, b);
+        public static bool operator !=(Object a, Object b) => !(a == b);
+        public static implicit operator bool(Object o) => !Dead(o);
+        public override bool Equals(object o) => o is Object x ? this == x : o == null && destroyed;
+        public override int GetHashCode() => GetInstanceID();
+        public override string ToString() => $"{name} ({GetType().FullName})";
+
+        public static void Destroy(Object obj) => Destroy(obj, 0);
+        public static void Destroy(Object obj, float t)
+        {
+            if (Dead(obj)) return;
+            if (t > 0) EngineLoop.timed.Add((Time.time + t, obj)); else EngineLoop.pending.Add(obj);
+        }
+        public static void DestroyObject(Object obj) => Destroy(obj, 0);
+        public static void DestroyObject(Object obj, float t) => Destroy(obj, t);
+        public static void DestroyImmediate(Object obj) => EngineLoop.DestroyNow(obj);
+        public static void DontDestroyOnLoad(Object obj)
+        {
+            var go = obj as GameObject ?? (obj as Component)?.gameObject;
+            if (go) go.transform.root.gameObject.keep = true;
+        }
+
+        public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
+            => Clone(original, null, t => { t.position = position; t.rotation = rotation; });
+        public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, null);
+        public static Object Instantiate(Object original) => Clone(original, null, null);
+
+        static Object Clone(Object original, Transform parent, Action<Transform> place)
+        {
+            if (Dead(original)) throw new ArgumentException("The Object you want to instantiate is null.");
+            var go = original as GameObject ?? (original as Component)?.gameObject;
+            if (go == null) { var o = (Object)original.MemberwiseClone(); o._name = original._name + "(Clone)"; return o; }
+            var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+            var root = CloneTree(go, map);
+            root.name = go.name + "(Clone)";
+            foreach (var c in map.Values.OfType<Component>()) if (!(c is Transform)) Remap(c, map);
+            foreach (var g in map.Values.OfType<GameObject>()) EngineLoop.Register(g);
+            var rt = root.transform; rt.parentT = null;
+            place?.Invoke(rt);
+            if (parent) { rt.parentT = parent; parent.children.Add(rt); }
+            if (root.activeInHierarchy) EngineLoop.Activate(root);
+            return (Object)map[original];
+        }
+        static GameObject CloneTree(GameObject g, Dictionary<object, object> map)
+        {
+            var n = (GameObject)g.MemberwiseClone();
+            map[g] = n; n.keep = n.isAsset = false; n.comps = new List<Component>();
+            foreach (var c in g.comps)
+            {
+                var k = (Component)c.MemberwiseClone(); k.go = n; n.comps.Add(k); map[c] = k;
+                if (k is MonoBehaviour mb) mb.awoken = mb.started = mb.enableSent = false;
+            }
+            n.transform = (Transform)map[g.transform];
+            n.transform.children = new List<Transform>();
+            foreach (var ch in g.transform.children) { var cc = CloneTree(ch.gameObject, map); cc.transform.parentT = n.transform; n.transform.children.Add(cc.transform); }
+            return n;
+        }
+        static void Remap(Component c, Dictionary<object, object> map)
+        {
+            for (var t = c.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var v = f.GetValue(c);
+                    if (v is Object && map.TryGetValue(v, out var n)) f.SetValue(c, n);
+                    else if (v is Array a && typeof(Object).IsAssignableFrom(a.GetType().GetElementType()) && a.Cast<object>().Any(e => e != null && map.ContainsKey(e)))
+                    {
+                        var b = (Array)a.Clone();
+                        for (int i = 0; i < b.Length; i++) if (b.GetValue(i) is object e && map.TryGetValue(e, out var m)) b.SetValue(m, i);
+                        f.SetValue(c, b);
+                    }
+                }
+        }
+
+        public static T FindObjectOfType<T>() => FindObjectsOfType(typeof(T)).OfType<T>().FirstOrDefault();
+        public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
+        public static T[] FindObjectsOfType<T>() => FindObjectsOfType(typeof(T)).OfType<T>().ToArray();
+        public static Object[] FindObjectsOfType(Type type) => EngineLoop.objects.Where(g => !g.destroyed && g.activeInHierarchy)
+            .SelectMany(g => type.IsInstanceOfType(g) ? new Object[] { g } : g.comps.Where(type.IsInstanceOfType).ToArray()).ToArray();
+    }
+
+    public class Component : Object
+    {
+        internal GameObject go;
+        public GameObject gameObject => go;
+        public Transform transform => go?.transform;
+        public T GetComponent<T>() => go.GetComponent<T>();
+        public Component GetComponent(Type type) => go.GetComponent(type);
+        public T[] GetComponents<T>() => go.GetComponents<T>();
+        public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
+    }
+
+    public class Behaviour : Component
+    {
+        bool _enabled = true;
+        public bool enabled
+        {
+            get => _enabled;
+            set
+            {
+                if (_enabled == value) return;
+                _enabled = value;
+                if (this is MonoBehaviour mb && mb.awoken && go != null && go.activeInHierarchy)
+                {
+                    if (value && !mb.enableSent) { mb.enableSent = true; EngineLoop.Send(mb, "OnEnable"); }
+                    else if (!value && mb.enableSent) { mb.enableSent = false; EngineLoop.Send(mb, "OnDisable"); }
+                }
+            }
+        }
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+        internal bool awoken, started, enableSent;
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            if (go == null || !go.activeInHierarchy) { Debug.LogError($"Coroutine couldn't be started because the game object '{name}' is inactive!"); return null; }
+            return EngineLoop.StartRoutine(this, routine);
+        }
+        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
+        public void StopCoroutine(IEnumerator routine) { foreach (var c in EngineLoop.routines) if (c.owner == this && c.it == routine) c.done = true; }
+        public void StopAllCoroutines() => EngineLoop.StopAll(this);
+    }
+
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
+        public static ScriptableObject CreateInstance(Type type) => (ScriptableObject)Activator.CreateInstance(type, true);
+    }
+
+    public class TextAsset : Object
+    {
+        readonly byte[] _bytes;
+        public TextAsset() : this("") { }
+        public TextAsset(string text) { _bytes = System.Text.Encoding.UTF8.GetBytes(text ?? ""); }
+        internal TextAsset(byte[] bytes) { _bytes = bytes; }
+        public string text => System.Text.Encoding.UTF8.GetString(_bytes).TrimStart('\uFEFF');
+        public byte[] bytes => _bytes;
+        public override string ToString() => text;
+    }
+
+    [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class MultilineAttribute : Attribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
+}

@@ -1,0 +1,64 @@
+// Stand-in for Unity's Resources (files under Resources/ beside the running assembly) and its serializer rules.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+namespace UnityEngine
+{
+    public static class Resources
+    {
+        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+        public static Object Load(string path) => Load(path, typeof(Object));
+        public static Object Load(string path, Type type)
+        {
+            var file = Path.Combine(AppContext.BaseDirectory, "Resources", path.Replace('\\', '/').TrimStart('/'));
+            if (!typeof(TextAsset).IsAssignableFrom(type) && type != typeof(Object) && File.Exists(file + ".json"))
+            {
+                var o = (Object)JsonConvert.DeserializeObject(File.ReadAllText(file + ".json"), type, UnitySerializer.Settings);
+                if (o != null) o.name = Path.GetFileName(file);
+                return o;
+            }
+            if (!type.IsAssignableFrom(typeof(TextAsset))) return null;
+            foreach (var ext in new[] { ".txt", ".xml", ".bytes", ".json" })
+                if (File.Exists(file + ext)) return new TextAsset(File.ReadAllBytes(file + ext)) { name = Path.GetFileName(file) };
+            return null;
+        }
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object => new ResourceRequest(Load(path, typeof(T)));
+    }
+
+    public class ResourceRequest : AsyncOperation
+    {
+        readonly Object _asset;
+        internal ResourceRequest(Object asset) { _asset = asset; }
+        public Object asset => _asset;
+    }
+
+    /// <summary>Unity's serializer rules for Newtonsoft.Json: fields only, public or [SerializeField], not [NonSerialized].</summary>
+    internal class UnitySerializer : DefaultContractResolver
+    {
+        internal static readonly JsonSerializerSettings Settings = new JsonSerializerSettings { ContractResolver = new UnitySerializer() };
+        protected override List<MemberInfo> GetSerializableMembers(Type type)
+        {
+            var r = new List<MemberInfo>(); var seen = new HashSet<string>();
+            for (var t = type; t != null && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(NonSerializedAttribute)) && !f.IsInitOnly && seen.Add(f.Name)) r.Add(f);
+            return r;
+        }
+        protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+        {
+            var p = base.CreateProperty(member, memberSerialization);
+            p.Readable = p.Writable = true;
+            return p;
+        }
+    }
+}
+namespace UnityEngine
+{
+    public static class JsonUtility
+    {
+        public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, UnitySerializer.Settings);
+    }
+}

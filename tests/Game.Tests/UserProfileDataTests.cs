@@ -1,0 +1,22 @@
+using System;
+using UserProfile;
+using Xunit;
+
+public class UserProfileDataTests
+{
+    [Fact]
+    public void RentIsAvailableOnlyUntilItsDurationEnds()
+    {
+        Assert.True(new RentInfo { RentTime = DateTime.Now, RentDuration = TimeSpan.FromHours(1) }.IsRentAvailabale);
+        Assert.False(new RentInfo { RentTime = DateTime.Now.AddHours(-2), RentDuration = TimeSpan.FromHours(1) }.IsRentAvailabale);
+    }
+
+    [Fact]
+    public void AvatarXmlSentToServerReadsBackOnLeaderboard()
+    {
+        var xml = new AvatarInfo { SelectedCharacterCode = "Kerim", PurchasableIds = new long[] { 1001, 4000001 } }.ToXml();
+        var avatar = AvatarInfo.LoadFromXmlString(xml);
+        Assert.Equal("Kerim", avatar.SelectedCharacterCode);
+        Assert.Equal(new long[] { 1001, 4000001 }, avatar.PurchasableIds);
+    }
+}
