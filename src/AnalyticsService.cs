@@ -88,7 +88,7 @@ public class AnalyticsService : MonoBehaviour,IAnalyticsService{
 
     public void VideoResult(VideoSeenResult result)
     {
-        Analytics.CustomEvent(UnityCustomAnalyticEvent.SetPurchase.ToString(), new Dictionary<string, object>()
+        Analytics.CustomEvent(UnityCustomAnalyticEvent.VideoResult.ToString(), new Dictionary<string, object>()
             {
                 {"Result",result}
             });

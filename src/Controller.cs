@@ -24,14 +24,20 @@ public class Controller : Actor
     /// </summary>
     public static Controller CreateControllerAndPosse(Type controllerType, Pawn pawn)
     {
-        var controller = (Controller)new GameObject(controllerType.Name).AddComponent(controllerType);
-        controller.transform.rotation = new Quaternion(1, 0, 0, 0);
+        var controller = CreateController(controllerType);
         controller.Posse(pawn);
         var aiController = controller as AiController;
         if (aiController != null)
         {
             controller.GameInfo.RegisterAiController(aiController, true);
         }
+        return controller;
+    }
+
+    public static Controller CreateController(Type controllerType)
+    {
+        var controller = (Controller)new GameObject(controllerType.Name).AddComponent(controllerType);
+        controller.transform.rotation = new Quaternion(1, 0, 0, 0);
         return controller;
     }
 

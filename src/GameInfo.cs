@@ -89,14 +89,12 @@ public abstract class GameInfo : Actor
         {
             pawn.AudioRestrictioPriority = 1;
         }
+        // The controller is known before it possesses, so the HUD it sets up finds it here.
         if (PlayerController == null)
         {
-            PlayerController = (PlayerController)Controller.CreateControllerAndPosse(GetPlayerControllerType(), pawn);
+            PlayerController = (PlayerController)Controller.CreateController(GetPlayerControllerType());
         }
-        else
-        {
-            PlayerController.Posse(pawn);
-        }
+        PlayerController.Posse(pawn);
         PlayerControllerSpawned = true;
     }
 

@@ -8,9 +8,9 @@ public class LevelTransition : MonoBehaviour
 {
 	private void Start()
 	{
-	    IntializeSystem();
-	    
 		ServiceInitializer.Initialize();
+	    
+	    IntializeSystem();
 		
 		var loaderLabel = GameObject.Find("ProgressLabel").GetComponent<UILabel>();
 		var loaderProgressBar = GameObject.Find("LoaderBackground").GetComponent<UIProgressBar>();

@@ -190,7 +190,7 @@ public class RegisterMenuHandler : MonoBehaviour
                     // On success, login rewards are cleared and first-login profile data is
                     // updated before the main menu loads.
                     ServiceLocator.Resolve<IRewardService>().ClearRewardForLogin();
-                    ServiceLocator.Resolve<IUserProfileService>().UpdateUserDataForFirstLogin().Then(() => SceneManager.LoadScene("MainMenuScene"));
+                    ServiceLocator.Resolve<IUserProfileService>().UpdateUserDataForFirstLogin().Then(() => ServiceLocator.Resolve<ISceneLoader>().LoadScene("MainMenuScene"));
                 }, (Action<LoginErrorResultStatus>)(errorStatus =>
                     {
                         switch (errorStatus)

@@ -156,7 +156,7 @@ public class PackageInfoConverter : JsonConverter
 {
     public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
     {
-        throw new NotImplementedException();
+        writer.WriteValue(JsonConvert.SerializeObject(value));
     }
 
     /// <summary>

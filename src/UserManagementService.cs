@@ -25,7 +25,7 @@ namespace UserManagement
             get
             {
                 var authenticationData = _storageService.ResolveData<AuthenticationData>();
-                return authenticationData == null ? null : authenticationData.Username;
+                return authenticationData == null ? string.Empty : authenticationData.Username;
             }
         }
 

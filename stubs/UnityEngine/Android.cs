@@ -1,4 +1,5 @@
-// Stand-in for Unity's Android side (AndroidJavaObject/Class/Proxy, Handheld): logs each call, returns the type's default.
+// Stand-in for Unity's Android side (AndroidJavaObject/Class/Proxy, Handheld): logs each call, returns the type's default
+// (a Java object result is a stand-in object that logs its calls likewise).
 using System.Linq;
 namespace UnityEngine
 {
@@ -6,12 +7,14 @@ namespace UnityEngine
     {
         protected readonly string className;
         public AndroidJavaObject(string className, params object[] args) { this.className = className; Log("new", args); }
+        AndroidJavaObject(string className, bool quiet) { this.className = className; }
+        T Result<T>(string member) => typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject(className + "." + member, true) : default;
         protected void Log(string member, object[] args) => Debug.Log($"{GetType().Name}({className}).{member}({string.Join(", ", args ?? new object[0])})");
         public void Call(string methodName, params object[] args) => Log(methodName, args);
-        public T Call<T>(string methodName, params object[] args) { Log(methodName, args); return default; }
+        public T Call<T>(string methodName, params object[] args) { Log(methodName, args); return Result<T>(methodName); }
         public void CallStatic(string methodName, params object[] args) => Log(methodName, args);
-        public T CallStatic<T>(string methodName, params object[] args) { Log(methodName, args); return default; }
-        public T GetStatic<T>(string fieldName) { Log(fieldName, null); return default; }
+        public T CallStatic<T>(string methodName, params object[] args) { Log(methodName, args); return Result<T>(methodName); }
+        public T GetStatic<T>(string fieldName) { Log(fieldName, null); return Result<T>(fieldName); }
     }
     public class AndroidJavaClass : AndroidJavaObject
     {

@@ -23,7 +23,9 @@ namespace UnityEngine
             Time.deltaTime = deltaTime;
             Time.time += Time.deltaTime;
             SceneManager.DoPendingLoad();
-            foreach (var mb in Live()) if (!mb.started) { mb.started = true; if (Send(mb, "Start") is IEnumerator e) StartRoutine(mb, e); }
+            // As in Unity, objects made by a Start also start in this frame, before any Update.
+            for (MonoBehaviour[] s; (s = Live().Where(b => !b.started).ToArray()).Length > 0;)
+                foreach (var mb in s) if (!mb.started && !mb.destroyed) { mb.started = true; if (Send(mb, "Start") is IEnumerator e) StartRoutine(mb, e); }
             foreach (var mb in Live()) if (mb.started) Send(mb, "Update");
             foreach (var c in routines.ToArray())
             {
@@ -47,7 +49,9 @@ namespace UnityEngine
         /// <summary>Destroys every object (DontDestroyOnLoad ones too), clears logs, input, Time and the scene.</summary>
         public static void Reset()
         {
-            foreach (var g in objects.ToArray()) if (!g.destroyed && g.transform.parentT == null) DestroyNow(g);
+            // OnDestroy handlers may create objects again (e.g. a service resolved on the way out): a few passes.
+            for (var pass = 0; pass < 3 && objects.Any(g => !g.destroyed); pass++)
+                foreach (var g in objects.ToArray()) if (!g.destroyed && g.transform.parentT == null) DestroyNow(g);
             objects.Clear(); behaviours.Clear(); Analytics.Analytics.Sent.Clear(); routines.Clear(); pending.Clear(); timed.Clear();
             Debug.Logs.Clear(); Debug.Exceptions.Clear();
             Time.time = Time.deltaTime = 0; Time.frameCount = 0;

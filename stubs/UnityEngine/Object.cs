@@ -55,8 +55,9 @@ namespace UnityEngine
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             var root = CloneTree(go, map);
             root.name = go.name + "(Clone)";
-            foreach (var c in map.Values.OfType<Component>()) if (!(c is Transform)) Remap(c, map);
+            foreach (var c in map.Values.OfType<Component>()) if (!(c is Transform)) { Fresh(c); Remap(c, map); }
             foreach (var g in map.Values.OfType<GameObject>()) EngineLoop.Register(g);
+            EngineLoop.behaviours.AddRange(map.Values.OfType<MonoBehaviour>());
             var rt = root.transform; rt.parentT = null;
             place?.Invoke(rt);
             if (parent) { rt.parentT = parent; parent.children.Add(rt); }
@@ -76,6 +77,16 @@ namespace UnityEngine
             n.transform.children = new List<Transform>();
             foreach (var ch in g.transform.children) { var cc = CloneTree(ch.gameObject, map); cc.transform.parentT = n.transform; n.transform.children.Add(cc.transform); }
             return n;
+        }
+        /// <summary>Fields Unity does not serialize (private, not [SerializeField]) that hold objects start as in a new instance, not shared with the original.</summary>
+        static void Fresh(Component c)
+        {
+            object fresh = null;
+            for (var t = c.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if ((!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsDefined(typeof(NonSerializedAttribute)))
+                        && !f.FieldType.IsValueType && f.FieldType != typeof(string) && !typeof(Object).IsAssignableFrom(f.FieldType))
+                        f.SetValue(c, f.GetValue(fresh ??= Activator.CreateInstance(c.GetType(), true)));
         }
         static void Remap(Component c, Dictionary<object, object> map)
         {

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
@@ -46,6 +47,26 @@ namespace UnityEngine
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(NonSerializedAttribute)) && !f.IsInitOnly && seen.Add(f.Name)) r.Add(f);
             return r;
+        }
+        /// <summary>As Unity's serializer, a loaded object never holds null strings, arrays, lists or [Serializable] class fields.</summary>
+        protected override JsonObjectContract CreateObjectContract(Type objectType)
+        {
+            var c = base.CreateObjectContract(objectType);
+            c.OnDeserializedCallbacks.Add((o, _) => Fill(o, 0));
+            return c;
+        }
+        void Fill(object o, int depth)
+        {
+            if (depth > 7) return;
+            foreach (var f in GetSerializableMembers(o.GetType()).OfType<FieldInfo>().Where(f => f.GetValue(o) == null))
+            {
+                var t = f.FieldType;
+                var v = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0)
+                    : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(t)
+                    : t.IsClass && !t.IsAbstract && t.IsSerializable && !typeof(Object).IsAssignableFrom(t) ? Activator.CreateInstance(t, true) : null;
+                f.SetValue(o, v);
+                if (v != null && !(v is string) && !(v is System.Collections.IEnumerable)) Fill(v, depth + 1);
+            }
         }
         protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
         {

@@ -1,15 +1,13 @@
 using System;
 using System.IO;
 using System.Threading;
-using Audio;
 using UnityEngine;
 using UserManagement;
-using UserProfile;
 using Xunit;
 
 /// <summary>
 /// A fresh engine, data folder and server stand-in (reached through http_proxy) per test; the
-/// services are registered as ServiceInitializer registers them.
+/// services come from ServiceInitializer, as the game gets them.
 /// </summary>
 public sealed class GameServerSession : IDisposable
 {
@@ -22,14 +20,7 @@ public sealed class GameServerSession : IDisposable
         if (!serverRunning)
             Server.Stop();
         Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + Server.Port);
-        ServiceLocator.Register<IUserManagementService, UserManagementService>();
-        ServiceLocator.Register<IStorageService, StorageService>();
-        ServiceLocator.Register<IConnectionService, ConnectionService>();
-        ServiceLocator.Register<ISettingService, SettingService>();
-        ServiceLocator.Register<ILeaderBoardService, LeaderBoardService>();
-        ServiceLocator.Register<IUserProfileService, UserProfileService>();
-        ServiceLocator.Register<IAudioService, AudioService>();
-        ServiceLocator.Register<ITimeOutService, TimeOutService>();
+        ServiceInitializer.Initialize();
     }
 
     /// <summary>A fresh engine and an empty data folder, as on another device.</summary>
@@ -72,5 +63,6 @@ public sealed class GameServerSession : IDisposable
     public void Dispose()
     {
         Server.Stop();
+        Directory.Delete(Application.persistentDataPath, true);
     }
 }

@@ -109,7 +109,8 @@ public class ServerServicesTests
         storage.UpdateData(new AuthenticationData { Username = "ali" });
         var live = new UserCoinScoreConfig { AddedScore = 5 };
         storage.UpdateDataLatent(live, (UserCoinScoreConfig)live.Clone());
-        storage.UpdateTokenDataLatent(new AccessInfo { AccessToken = "level 3" }, new AccessInfo { AccessToken = "level 3" }, 3);
+        var scene = new SceneSavedData { LastSceneIndex = 4 };
+        storage.UpdateTokenDataLatent(scene, (SceneSavedData)scene.Clone(), new LevelData { GameLevelId = 3 });
         live.AddedScore = 9;
         Assert.Equal(9, storage.ResolveData<UserCoinScoreConfig>().AddedScore);
         EngineLoop.Frame();
@@ -121,9 +122,8 @@ public class ServerServicesTests
         Assert.NotSame(storage, reopened);
         Assert.Equal("ali", reopened.ResolveData<AuthenticationData>().Username);
         Assert.Equal(5, reopened.ResolveData<UserCoinScoreConfig>().AddedScore);
-        Assert.Equal("level 3", reopened.ResolveTokenData<AccessInfo>(3).AccessToken);
-        Assert.Null(reopened.ResolveTokenData<AccessInfo>(4));
-        Assert.Null(reopened.ResolveData<AccessInfo>());
+        Assert.Equal(4, reopened.ResolveTokenData<SceneSavedData>(new LevelData { GameLevelId = 3 }).LastSceneIndex);
+        Assert.Null(reopened.ResolveTokenData<SceneSavedData>(new LevelData { GameLevelId = 4 }));
     }
 
     [Fact]

@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Info;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Serves code-built prefabs in place of the engine's asset bundles (the prefabs are engine assets,
+/// not written): a new instance by asset name, or null for one that is not there.
+/// </summary>
+public class TestAssets : MonoBehaviour, IAssetBundleManager
+{
+    public static readonly Dictionary<string, GameObject> Prefabs = new Dictionary<string, GameObject>();
+    public Texture ResolveObject(AssetPrefabInfo info) => ResolveObject<Texture>(info);
+    public T ResolveObject<T>(AssetPrefabInfo info) where T : Object => ResolveObject<T>(info.BundleName, info.AssetName);
+    public T ResolveObject<T>(string address) where T : Object => ResolveObject<T>(null, address);
+    public T ResolveObject<T>(string bundle, string name) where T : Object
+        => Prefabs.TryGetValue(name, out var prefab) && typeof(T).IsAssignableFrom(typeof(GameObject)) ? (T)(Object)Instantiate(prefab) : null;
+    public Task.ComplitionPromise<T> ResolveObjectAsync<T>(AssetPrefabInfo info) where T : Object
+    {
+        var deferred = new Task.ComplitionDeferred<T>();
+        deferred.Resolve(Prefabs.TryGetValue(info.AssetName, out var prefab) ? prefab as T : null);
+        return deferred.Promise();
+    }
+    public Task.Promise LoadAllAssets(Action<float> progress) { var d = new Task.Deferred(); d.Resolve(); return d.Promise(); }
+}
+
+/// <summary>
+/// Level 1 built in code: the HUD tree and cameras the level scene holds, the GameInfo, Kerim and
+/// L1 prefabs, then LevelInfo, which starts the game as in the level scene.
+/// </summary>
+public sealed class GameplayLevel : IDisposable
+{
+    const string PawnMachine = @"<StateMachineInfo><InitialStateName>Spawn</InitialStateName><StateInfos>
+{0}</StateInfos></StateMachineInfo>";
+    static readonly string[] PawnStates =
+    {
+        "Spawn:SpawnFinished>Stand", "Idle:IdleFinished>Stand,MovingStarted>Moving,*", "Stand:MovingStarted>Moving,IdleStarted>Idle,*",
+        "Moving:MovingFinished>Stand,*", "Attacking:AttackingFinished>Stand,Attacked>UnderAttack", "Picking:PickingFinished>Stand",
+        "UnderAttack:UnderAttackFinished>Stand,DownStarted>Down", "Down:DyingStarted>Dying,RevivingStarted>Reviving",
+        "Dying:Died>Death,RevivingStarted>Reviving", "Reviving:RevivingFinished>Stand", "Death:", "PowerMode:PowerModeFinished>Stand"
+    };
+    static readonly string[] Scene =
+    {
+        "Main Camera:Camera,MainCamera", "UI/PowerUpIconDisplayGrid:UIGrid", "HUD UI Root:UIRoot,BaseHUD", "HUD UI Root/HUDCamera:HUDPostProcessManager",
+        "HUD UI Root/Gogo:UITexture", "HUD UI Root/HealthBar:UISlider,UISprite", "HUD UI Root/HealthBar/Foreground:UISprite",
+        "HUD UI Root/EnemyRemainCount:UILabel", "HUD UI Root/SceneNumber:UILabel", "HUD UI Root/LifeI:UITexture", "HUD UI Root/LifeII:UITexture",
+        "HUD UI Root/LifeIII:UITexture", "HUD UI Root/RevivePanel:UIPanel", "HUD UI Root/RevivePanel/ReviveLabelGold:UILabel",
+        "HUD UI Root/RevivePanel/ReviveMe:UIButton", "HUD UI Root/RevivePanel/WatchVideo:UIButton", "HUD UI Root/RevivePanel/ReviveTextGroup:",
+        "HUD UI Root/RevivePanel/ReviveTimerBackGround:UISlider", "HUD UI Root/Power1Btn:UIButton", "HUD UI Root/Power1Btn/PowerBtn1CoolDown:UITexture",
+        "HUD UI Root/Power1Btn/PowerIcon:UITexture", "HUD UI Root/Power1Btn/PowerBackIcon:UITexture", "HUD UI Root/PowerUpShader:UITexture",
+        "HUD UI Root/LevelLabel:UILabel", "HUD UI Root/WeaponCoollDown:UITexture", "HUD UI Root/WeaponCoollDownCharge:UITexture",
+        "HUD UI Root/WeaponCounter:UILabel", "HUD UI Root/Combo/X:UILabel", "HUD UI Root/Combo/ComboNumber:UILabel", "HUD UI Root/CoinCount:UILabel",
+        "HUD UI Root/Armor:", "HUD UI Root/PreviewCharacterSprite:", "HUD UI Root/BossName:UILabel", "HUD UI Root/BossHealthBar:UISlider",
+        "HUD UI Root/TimerCount:UILabel", "HUD UI Root/Score/0:UILabel", "HUD UI Root/Score/1:UILabel", "HUD UI Root/Score/2:UILabel",
+        "HUD UI Root/Score/3:UILabel", "HUD UI Root/Score/4:UILabel", "HUD UI Root/Score/5:UILabel", "HUD UI Root/Score/6:UILabel",
+        "HUD UI Root/Score/7:UILabel", "HUD UI Root/Score/8:UILabel", "HUD UI Root/Score/9:UILabel", "Prefabs:"
+    };
+
+    public readonly LevelInfo LevelInfo;
+
+    public GameplayLevel(Action<IAssetBundleManager> beforeStart = null)
+    {
+        EngineLoop.Reset();
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "gameplay-" + Guid.NewGuid().ToString("N"));
+        ServiceInitializer.Initialize();
+        ServiceLocator.Register<IAssetBundleManager, TestAssets>();
+        LevelStartupInfo.Instance.LevelData = new LevelData { GameLevelId = 1 };
+        var screen = Scene.Select(Make).ToArray().Last();
+        screen.SetActive(false);
+        TestAssets.Prefabs.Clear();
+        Prefab(screen, "GameInfo", typeof(BaseGameInfo));
+        Prefab(screen, "Kerim", typeof(PlayerPawn));
+        Prefab(screen, "L1", typeof(L1Pawn), typeof(BoxCollider));
+        Prefab(screen, "DecreasedHealth", typeof(UILabel));
+        Prefab(screen, @"Characters\PlayerCharacter\Kerim\KerimPreviewCharacter");
+        Prefab(screen, "EnemyHealthBarBack", typeof(UISlider)).transform.GetChild(0).gameObject.AddComponent<UISprite>();
+        foreach (var field in typeof(PowerUpsConfig).GetFields().Where(f => typeof(PowerUpInfo).IsAssignableFrom(f.FieldType)))
+        {
+            var name = field.Name.Substring(0, field.Name.Length - 4);
+            ((PowerUpInfo)field.GetValue(InfoResolver.ThugInfo.PowerUps)).Prefab = new AssetPrefabInfo { BundleName = "powerups", AssetName = name };
+            Prefab(screen, name, typeof(ThugPowerUp).Assembly.GetType(name));
+        }
+        var icon = Prefab(screen, "PowerUpIconDisplayPrefab").transform.GetChild(0);
+        icon.GetChild(0).name = "PowerUpCoolDown";
+        icon.GetChild(0).gameObject.AddComponent<UITexture>();
+        icon.GetChild(1).name = "Label";
+        icon.GetChild(1).gameObject.AddComponent<UILabel>();
+        beforeStart?.Invoke(ServiceLocator.Resolve<IAssetBundleManager>());
+        LevelInfo = new GameObject("LevelInfo").AddComponent<LevelInfo>();
+        LevelInfo.GameInfoPrefab = new AssetPrefabInfo { BundleName = "gameinfo", AssetName = "GameInfo" };
+    }
+
+    public BaseGameInfo GameInfo => (BaseGameInfo)LevelInfo.GameInfo;
+    public PlayerPawn Player => (PlayerPawn)GameInfo.PlayerController.Pawn;
+
+    /// <summary>A prefab under the inactive "Prefabs" root, so only its instances run.</summary>
+    public static GameObject Prefab(GameObject root, string name, params Type[] components)
+    {
+        var prefab = new GameObject(name);
+        prefab.transform.parent = root.transform;
+        new GameObject("body").transform.parent = prefab.transform;
+        new GameObject("b_root").transform.parent = prefab.transform.GetChild(0);
+        new GameObject("model").transform.parent = prefab.transform.GetChild(0);
+        if (components.Any(typeof(Pawn).IsAssignableFrom))
+        {
+            prefab.AddComponent<Animation>();
+            var machine = prefab.AddComponent<StateMachine>();
+            machine.Name = "AnimationStateMachine";
+            machine.MachineConfig = new TextAsset(MachineXml("Spawn", PawnStates));
+        }
+        foreach (var type in components) Add(prefab, type);
+        return TestAssets.Prefabs[name] = prefab;
+    }
+
+    /// <summary>
+    /// State machine XML from "State:Event>Destination,..." lines; "*" adds the moves every free
+    /// state allows (attack, hit, power mode).
+    /// </summary>
+    public static string MachineXml(string initial, params string[] states)
+    {
+        var names = states.Select(s => s.Split(':')[0]).ToList();
+        return string.Format(PawnMachine, string.Concat(states.Select((state, id) =>
+            $"<StateInfo><Id>{id}</Id><StateName>{names[id]}</StateName><Transitions>" + string.Concat(state.Split(':')[1]
+                .Replace("*", "AttackingStarted>Attacking,Attacked>UnderAttack,PowerModeStarted>PowerMode").Split(',').Where(t => t != "")
+                .Select(t => $"<TransitionInfo><EventName>{t.Split('>')[0]}</EventName><DestinationState>{names.IndexOf(t.Split('>')[1])}</DestinationState></TransitionInfo>"))
+            + "</Transitions></StateInfo>"))).Replace("<InitialStateName>Spawn<", $"<InitialStateName>{initial}<");
+    }
+
+    /// <summary>"Parent/Child:Component,..." makes the path (reusing existing parents) with the components.</summary>
+    static GameObject Make(string spec)
+    {
+        var parts = spec.Split(':');
+        Transform parent = null;
+        foreach (var name in parts[0].Split('/'))
+        {
+            var found = parent == null ? GameObject.Find("/" + name)?.transform : parent.Find(name);
+            if (found == null) { found = new GameObject(name).transform; found.parent = parent; }
+            parent = found;
+        }
+        foreach (var type in parts[1].Split(',').Where(t => t != ""))
+            Add(parent.gameObject, typeof(UILabel).Assembly.GetType(type) ?? typeof(BaseHUD).Assembly.GetType(type) ?? typeof(Camera).Assembly.GetType("UnityEngine." + type));
+        return parent.gameObject;
+    }
+
+    /// <summary>As an inspector-made component: its [Serializable] class fields hold Unity's defaults, not null.</summary>
+    static void Add(GameObject gameObject, Type type)
+    {
+        var component = gameObject.AddComponent(type);
+        foreach (var f in type.GetFields().Where(f => f.FieldType.IsClass && f.FieldType.IsSerializable && f.FieldType.GetInterface("IEnumerable") == null))
+            f.SetValue(component, typeof(JsonUtility).GetMethod("FromJson").MakeGenericMethod(f.FieldType).Invoke(null, new object[] { "{}" }));
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Reset();
+        ServiceLocator.Register<IAssetBundleManager, AssetBundleManager>();
+    }
+}
