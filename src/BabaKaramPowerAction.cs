@@ -66,10 +66,10 @@ public class BabaKaramPowerAction : BasePowerAction<BabaKaramPurchasableItem, Ba
                                          .ToArray();
 
             int aiDancingCount = aiControllers.Length;
-            // The dancer count is capped by the spawn-point table length, and that count is also
-            // used as an index into the table.
-            if (aiDancingCount > Info.BabaKaramSpawnPoints.Length)
-                aiDancingCount = Info.BabaKaramSpawnPoints.Length;
+            // The dancer count indexes the spawn-point table (entry n lays out n dancers), so it is
+            // capped at the last entry.
+            if (aiDancingCount > Info.BabaKaramSpawnPoints.Length - 1)
+                aiDancingCount = Info.BabaKaramSpawnPoints.Length - 1;
 
             var dancingAiControllers = aiControllers.Take(aiDancingCount).ToArray();
             var runAwayAiControllers = aiControllers.Skip(aiDancingCount).ToArray();

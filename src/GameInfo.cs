@@ -33,19 +33,12 @@ public abstract class GameInfo : Actor
     public ControlTutorialManager ControlTutorialManager { get; set; }
 
     /// <summary>
-    /// The one in the scene, or a new one when the scene has none.
+    /// The one in the scene, or a new one made at begin play when the scene has none, so it has
+    /// started before the first game event reaches it.
     /// </summary>
     public GameAchievementManager GameAchievementManager
     {
-        get
-        {
-            if (_gameAchievementManager == null)
-            {
-                _gameAchievementManager = FindObjectOfType<GameAchievementManager>() ??
-                                          new GameObject("GameAchievementManager").AddComponent<GameAchievementManager>();
-            }
-            return _gameAchievementManager;
-        }
+        get { return _gameAchievementManager; }
     }
 
     public abstract GameObject CreatePlayerPawn();
@@ -69,6 +62,8 @@ public abstract class GameInfo : Actor
     {
         base.BeginPlay();
         ControlTutorialManager = FindObjectOfType<ControlTutorialManager>();
+        _gameAchievementManager = FindObjectOfType<GameAchievementManager>() ??
+                                  new GameObject("GameAchievementManager").AddComponent<GameAchievementManager>();
         SceneCutSpawner.IsEnemySpawningActive = ControlTutorialManager == null;
         SpawnPlayer();
         var sceneSavedData = ServiceLocator.Resolve<IUserProfileService>().ResolveSceneSavedData(LevelStartupInfo.Instance.LevelData);

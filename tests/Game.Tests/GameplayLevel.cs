@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Info;
 using UnityEngine;
+using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
@@ -17,7 +18,7 @@ public class TestAssets : MonoBehaviour, IAssetBundleManager
     public T ResolveObject<T>(AssetPrefabInfo info) where T : Object => ResolveObject<T>(info.BundleName, info.AssetName);
     public T ResolveObject<T>(string address) where T : Object => ResolveObject<T>(null, address);
     public T ResolveObject<T>(string bundle, string name) where T : Object
-        => Prefabs.TryGetValue(name, out var prefab) && typeof(T).IsAssignableFrom(typeof(GameObject)) ? (T)(Object)Instantiate(prefab) : null;
+        => Prefabs.TryGetValue(name, out var prefab) && prefab is T ? (T)(Object)Instantiate(prefab) : null;
     public Task.ComplitionPromise<T> ResolveObjectAsync<T>(AssetPrefabInfo info) where T : Object
     {
         var deferred = new Task.ComplitionDeferred<T>();
@@ -33,8 +34,6 @@ public class TestAssets : MonoBehaviour, IAssetBundleManager
 /// </summary>
 public sealed class GameplayLevel : IDisposable
 {
-    const string PawnMachine = @"<StateMachineInfo><InitialStateName>Spawn</InitialStateName><StateInfos>
-{0}</StateInfos></StateMachineInfo>";
     static readonly string[] PawnStates =
     {
         "Spawn:SpawnFinished>Stand", "Idle:IdleFinished>Stand,MovingStarted>Moving,*", "Stand:MovingStarted>Moving,IdleStarted>Idle,*",
@@ -54,79 +53,101 @@ public sealed class GameplayLevel : IDisposable
         "HUD UI Root/LevelLabel:UILabel", "HUD UI Root/WeaponCoollDown:UITexture", "HUD UI Root/WeaponCoollDownCharge:UITexture",
         "HUD UI Root/WeaponCounter:UILabel", "HUD UI Root/Combo/X:UILabel", "HUD UI Root/Combo/ComboNumber:UILabel", "HUD UI Root/CoinCount:UILabel",
         "HUD UI Root/Armor:", "HUD UI Root/PreviewCharacterSprite:", "HUD UI Root/BossName:UILabel", "HUD UI Root/BossHealthBar:UISlider",
-        "HUD UI Root/TimerCount:UILabel", "HUD UI Root/Score/0:UILabel", "HUD UI Root/Score/1:UILabel", "HUD UI Root/Score/2:UILabel",
-        "HUD UI Root/Score/3:UILabel", "HUD UI Root/Score/4:UILabel", "HUD UI Root/Score/5:UILabel", "HUD UI Root/Score/6:UILabel",
-        "HUD UI Root/Score/7:UILabel", "HUD UI Root/Score/8:UILabel", "HUD UI Root/Score/9:UILabel", "Prefabs:"
+        "HUD UI Root/TimerCount:UILabel", "HUD UI Root/AchievementPlace:"
     };
 
+    readonly GameObject _prefabs;
     public readonly LevelInfo LevelInfo;
 
-    public GameplayLevel(Action<IAssetBundleManager> beforeStart = null)
+    /// <summary>
+    /// Runs the level's first frame (set-up, the game info spawns the player, the first wave is
+    /// called); without enemies that wave is called off. The callback runs before the level starts.
+    /// </summary>
+    public GameplayLevel(bool enemies = true, Action<GameplayLevel> beforeStart = null)
     {
         EngineLoop.Reset();
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "gameplay-" + Guid.NewGuid().ToString("N"));
         ServiceInitializer.Initialize();
         ServiceLocator.Register<IAssetBundleManager, TestAssets>();
         LevelStartupInfo.Instance.LevelData = new LevelData { GameLevelId = 1 };
-        var screen = Scene.Select(Make).ToArray().Last();
-        screen.SetActive(false);
+        foreach (var spec in Scene.Concat(Enumerable.Range(0, 10).Select(i => $"HUD UI Root/Score/{i}:UILabel"))) Make(spec);
+        _prefabs = new GameObject("Prefabs");
+        _prefabs.SetActive(false);
+        GameObject.Find("ReviveTimerBackGround").GetComponent<UISlider>().value = 0;
         TestAssets.Prefabs.Clear();
-        Prefab(screen, "GameInfo", typeof(BaseGameInfo));
-        Prefab(screen, "Kerim", typeof(PlayerPawn));
-        Prefab(screen, "L1", typeof(L1Pawn), typeof(BoxCollider));
-        Prefab(screen, "DecreasedHealth", typeof(UILabel));
-        Prefab(screen, @"Characters\PlayerCharacter\Kerim\KerimPreviewCharacter");
-        Prefab(screen, "EnemyHealthBarBack", typeof(UISlider)).transform.GetChild(0).gameObject.AddComponent<UISprite>();
+        Prefab("GameInfo", typeof(BaseGameInfo));
+        var kerim = Prefab("Kerim", typeof(KerimPawn));
+        foreach (var bone in new[] { "TalkingMustache", "B_RWeapon", "switch_RHand_Fist|R" }) Child(kerim, bone);
+        Prefab("L1", typeof(L1Pawn), typeof(BoxCollider));
+        Prefab("DecreasedHealth", typeof(UILabel));
+        Prefab(@"Characters\PlayerCharacter\Kerim\KerimPreviewCharacter");
+        Prefab("EnemyHealthBarBack", typeof(UISlider)).transform.GetChild(0).gameObject.AddComponent<UISprite>();
         foreach (var field in typeof(PowerUpsConfig).GetFields().Where(f => typeof(PowerUpInfo).IsAssignableFrom(f.FieldType)))
         {
             var name = field.Name.Substring(0, field.Name.Length - 4);
             ((PowerUpInfo)field.GetValue(InfoResolver.ThugInfo.PowerUps)).Prefab = new AssetPrefabInfo { BundleName = "powerups", AssetName = name };
-            Prefab(screen, name, typeof(ThugPowerUp).Assembly.GetType(name));
+            Prefab(name, typeof(ThugPowerUp).Assembly.GetType(name));
         }
-        var icon = Prefab(screen, "PowerUpIconDisplayPrefab").transform.GetChild(0);
-        icon.GetChild(0).name = "PowerUpCoolDown";
-        icon.GetChild(0).gameObject.AddComponent<UITexture>();
-        icon.GetChild(1).name = "Label";
-        icon.GetChild(1).gameObject.AddComponent<UILabel>();
-        beforeStart?.Invoke(ServiceLocator.Resolve<IAssetBundleManager>());
+        var icon = Prefab("PowerUpIconDisplayPrefab");
+        Child(icon, "PowerUpCoolDown", typeof(UITexture));
+        Child(icon, "Label", typeof(UILabel));
+        var tag = Prefab("AchivmentPrefab");
+        foreach (var name in new[] { "AchivScoreLabel", "AchivGoldLabel", "AchivLevelBack", "AchivTitle", "AchivLevelLabel" }) Child(tag, name, typeof(UILabel));
+        beforeStart?.Invoke(this);
         LevelInfo = new GameObject("LevelInfo").AddComponent<LevelInfo>();
         LevelInfo.GameInfoPrefab = new AssetPrefabInfo { BundleName = "gameinfo", AssetName = "GameInfo" };
+        EngineLoop.Frame();
+        if (enemies) return;
+        Spawner.IsEnemySpawningActive = false;
+        Spawner.ClearEnemySpawnCache();
     }
 
     public BaseGameInfo GameInfo => (BaseGameInfo)LevelInfo.GameInfo;
+    public SceneCutSpawner Spawner => LevelInfo.SceneCutSpawner;
     public PlayerPawn Player => (PlayerPawn)GameInfo.PlayerController.Pawn;
 
+    /// <summary>An instance of a prefab, placed as the spawner places power-ups and enemies.</summary>
+    public GameObject Spawn(string name, Vector3 position)
+    {
+        var instance = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<GameObject>("test", name);
+        instance.transform.position = position;
+        return instance;
+    }
+
     /// <summary>A prefab under the inactive "Prefabs" root, so only its instances run.</summary>
-    public static GameObject Prefab(GameObject root, string name, params Type[] components)
+    public GameObject Prefab(string name, params Type[] components)
     {
         var prefab = new GameObject(name);
-        prefab.transform.parent = root.transform;
+        prefab.transform.parent = _prefabs.transform;
         new GameObject("body").transform.parent = prefab.transform;
         new GameObject("b_root").transform.parent = prefab.transform.GetChild(0);
         new GameObject("model").transform.parent = prefab.transform.GetChild(0);
+        if (components.Length > 0) prefab.AddComponent<Animation>();
         if (components.Any(typeof(Pawn).IsAssignableFrom))
         {
-            prefab.AddComponent<Animation>();
             var machine = prefab.AddComponent<StateMachine>();
             machine.Name = "AnimationStateMachine";
-            machine.MachineConfig = new TextAsset(MachineXml("Spawn", PawnStates));
+            machine.MachineConfig = new TextAsset(PawnMachineXml());
         }
         foreach (var type in components) Add(prefab, type);
         return TestAssets.Prefabs[name] = prefab;
     }
 
+    static void Child(GameObject parent, string name, params Type[] components)
+        => new GameObject(name, components).transform.parent = parent.transform.GetChild(0);
+
     /// <summary>
-    /// State machine XML from "State:Event>Destination,..." lines; "*" adds the moves every free
-    /// state allows (attack, hit, power mode).
+    /// The pawn machine's XML from the "State:Event>Destination,..." lines; "*" adds the moves every
+    /// free state allows (attack, hit, power mode).
     /// </summary>
-    public static string MachineXml(string initial, params string[] states)
+    static string PawnMachineXml()
     {
-        var names = states.Select(s => s.Split(':')[0]).ToList();
-        return string.Format(PawnMachine, string.Concat(states.Select((state, id) =>
+        var names = PawnStates.Select(s => s.Split(':')[0]).ToList();
+        return "<StateMachineInfo><InitialStateName>Spawn</InitialStateName><StateInfos>" + string.Concat(PawnStates.Select((state, id) =>
             $"<StateInfo><Id>{id}</Id><StateName>{names[id]}</StateName><Transitions>" + string.Concat(state.Split(':')[1]
                 .Replace("*", "AttackingStarted>Attacking,Attacked>UnderAttack,PowerModeStarted>PowerMode").Split(',').Where(t => t != "")
                 .Select(t => $"<TransitionInfo><EventName>{t.Split('>')[0]}</EventName><DestinationState>{names.IndexOf(t.Split('>')[1])}</DestinationState></TransitionInfo>"))
-            + "</Transitions></StateInfo>"))).Replace("<InitialStateName>Spawn<", $"<InitialStateName>{initial}<");
+            + "</Transitions></StateInfo>")) + "</StateInfos></StateMachineInfo>";
     }
 
     /// <summary>"Parent/Child:Component,..." makes the path (reusing existing parents) with the components.</summary>
@@ -145,17 +166,23 @@ public sealed class GameplayLevel : IDisposable
         return parent.gameObject;
     }
 
-    /// <summary>As an inspector-made component: its [Serializable] class fields hold Unity's defaults, not null.</summary>
+    /// <summary>As an inspector-made component: no null strings, arrays or [Serializable] class fields; clips named as their fields.</summary>
     static void Add(GameObject gameObject, Type type)
     {
         var component = gameObject.AddComponent(type);
-        foreach (var f in type.GetFields().Where(f => f.FieldType.IsClass && f.FieldType.IsSerializable && f.FieldType.GetInterface("IEnumerable") == null))
-            f.SetValue(component, typeof(JsonUtility).GetMethod("FromJson").MakeGenericMethod(f.FieldType).Invoke(null, new object[] { "{}" }));
+        foreach (var f in type.GetFields().Where(f => f.GetValue(component) == null))
+            f.SetValue(component, f.FieldType == typeof(string) ? (f.Name.EndsWith("Animation") ? f.Name : "")
+                : f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0)
+                : f.FieldType.IsSerializable && f.FieldType.GetInterface("IEnumerable") == null
+                    ? typeof(JsonUtility).GetMethod("FromJson").MakeGenericMethod(f.FieldType).Invoke(null, new object[] { "{}" }) : null);
     }
 
+    /// <summary>Also fails the test when the game logged an exception.</summary>
     public void Dispose()
     {
+        var exceptions = Debug.Exceptions.ToArray();
         EngineLoop.Reset();
         ServiceLocator.Register<IAssetBundleManager, AssetBundleManager>();
+        Assert.Empty(exceptions);
     }
 }

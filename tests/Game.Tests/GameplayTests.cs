@@ -1,22 +1,174 @@
-using System;
+using System.Collections.Generic;
 using System.Linq;
+using Audio;
+using Info;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UserProfile;
 using Xunit;
-using Xunit.Abstractions;
 
 public class GameplayTests
 {
-    readonly ITestOutputHelper _out;
-    public GameplayTests(ITestOutputHelper o) { _out = o; }
+    [Fact]
+    public void StateMachineSwitchesOnTheEventsOfItsXml()
+    {
+        EngineLoop.Reset();
+        var machine = new GameObject("Machine").AddComponent<StateMachine>();
+        machine.MachineConfig = new TextAsset(@"<StateMachineInfo><InitialStateName>Stand</InitialStateName><StateInfos>
+  <StateInfo><Id>1</Id><StateName>Stand</StateName><Transitions>
+    <TransitionInfo><EventName>MovingStarted</EventName><DestinationState>2</DestinationState></TransitionInfo></Transitions></StateInfo>
+  <StateInfo><Id>2</Id><StateName>Moving</StateName><Transitions>
+    <TransitionInfo><EventName>MovingFinished</EventName><DestinationState>1</DestinationState></TransitionInfo></Transitions></StateInfo>
+</StateInfos></StateMachineInfo>");
+        var changes = new List<string>();
+        machine.StateChanged += (sender, e) => changes.Add(e.OldState?.Name + ">" + e.NewState.Name);
+        machine.ConfigureStates();
+        Assert.False(machine.IsCallingEventApplicabale("MovingFinished"));
+        machine.CallEvent("MovingFinished");
+        machine.CallEvent("MovingStarted");
+        Assert.Same(machine["Moving"], machine.GetCurrentState());
+        machine.CallEvent("MovingFinished");
+        Assert.Equal(new[] { ">Stand", "Stand>Moving", "Moving>Stand" }, changes);
+    }
 
     [Fact]
-    public void Explore()
+    public void ScoreDoublesAndFollowsTheComboWhichAHitBreaksAndShieldStopsHits()
+    {
+        using var level = new GameplayLevel(enemies: false);
+        var (game, player) = (level.GameInfo, level.Player);
+        player.AddScore(10);
+        var enemy = level.Spawn("L1", player.transform.position + Vector3.right).GetComponent<L1Pawn>();
+        Controller.CreateControllerAndPosse(typeof(AiController), enemy);
+        enemy.CharacterInfo = InfoResolver.ThugInfo.AiCharacterInfo[0];
+        enemy.Health = 100;
+        for (var i = 0; i < 3; i++)
+        {
+            EngineLoop.Run(0.2f);
+            player.Attack(player.CharacterInfo.AttackInfos[0]);
+        }
+        player.AddScore(10);
+        Assert.Equal(10 + 10 * 2, game.ScoreWhilePlaying);
+        Assert.Equal(100 - 10 - 10 - 15, enemy.Health);
+        player.ApplyDamage(new DamageInfo { Amount = 5, CauseWith = game });
+        level.Spawn("DoubleScorePowerUp", player.transform.position);
+        level.Spawn("ShieldPowerUp", player.transform.position);
+        level.Spawner.PowerUps.AddRange(Object.FindObjectsOfType<ThugPowerUp>());
+        EngineLoop.Frame();
+        player.AddScore(10);
+        player.ApplyDamage(new DamageInfo { Amount = 5, CauseWith = game });
+        Assert.Equal(30 + 20, game.ScoreWhilePlaying);
+        Assert.Equal(95, player.Health);
+    }
+
+    [Fact]
+    public void FreezePowerUpRunsForItsDurationARepeatRestartsItThenItEnds()
+    {
+        using var level = new GameplayLevel(enemies: false);
+        var (game, grid) = (level.GameInfo, GameObject.Find("PowerUpIconDisplayGrid").transform);
+        void PickFreeze()
+        {
+            level.Spawner.PowerUps.Add(level.Spawn("FreezPowerUp", level.Player.transform.position).GetComponent<FreezPowerUp>());
+            EngineLoop.Frame();
+        }
+        PickFreeze();
+        Assert.Empty(level.Spawner.PowerUps);
+        Assert.True(game.IsInFreezMode);
+        Assert.Equal(0.5f, game.FreezSpeedScale);
+        Assert.Equal(0.8f, ServiceLocator.Resolve<IAudioService>().Speed);
+        Assert.Equal(1, grid.childCount);
+        EngineLoop.Run(3);
+        PickFreeze();
+        EngineLoop.Run(3);
+        Assert.True(game.IsInFreezMode);
+        EngineLoop.Run(2.5f);
+        Assert.False(game.IsInFreezMode);
+        Assert.Equal(1f, game.FreezSpeedScale);
+        Assert.Equal(1f, ServiceLocator.Resolve<IAudioService>().Speed);
+        Assert.Equal(0, grid.childCount);
+    }
+
+    [Fact]
+    public void TimeOutCostsALifeTheLastOffersACoinReviveAtADoublingPriceThenTheGameEnds()
+    {
+        using var level = new GameplayLevel(enemies: false);
+        var game = level.GameInfo;
+        var first = level.Player;
+        game.Lifes = 2;
+        game.Timer = 0.05f;
+        EngineLoop.Run(1);
+        Assert.NotSame(first, level.Player);
+        Assert.Equal(1, game.Lifes);
+        Assert.InRange(game.Timer, 39, 40);
+        ServiceLocator.Resolve<IUserProfileService>().AddScoreAndCoin(0, 250 - ServiceLocator.Resolve<IThugStoreService>().Balance);
+        game.Timer = 0.05f;
+        EngineLoop.Run(1);
+        Assert.Equal(0, game.Lifes);
+        Assert.Equal("200", GameObject.Find("ReviveLabelGold").GetComponent<UILabel>().text);
+        game.PlayerController.HUD.Cast<BaseHUD>().OnReviveMeClicked();
+        EngineLoop.Run(1);
+        Assert.Equal((game.MaxLifes, 1, 250 - 200 + 20, 400), (game.Lifes, game.ReviveByCoinCount, ServiceLocator.Resolve<IThugStoreService>().Balance, game.GetRevivePrice()));
+        game.Timer = 0.05f;
+        EngineLoop.Run(5);
+        Assert.Equal("GameOverScene", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void WeaponRunsOutOfUsesThenRechargesAfterItsCooldown()
+    {
+        using var level = new GameplayLevel(false, l =>
+        {
+            l.Prefab("Knife", typeof(KnifeWeapon));
+            ServiceLocator.Resolve<IUserProfileService>().UpdateCharacter(new CharacterConfig
+                { CharacterCode = "Kerim", PurchasableWeaponTypeName = "KnifePurchasableItem", PurchasableWeaponLevel = 0 });
+        });
+        var knife = (PlayerWeapon)level.Player.InventoryManager.ActiveInventory;
+        var counter = GameObject.Find("WeaponCounter").GetComponent<UILabel>();
+        for (var i = 0; i < 3; i++)
+        {
+            Assert.True(knife.IsReady);
+            level.Player.TriggerWeapon(0);
+            EngineLoop.Run(0.2f);
+        }
+        Assert.Equal((false, "0"), (knife.IsReady, counter.text));
+        EngineLoop.Run(4.5f);
+        Assert.False(knife.IsReady);
+        EngineLoop.Run(0.5f);
+        Assert.Equal((true, "3"), (knife.IsReady, counter.text));
+    }
+
+    [Fact]
+    public void PowerModeSendsTheEnemyOffAndKillsIt()
+    {
+        using var level = new GameplayLevel(true, l =>
+        {
+            var profile = ServiceLocator.Resolve<IUserProfileService>();
+            profile.ItemPurchased(InfoResolver.ThugInfo.PurchasableItemConfig.BabaKaramPurchasableItem.Id);
+            profile.UpdateCharacter(new CharacterConfig { CharacterCode = "Kerim", PurchasablePowerModeTypeName = "BabaKaramPurchasableItem" });
+        });
+        EngineLoop.Run(0.5f);
+        var enemy = Assert.Single(level.GameInfo.AiControllers).Pawn;
+        level.GameInfo.TriggerPowerAction();
+        Assert.Equal("PowerMode", level.Player.GetCurrentState().Name);
+        EngineLoop.Run(6);
+        Assert.Null(Object.FindObjectOfType<BasePowerAction>());
+        Assert.Equal(0, enemy.Health);
+        Assert.InRange(level.GameInfo.PowerModeCoolDown, 0.1f, 6);
+    }
+
+    [Fact]
+    public void SpawnedEnemyIsPossessedListedAndItsDeathAddsTimeAndScore()
     {
         using var level = new GameplayLevel();
-        _out.WriteLine("find " + (GameObject.Find("Main Camera")?.GetComponent<Camera>() != null) + " " + (GameObject.Find("Main Camera")?.GetComponent<MainCamera>() != null));
-        for (int i = 0; i < 200; i++) EngineLoop.Frame();
-        foreach (var e in Debug.Exceptions.Take(5)) _out.WriteLine(e.ToString());
-        foreach (var l in Debug.Logs.Distinct().Take(40)) _out.WriteLine(l);
-        _out.WriteLine($"player {level.GameInfo?.PlayerController?.Pawn} ai {level.GameInfo?.AiControllers.Count()}");
+        EngineLoop.Run(0.5f);
+        var controller = Assert.IsType<BaseAiController>(Assert.Single(level.GameInfo.AiControllers));
+        var enemy = Assert.IsType<L1Pawn>(controller.Pawn);
+        Assert.Same(controller, enemy.Controller);
+        var timer = level.GameInfo.Timer;
+        enemy.ApplyDamage(new DamageInfo { Amount = 100, CauseBy = level.GameInfo.PlayerController });
+        EngineLoop.Run(3);
+        Assert.Empty(level.GameInfo.AiControllers);
+        Assert.False(controller);
+        Assert.Equal(timer + 2 - 3, level.GameInfo.Timer, 1);
+        Assert.Equal(10, level.GameInfo.ScoreWhilePlaying);
     }
 }
