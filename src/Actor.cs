@@ -22,7 +22,7 @@ public abstract class Actor : MonoBehaviour
         {
             if (_gameInfo == null)
             {
-                _gameInfo = this as GameInfo ?? FindObjectOfType<GameInfo>();
+                _gameInfo = FindObjectOfType<GameInfo>();
             }
             return _gameInfo;
         }
@@ -57,9 +57,6 @@ public abstract class Actor : MonoBehaviour
     /// </summary>
     public int AudioRestrictioPriority { get; set; }
 
-    /// <summary>
-    /// Depth offset used to layer this actor against others.
-    /// </summary>
     public float ZOffset { get; set; }
 
     /// <summary>
@@ -137,12 +134,9 @@ public abstract class Actor : MonoBehaviour
     /// </summary>
     public void CallStateEvent(string eventName)
     {
-        foreach (var machine in StateMachines)
+        foreach (var machine in StateMachines.Where(machine => machine.IsCallingEventApplicabale(eventName)))
         {
-            if (machine.IsCallingEventApplicabale(eventName))
-            {
-                machine.CallEvent(eventName);
-            }
+            machine.CallEvent(eventName);
         }
     }
 
@@ -165,7 +159,6 @@ public abstract class Actor : MonoBehaviour
 
     protected virtual void EndPlay()
     {
-        _frameCallbacks.Clear();
     }
 
     protected void InternalTick()

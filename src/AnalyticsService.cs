@@ -116,3 +116,11 @@ public class AnalyticsService : MonoBehaviour,IAnalyticsService{
 	}
 }
 
+/// <summary>
+/// This attribute can be applied only to class types.
+/// </summary>
+[AttributeUsage(AttributeTargets.Class)]
+public class AnalyticPurchasableAttribute : Attribute
+{
+    public String Category { get; set; }
+}

@@ -30,12 +30,7 @@ public static class CharacterConfigHelper
         }
     }
 
-    public static void ConfigPurchasableItemOnCharacter(IUserProfileService profile, PurchasableItemInfo item)
-    {
-        ConfigPurchasableItemOnCharacter(profile, item, 0);
-    }
-
-    public static void ConfigPurchasableItemOnCharacter(IUserProfileService profile, PurchasableItemInfo item, int level)
+    public static void ConfigPurchasableItemOnCharacter(IUserProfileService profile, PurchasableItemInfo item, int level = 0)
     {
         if (item is CustomPurchasableItem custom)
             EquipCustomItems(profile, custom.CharacterCode, new[] {custom});

@@ -48,7 +48,7 @@ public static class Extensions
     /// <summary>The first T on the transform itself or a descendant, null if none.</summary>
     public static T FindComponentRecursive<T>(this Transform transform) where T : Component
     {
-        return new[] { transform }.Concat(transform.Descendants()).Select(t => t.GetComponent<T>()).FirstOrDefault(c => c != null);
+        return transform.GetComponentsInChildren<T>(true).FirstOrDefault();
     }
 
     public static Vector3 ZeroZ(this Vector3 vector)

@@ -10,7 +10,6 @@ using UserProfile;
 public abstract class GameInfo : Actor
 {
     private readonly List<AiController> _aiControllers = new List<AiController>();
-    private GameAchievementManager _gameAchievementManager;
 
     public PlayerController PlayerController { get; private set; }
 
@@ -36,10 +35,7 @@ public abstract class GameInfo : Actor
     /// The one in the scene, or a new one made at begin play when the scene has none, so it has
     /// started before the first game event reaches it.
     /// </summary>
-    public GameAchievementManager GameAchievementManager
-    {
-        get { return _gameAchievementManager; }
-    }
+    public GameAchievementManager GameAchievementManager { get; private set; }
 
     public abstract GameObject CreatePlayerPawn();
 
@@ -62,8 +58,8 @@ public abstract class GameInfo : Actor
     {
         base.BeginPlay();
         ControlTutorialManager = FindObjectOfType<ControlTutorialManager>();
-        _gameAchievementManager = FindObjectOfType<GameAchievementManager>() ??
-                                  new GameObject("GameAchievementManager").AddComponent<GameAchievementManager>();
+        GameAchievementManager = FindObjectOfType<GameAchievementManager>() ??
+                                 new GameObject("GameAchievementManager").AddComponent<GameAchievementManager>();
         SceneCutSpawner.IsEnemySpawningActive = ControlTutorialManager == null;
         SpawnPlayer();
         var sceneSavedData = ServiceLocator.Resolve<IUserProfileService>().ResolveSceneSavedData(LevelStartupInfo.Instance.LevelData);

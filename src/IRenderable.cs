@@ -1,10 +1,6 @@
 /// <summary>
-/// An object drawn in front of the forward transforms of another renderable, scaled with depth
-/// when IsScalable.
+/// Marks an object that can be the base renderable of a ForwardTransformInfo.
 /// </summary>
 public interface IRenderable
 {
-    ForwardTransformInfo GetForwardTransformInfo();
-
-    bool IsScalable { get; }
 }

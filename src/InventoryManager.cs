@@ -28,12 +28,9 @@ public class InventoryManager : MonoBehaviour
         get { return _inventories.ToArray(); }
     }
 
-    /// <summary>
-    /// A copy, so inventories can be deactivated while it is enumerated.
-    /// </summary>
     public IEnumerable<Inventory> ActiveInventories
     {
-        get { return _inventories.Where(inventory => inventory.IsActive).ToArray(); }
+        get { return _inventories.Where(inventory => inventory.IsActive); }
     }
 
     public Inventory ActiveInventory

@@ -40,7 +40,6 @@ public static class ServiceLocator
     public static void FinalizeServices()
     {
         _finalized = true;
-        EnsureHost();
         LoadAutoLoadServices();
     }
 
@@ -82,7 +81,7 @@ public static class ServiceLocator
 
     private static void LoadAutoLoadServices()
     {
-        foreach (var registration in _registrations.ToList())
+        foreach (var registration in _registrations)
             if ((Attribute.GetCustomAttribute(registration.Value, typeof(ServiceAttribute)) as ServiceAttribute)?.AutoLoad == true)
                 Resolve(registration.Key);
     }

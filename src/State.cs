@@ -7,7 +7,7 @@ public class State
 {
     public string Name { get; set; }
 
-    public Transition[] Transitions { get; set; } = new Transition[0];
+    public Transition[] Transitions { get; set; }
 }
 
 public abstract class Transition

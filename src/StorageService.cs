@@ -40,8 +40,7 @@ public class StorageService : MonoBehaviour, IStorageService
 
     public T ResolveData<T>()
     {
-        var data = Resolve(typeof(T), null);
-        return data == null ? default(T) : (T)data;
+        return (T)Resolve(typeof(T), null);
     }
 
     public object ResolveData(Type type)
@@ -89,8 +88,7 @@ public class StorageService : MonoBehaviour, IStorageService
 
     public T ResolveTokenData<T>(object token)
     {
-        var data = Resolve(typeof(T), token);
-        return data == null ? default(T) : (T)data;
+        return (T)Resolve(typeof(T), token);
     }
 
     public void UpdateTokenDataLatent<T>(T data, T snapshot, object token)

@@ -18,14 +18,12 @@ public class TimeOutService : MonoBehaviour, ITimeOutService
 
     public Task.Promise TimeOut(TimeSpan duration)
     {
-        object token;
-        return TimeOut(duration, out token);
+        return TimeOut(duration, out _);
     }
 
     public Task.Promise TimeOut(TimeSpan duration, Func<bool> breakCondition)
     {
-        object token;
-        var promise = TimeOut(duration, out token);
+        var promise = TimeOut(duration, out var token);
         ((TimeOutEntry)token).BreakCondition = breakCondition;
         return promise;
     }
@@ -43,17 +41,14 @@ public class TimeOutService : MonoBehaviour, ITimeOutService
     /// </summary>
     public void Rearange(TimeSpan duration, object token)
     {
-        var entry = token as TimeOutEntry;
-        if (entry == null || !_timeOuts.Contains(entry))
-            return;
+        var entry = (TimeOutEntry)token;
         entry.Duration = duration;
         entry.Position = TimeSpan.Zero;
     }
 
     public TimeoutInfo ResolveTimeoutInfo(object token)
     {
-        var entry = token as TimeOutEntry;
-        return entry != null && _timeOuts.Contains(entry) ? new TimeoutInfo { Duration = entry.Duration, Position = entry.Position } : null;
+        return _timeOuts.Contains(token as TimeOutEntry) ? (TimeoutInfo)token : null;
     }
 
     public void RemoveTimeOut(object token)

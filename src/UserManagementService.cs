@@ -55,8 +55,7 @@ namespace UserManagement
             get
             {
                 var userData = _storageService.ResolveData<UserData>();
-                var added = _storageService.ResolveData<UserProfile.UserCoinScoreConfig>();
-                return (userData == null ? 0 : userData.score) + (added == null ? 0 : added.AddedScore + added.AddedAchievementScore);
+                return (userData == null ? 0 : userData.score) + ((UserProfile.UserProfileService)ServiceLocator.Resolve<UserProfile.IUserProfileService>()).GetAddedScore();
             }
         }
 

@@ -35,10 +35,7 @@ namespace Info
          var levels = GetAchivementLevelInfos();
          object owner = levelIndex >= 0 && levelIndex < levels.Length && levels[levelIndex].GetType().GetField(tag) != null ? levels[levelIndex] : this;
          var field = owner.GetType().GetField(tag);
-         if (field == null)
-            return "{" + tag + "}";
-         var value = field.GetValue(owner);
-         return value == null ? string.Empty : value.ToString();
+         return field == null ? "{" + tag + "}" : field.GetValue(owner)?.ToString() ?? string.Empty;
       }
    }
 }

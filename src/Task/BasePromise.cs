@@ -62,4 +62,17 @@ namespace Task
             Subscribe(onResolved, onRejected);
         }
     }
+
+    /// <summary>
+    /// Producer side of a promise: the subclasses settle it.
+    /// </summary>
+    public abstract class BaseDeferred<P> where P : BasePromise, new()
+    {
+        protected readonly P _promise = new P();
+
+        public P Promise()
+        {
+            return _promise;
+        }
+    }
 }

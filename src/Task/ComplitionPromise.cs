@@ -7,10 +7,6 @@ namespace Task
     /// </summary>
     public class ComplitionPromise<T> : BasePromise
     {
-        internal ComplitionPromise()
-        {
-        }
-
         public void Then(Action<T> onResolved)
         {
             Subscribe(result => onResolved((T)result), null);
@@ -22,10 +18,8 @@ namespace Task
         }
     }
 
-    public class ComplitionDeferred<T>
+    public class ComplitionDeferred<T> : BaseDeferred<ComplitionPromise<T>>
     {
-        private readonly ComplitionPromise<T> _promise = new ComplitionPromise<T>();
-
         public void Resolve(T value)
         {
             _promise.Settle(true, value);
@@ -34,11 +28,6 @@ namespace Task
         public void Reject()
         {
             _promise.Settle(false, null);
-        }
-
-        public ComplitionPromise<T> Promise()
-        {
-            return _promise;
         }
     }
 }

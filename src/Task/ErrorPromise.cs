@@ -7,10 +7,6 @@ namespace Task
     /// </summary>
     public class ErrorPromise<E> : BasePromise
     {
-        internal ErrorPromise()
-        {
-        }
-
         public void Then(Action onResolved)
         {
             Subscribe(result => onResolved(), null);
@@ -27,10 +23,8 @@ namespace Task
         }
     }
 
-    public class ErrorDeferred<E>
+    public class ErrorDeferred<E> : BaseDeferred<ErrorPromise<E>>
     {
-        private readonly ErrorPromise<E> _promise = new ErrorPromise<E>();
-
         public void Resolve()
         {
             _promise.Settle(true, null);
@@ -39,11 +33,6 @@ namespace Task
         public void Reject(E error)
         {
             _promise.Settle(false, error);
-        }
-
-        public ErrorPromise<E> Promise()
-        {
-            return _promise;
         }
     }
 }

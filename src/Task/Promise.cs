@@ -4,10 +4,6 @@ namespace Task
 {
     public class Promise : BasePromise
     {
-        internal Promise()
-        {
-        }
-
         public void Then(Action onResolved)
         {
             Subscribe(result => onResolved(), null);
@@ -24,10 +20,8 @@ namespace Task
         }
     }
 
-    public class Deferred
+    public class Deferred : BaseDeferred<Promise>
     {
-        private readonly Promise _promise = new Promise();
-
         public void Resolve()
         {
             _promise.Settle(true, null);
@@ -37,11 +31,6 @@ namespace Task
         {
             _promise.Settle(false, null);
         }
-
-        public Promise Promise()
-        {
-            return _promise;
-        }
     }
 
     /// <summary>
@@ -49,10 +38,6 @@ namespace Task
     /// </summary>
     public class Promise<T, E> : BasePromise
     {
-        internal Promise()
-        {
-        }
-
         public void Then(Action<T> onResolved)
         {
             Subscribe(result => onResolved((T)result), null);
@@ -64,10 +49,8 @@ namespace Task
         }
     }
 
-    public class Deferred<T, E>
+    public class Deferred<T, E> : BaseDeferred<Promise<T, E>>
     {
-        private readonly Promise<T, E> _promise = new Promise<T, E>();
-
         public void Resolve(T value)
         {
             _promise.Settle(true, value);
@@ -76,11 +59,6 @@ namespace Task
         public void Reject(E error)
         {
             _promise.Settle(false, error);
-        }
-
-        public Promise<T, E> Promise()
-        {
-            return _promise;
         }
     }
 }

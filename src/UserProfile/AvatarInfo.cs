@@ -11,7 +11,7 @@ namespace UserProfile
     public class AvatarInfo
     {
         public string SelectedCharacterCode;
-        public long[] PurchasableIds = new long[0];
+        public long[] PurchasableIds;
 
         public string ToXml()
         {

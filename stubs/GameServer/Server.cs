@@ -94,7 +94,7 @@ namespace GameServer
                 var form = HttpUtility.ParseQueryString(request.Url.Query);
                 if (request.HasEntityBody)
                     using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
-                        ReadForm(reader.ReadToEnd(), request.ContentType ?? "", form);
+                        form.Add(HttpUtility.ParseQueryString(reader.ReadToEnd()));
                 var auth = request.Headers["Authorization"];
                 var bearer = auth != null && auth.StartsWith("Bearer ") ? auth.Substring(7) : null;
                 var path = request.Url.AbsolutePath;
@@ -113,21 +113,6 @@ namespace GameServer
             context.Response.ContentLength64 = bytes.Length;
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();
-        }
-
-        private static void ReadForm(string body, string contentType, NameValueCollection form)
-        {
-            var boundary = Regex.Match(contentType, "boundary=\"?([^\";]+)");
-            if (!boundary.Success)
-            {
-                form.Add(HttpUtility.ParseQueryString(body));
-                return;
-            }
-            foreach (var part in body.Split("--" + boundary.Groups[1].Value))
-            {
-                var m = Regex.Match(part, "name=\"([^\"]*)\"[^\\r\\n]*\\r\\n(?:[^\\r\\n]+\\r\\n)*\\r\\n(.*)\\r\\n$", RegexOptions.Singleline);
-                if (m.Success) form.Add(m.Groups[1].Value, m.Groups[2].Value);
-            }
         }
 
         private (int, object) Handle(string call, NameValueCollection f, string bearer)

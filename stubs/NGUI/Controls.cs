@@ -81,7 +81,7 @@ public class UIButton : UIButtonColor
 public class UIProgressBar : MonoBehaviour
 {
     public static UIProgressBar current;
-    public UIWidget backgroundWidget, foregroundWidget;
+    public UIWidget backgroundWidget;
     public List<EventDelegate> onChange = new List<EventDelegate>();
     float mValue = 1f;
 
@@ -104,22 +104,7 @@ public class UISlider : UIProgressBar { }
 
 public class UIToggle : MonoBehaviour
 {
-    public static UIToggle current;
-    public List<EventDelegate> onChange = new List<EventDelegate>();
-    bool mValue;
-
-    public bool value
-    {
-        get { return mValue; }
-        set
-        {
-            if (mValue == value) return;
-            mValue = value;
-            var prev = current;
-            current = this;
-            try { EventDelegate.Execute(onChange); } finally { current = prev; }
-        }
-    }
+    public bool value { get; set; }
 }
 
 public class UIInput : MonoBehaviour

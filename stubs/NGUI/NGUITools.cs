@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class NGUITools
 {
-    // Instantiates the prefab under the parent with a reset local transform and the parent's layer.
+    // Instantiates the prefab under the parent with a reset local transform.
     public static GameObject AddChild(GameObject parent, GameObject prefab)
     {
         var go = Object.Instantiate(prefab);
@@ -15,7 +15,6 @@ public static class NGUITools
             t.localPosition = Vector3.zero;
             t.localRotation = Quaternion.identity;
             t.localScale = Vector3.one;
-            go.layer = parent.layer;
         }
         return go;
     }
@@ -29,6 +28,12 @@ public static class NGUITools
             if (c != null) return c;
         }
         return null;
+    }
+
+    // Lays the children out left to right in cells of the given width.
+    internal static void Row(List<Transform> list, float cellWidth)
+    {
+        for (int i = 0; i < list.Count; i++) list[i].localPosition = new Vector3(i * cellWidth, 0f, 0f);
     }
 
     internal static List<Transform> Children(Transform parent, bool activeOnly)

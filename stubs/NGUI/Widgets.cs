@@ -3,17 +3,15 @@ using UnityEngine;
 
 public abstract class UIRect : MonoBehaviour
 {
+    // The relative offset is not kept: an anchored widget sits on its target (see UpdateAnchors).
     public class AnchorPoint
     {
         public Transform target;
-        public float relative;
-        public int absolute;
-        public AnchorPoint() { }
-        public AnchorPoint(float relative) { this.relative = relative; }
+        public AnchorPoint(float relative = 0f) { }
     }
 
-    public AnchorPoint leftAnchor = new AnchorPoint(), rightAnchor = new AnchorPoint(1f);
-    public AnchorPoint bottomAnchor = new AnchorPoint(), topAnchor = new AnchorPoint(1f);
+    public AnchorPoint leftAnchor = new AnchorPoint(), rightAnchor = new AnchorPoint();
+    public AnchorPoint bottomAnchor = new AnchorPoint(), topAnchor = new AnchorPoint();
 
     public void SetAnchor(Transform t)
     {
@@ -45,16 +43,12 @@ public class UILabel : UIWidget
     public string text { get { return mText; } set { mText = value ?? ""; } }
 }
 
-public abstract class UIBasicSprite : UIWidget
+public class UISprite : UIWidget { }
+
+public class UITexture : UIWidget
 {
     float mFillAmount = 1f;
     public float fillAmount { get { return mFillAmount; } set { mFillAmount = Mathf.Clamp01(value); } }
-}
-
-public class UISprite : UIBasicSprite { }
-
-public class UITexture : UIBasicSprite
-{
     public Texture mainTexture { get; set; }
 }
 

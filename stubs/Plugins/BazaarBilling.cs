@@ -2,6 +2,7 @@
 // ("unpaid"). Only a test's own call to PayNextPurchaseForTest makes the single next purchase succeed.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 public class BazaarPurchase
 {
@@ -14,13 +15,12 @@ public static class BazaarBilling
     static string _nextToken;
     static readonly HashSet<string> Unconsumed = new HashSet<string>();
     public static bool IsInitialized { get; private set; }
-    public static readonly List<string> Requests = new List<string>();
 
-    public static void Initialize(string publicKey) { IsInitialized = true; Requests.Add("initialize"); }
+    public static void Initialize(string publicKey) { IsInitialized = true; Debug.Log("Bazaar initialize"); }
 
     public static void Purchase(string sku, string payload, Action<BazaarPurchase> onSuccess, Action<string> onFailed)
     {
-        Requests.Add("purchase " + sku);
+        Debug.Log("Bazaar purchase " + sku);
         var token = _nextToken;
         _nextToken = null;
         if (!IsInitialized) onFailed?.Invoke(NotInitialized);
@@ -33,7 +33,7 @@ public static class BazaarBilling
     }
 
     /// <summary>True only for the token of a paid purchase not consumed yet.</summary>
-    public static bool Consume(string purchaseToken) { Requests.Add("consume " + purchaseToken); return purchaseToken != null && Unconsumed.Remove(purchaseToken); }
+    public static bool Consume(string purchaseToken) { Debug.Log("Bazaar consume " + purchaseToken); return purchaseToken != null && Unconsumed.Remove(purchaseToken); }
 
     public static void PayNextPurchaseForTest(string purchaseToken) => _nextToken = purchaseToken;
 }

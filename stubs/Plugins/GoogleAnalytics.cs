@@ -1,48 +1,50 @@
 // Stand-in for the Google Analytics v4 Unity plugin: a scene component (instance set on Awake) whose Log* calls
-// record the built hits in GoogleAnalyticsV4.Hits instead of sending them.
+// log the built hits instead of sending them.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public class GoogleAnalyticsV4 : MonoBehaviour
 {
     public static GoogleAnalyticsV4 instance;
-    public static readonly List<object> Hits = new List<object>();
 
     void Awake() => instance = this;
     void OnDestroy() { if (instance == this) instance = null; }
 
-    public void LogItem(ItemHitBuilder builder) => Hits.Add(builder);
-    public void LogTransaction(TransactionHitBuilder builder) => Hits.Add(builder);
-    public void LogEvent(EventHitBuilder builder) => Hits.Add(builder);
+    public void LogItem(ItemHitBuilder builder) => Debug.Log("GoogleAnalytics " + builder);
+    public void LogTransaction(TransactionHitBuilder builder) => Debug.Log("GoogleAnalytics " + builder);
+    public void LogEvent(EventHitBuilder builder) => Debug.Log("GoogleAnalytics " + builder);
 }
 
-public class ItemHitBuilder
+// The plugin's builders keep a hit's fields by name; ToString lists them.
+public abstract class HitBuilder<T> where T : HitBuilder<T>
 {
-    public string Category, Name, SKU;
-    public double Price;
-    public long Quantity;
-    public ItemHitBuilder SetCategory(string v) { Category = v; return this; }
-    public ItemHitBuilder SetPrice(double v) { Price = v; return this; }
-    public ItemHitBuilder SetQuantity(long v) { Quantity = v; return this; }
-    public ItemHitBuilder SetName(string v) { Name = v; return this; }
-    public ItemHitBuilder SetSKU(string v) { SKU = v; return this; }
+    readonly Dictionary<string, object> fields = new Dictionary<string, object>();
+    protected T Set(string field, object value) { fields[field] = value; return (T)this; }
+    public override string ToString() => GetType().Name + " " + string.Join(", ", fields.Select(f => f.Key + "=" + f.Value));
 }
 
-public class TransactionHitBuilder
+public class ItemHitBuilder : HitBuilder<ItemHitBuilder>
 {
-    public string TransactionID, Affiliation, CurrencyCode;
-    public double Tax, Shipping, Revenue;
-    public TransactionHitBuilder SetTransactionID(string v) { TransactionID = v; return this; }
-    public TransactionHitBuilder SetAffiliation(string v) { Affiliation = v; return this; }
-    public TransactionHitBuilder SetCurrencyCode(string v) { CurrencyCode = v; return this; }
-    public TransactionHitBuilder SetTax(double v) { Tax = v; return this; }
-    public TransactionHitBuilder SetShipping(double v) { Shipping = v; return this; }
-    public TransactionHitBuilder SetRevenue(double v) { Revenue = v; return this; }
+    public ItemHitBuilder SetCategory(string v) => Set("Category", v);
+    public ItemHitBuilder SetPrice(double v) => Set("Price", v);
+    public ItemHitBuilder SetQuantity(long v) => Set("Quantity", v);
+    public ItemHitBuilder SetName(string v) => Set("Name", v);
+    public ItemHitBuilder SetSKU(string v) => Set("SKU", v);
 }
 
-public class EventHitBuilder
+public class TransactionHitBuilder : HitBuilder<TransactionHitBuilder>
 {
-    public string EventCategory, EventLabel;
-    public EventHitBuilder SetEventCategory(string v) { EventCategory = v; return this; }
-    public EventHitBuilder SetEventLabel(string v) { EventLabel = v; return this; }
+    public TransactionHitBuilder SetTransactionID(string v) => Set("TransactionID", v);
+    public TransactionHitBuilder SetAffiliation(string v) => Set("Affiliation", v);
+    public TransactionHitBuilder SetCurrencyCode(string v) => Set("CurrencyCode", v);
+    public TransactionHitBuilder SetTax(double v) => Set("Tax", v);
+    public TransactionHitBuilder SetShipping(double v) => Set("Shipping", v);
+    public TransactionHitBuilder SetRevenue(double v) => Set("Revenue", v);
+}
+
+public class EventHitBuilder : HitBuilder<EventHitBuilder>
+{
+    public EventHitBuilder SetEventCategory(string v) => Set("EventCategory", v);
+    public EventHitBuilder SetEventLabel(string v) => Set("EventLabel", v);
 }

@@ -1,6 +1,7 @@
-// Stand-in for the Pushwoosh push SDK. There is no push service: registration is recorded and answered with
+// Stand-in for the Pushwoosh push SDK. There is no push service: registration is logged and answered with
 // OnFailedToRegisteredForPushNotifications, and no push is ever received.
 using System;
+using UnityEngine;
 
 public class Pushwoosh
 {
@@ -12,14 +13,11 @@ public class Pushwoosh
     public event Action<string> OnFailedToRegisteredForPushNotifications;
     public event Action<string> OnPushNotificationsReceived;
 
-    public int BadgeNumber { get; private set; }
-    public int RegistrationRequests { get; private set; }
-
-    public void SetBadgeNumber(int number) => BadgeNumber = number;
+    public void SetBadgeNumber(int number) => Debug.Log("Pushwoosh badge " + number);
 
     public void RegisterForPushNotifications()
     {
-        RegistrationRequests++;
+        Debug.Log("Pushwoosh register");
         OnFailedToRegisteredForPushNotifications?.Invoke("push service not available");
     }
 }

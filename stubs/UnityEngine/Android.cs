@@ -1,6 +1,5 @@
 // Stand-in for Unity's Android side (AndroidJavaObject/Class/Proxy, Handheld): logs each call, returns the type's default
 // (a Java object result is a stand-in object that logs its calls likewise).
-using System.Linq;
 namespace UnityEngine
 {
     public class AndroidJavaObject
@@ -26,12 +25,12 @@ namespace UnityEngine
         protected AndroidJavaProxy(string javaInterface) { }
     }
 
-    public enum FullScreenMovieControlMode { Full, Minimal, CancelOnInput, Hidden }
-    public enum FullScreenMovieScalingMode { None, AspectFit, AspectFill, Fill }
+    public enum FullScreenMovieControlMode { Full }
+    public enum FullScreenMovieScalingMode { AspectFit = 1 }
     public static class Handheld
     {
         public static void Vibrate() => Debug.Log("Handheld.Vibrate");
         public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode, FullScreenMovieScalingMode scalingMode)
-        { Debug.Log($"Handheld.PlayFullScreenMovie: {path}"); return true; }
+        { Debug.Log($"Handheld.PlayFullScreenMovie: {path}"); return false; }
     }
 }

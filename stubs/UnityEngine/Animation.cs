@@ -1,32 +1,29 @@
 // Stand-in for Unity's legacy Animation (no clips: the art is not here), AnimationCurve and Keyframe.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Linq;
 namespace UnityEngine
 {
-    public enum AnimationCullingType { AlwaysAnimate, BasedOnRenderers }
+    public enum AnimationCullingType { AlwaysAnimate }
     public class AnimationState
     {
         public float time { get; set; }
         public float speed { get; set; } = 1;
-        public float length { get; internal set; }
+        public float length { get; }
     }
     /// <summary>Blank legacy animation: it holds no clips, so Play finds none and nothing plays.</summary>
     public class Animation : Behaviour, IEnumerable
     {
-        readonly List<AnimationState> states = new List<AnimationState>();
         public AnimationCullingType cullingType { get; set; }
         public bool isPlaying => false;
         public bool Play(string animation) { Debug.Log($"The AnimationClip '{animation}' could not be played because it couldn't be found!"); return false; }
         public void CrossFade(string animation, float fadeLength) => Play(animation);
-        public IEnumerator GetEnumerator() => states.GetEnumerator();
+        public IEnumerator GetEnumerator() => new AnimationState[0].GetEnumerator();
     }
 
     public struct Keyframe
     {
         public float time, value, inTangent, outTangent;
-        public Keyframe(float time, float value) : this(time, value, 0, 0) { }
         public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
     }
 

@@ -24,9 +24,8 @@ namespace UnityEngine
         public AssetBundleRequest LoadAssetAsync(string name) => new AssetBundleRequest(LoadAsset(name, typeof(Object)));
         public AssetBundleRequest LoadAllAssetsAsync() => new AssetBundleRequest(names.Select(n => Blank(typeof(Object), n)).FirstOrDefault());
 
-        internal static Object Blank(Type type, string name)
+        static Object Blank(Type type, string name)
         {
-            Object o;
             if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 var g = new GameObject(name) { isAsset = true };
@@ -34,16 +33,13 @@ namespace UnityEngine
                 if (typeof(Component).IsAssignableFrom(type) && type != typeof(Transform)) return g.AddComponent(type);
                 return g;
             }
-            if (typeof(ScriptableObject).IsAssignableFrom(type)) o = ScriptableObject.CreateInstance(type);
-            else if (type == typeof(Texture)) o = new Texture2D();
-            else o = (Object)Activator.CreateInstance(type, true);
+            var o = type == typeof(Texture) ? new Texture2D() : (Object)Activator.CreateInstance(type, true);
             o.name = name;
             return o;
         }
     }
-    public class AssetBundleRequest : AsyncOperation
+    public class AssetBundleRequest : ResourceRequest
     {
-        internal AssetBundleRequest(Object asset) { this.asset = asset; }
-        public Object asset { get; }
+        internal AssetBundleRequest(Object asset) : base(asset) { }
     }
 }

@@ -9,7 +9,6 @@ namespace UnityEngine
         internal List<Component> comps = new List<Component>();
         internal bool active = true, keep, isAsset;
         public Transform transform { get; internal set; }
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
@@ -19,7 +18,6 @@ namespace UnityEngine
         }
         public GameObject(string name, params Type[] components) : this(name) { foreach (var t in components) AddComponent(t); }
         public GameObject gameObject => this;
-        public int layer { get; set; }
         public bool activeSelf => active;
         public bool activeInHierarchy => active && !isAsset && (transform.parentT == null || transform.parentT.gameObject.activeInHierarchy);
         public void SetActive(bool value)
@@ -27,8 +25,7 @@ namespace UnityEngine
             if (active == value) return;
             bool was = activeInHierarchy;
             active = value;
-            if (!was && activeInHierarchy) EngineLoop.Activate(this);
-            else if (was && !activeInHierarchy) EngineLoop.Deactivate(this);
+            EngineLoop.Toggle(this, was);
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -41,7 +38,6 @@ namespace UnityEngine
             return c;
         }
         public T GetComponent<T>() { foreach (var c in comps) if (c is T t) return t; return default; }
-        public Component GetComponent(Type type) => comps.FirstOrDefault(type.IsInstanceOfType);
         public T[] GetComponents<T>() => comps.OfType<T>().ToArray();
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)

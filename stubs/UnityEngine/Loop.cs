@@ -13,7 +13,6 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> routines = new List<Coroutine>();
         internal static readonly List<Object> pending = new List<Object>();
-        internal static readonly List<(float at, Object obj)> timed = new List<(float, Object)>();
         static readonly Dictionary<(Type, string), MethodInfo> cache = new Dictionary<(Type, string), MethodInfo>();
 
         /// <summary>Runs one frame: time, pending scene load, Start, Update, coroutines, LateUpdate, deferred Destroy.</summary>
@@ -35,7 +34,6 @@ namespace UnityEngine
             }
             routines.RemoveAll(c => c.done);
             foreach (var mb in Live()) if (mb.started) Send(mb, "LateUpdate");
-            foreach (var t in timed.Where(t => t.at <= Time.time).ToArray()) { timed.Remove(t); pending.Add(t.obj); }
             while (pending.Count > 0) { var o = pending[0]; pending.RemoveAt(0); DestroyNow(o); }
             behaviours.RemoveAll(b => b.destroyed);
         }
@@ -52,7 +50,7 @@ namespace UnityEngine
             // OnDestroy handlers may create objects again (e.g. a service resolved on the way out): a few passes.
             for (var pass = 0; pass < 3 && objects.Any(g => !g.destroyed); pass++)
                 foreach (var g in objects.ToArray()) if (!g.destroyed && g.transform.parentT == null) DestroyNow(g);
-            objects.Clear(); behaviours.Clear(); Analytics.Analytics.Sent.Clear(); routines.Clear(); pending.Clear(); timed.Clear();
+            objects.Clear(); behaviours.Clear(); Analytics.Analytics.Sent.Clear(); routines.Clear(); pending.Clear();
             Debug.Logs.Clear(); Debug.Exceptions.Clear();
             Time.time = Time.deltaTime = 0; Time.frameCount = 0;
             SceneManager.ResetScenes();
@@ -79,13 +77,18 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); return null; }
         }
 
-        /// <summary>Sends a message (e.g. OnApplicationFocus, OnApplicationPause) with arguments to every live active behaviour.</summary>
-        public static void Broadcast(string message, params object[] args) { foreach (var mb in Live()) Send(mb, message, args); }
-
         internal static void Wake(MonoBehaviour mb)
         {
             if (!mb.awoken) { mb.awoken = true; Send(mb, "Awake"); }
-            if (mb.enabled && !mb.enableSent && !mb.destroyed && mb.gameObject.activeInHierarchy) { mb.enableSent = true; Send(mb, "OnEnable"); }
+            Enable(mb);
+        }
+        internal static void Enable(MonoBehaviour mb) { if (mb.enabled && !mb.enableSent && !mb.destroyed && mb.gameObject.activeInHierarchy) { mb.enableSent = true; Send(mb, "OnEnable"); } }
+        internal static void Disable(MonoBehaviour mb) { if (mb.enableSent) { mb.enableSent = false; Send(mb, "OnDisable"); } }
+        /// <summary>Sends Awake/OnEnable or OnDisable for a change of g's activeInHierarchy from `was`.</summary>
+        internal static void Toggle(GameObject g, bool was)
+        {
+            bool now = g.activeInHierarchy;
+            if (!was && now) Activate(g); else if (was && !now) Deactivate(g);
         }
         internal static void Activate(GameObject g)
         {
@@ -94,7 +97,7 @@ namespace UnityEngine
         }
         internal static void Deactivate(GameObject g)
         {
-            foreach (var c in g.comps.ToArray()) if (c is MonoBehaviour mb) { StopAll(mb); if (mb.enableSent) { mb.enableSent = false; Send(mb, "OnDisable"); } }
+            foreach (var c in g.comps.ToArray()) if (c is MonoBehaviour mb) { StopAll(mb); Disable(mb); }
             foreach (var ch in g.transform.children.ToArray()) if (ch.gameObject.active) Deactivate(ch.gameObject);
         }
         internal static void StopAll(MonoBehaviour mb) { foreach (var c in routines) if (c.owner == mb) c.done = true; }
@@ -111,12 +114,7 @@ namespace UnityEngine
             else if (o is Transform) Debug.LogError("Destroying the transform component is not allowed.");
             else if (o is Component c)
             {
-                if (c is MonoBehaviour mb)
-                {
-                    StopAll(mb);
-                    if (mb.enableSent) { mb.enableSent = false; Send(mb, "OnDisable"); }
-                    if (mb.awoken) Send(mb, "OnDestroy");
-                }
+                if (c is MonoBehaviour mb) End(mb);
                 c.destroyed = true;
                 c.go?.comps.Remove(c);
             }
@@ -124,12 +122,14 @@ namespace UnityEngine
         }
         static void Kill(GameObject g)
         {
-            foreach (var c in g.comps.ToArray()) if (c is MonoBehaviour mb) { StopAll(mb); if (mb.awoken) Send(mb, "OnDestroy"); }
+            foreach (var c in g.comps.ToArray()) if (c is MonoBehaviour mb) End(mb);
             foreach (var c in g.comps) c.destroyed = true;
             g.destroyed = true;
             objects.Remove(g);
             foreach (var ch in g.transform.children.ToArray()) Kill(ch.gameObject);
         }
+
+        static void End(MonoBehaviour mb) { StopAll(mb); Disable(mb); if (mb.awoken) Send(mb, "OnDestroy"); }
 
         internal static Coroutine StartRoutine(MonoBehaviour owner, IEnumerator it)
         {
@@ -139,21 +139,14 @@ namespace UnityEngine
             Step(c);
             return c;
         }
-        static bool Ready(Coroutine c) => Time.frameCount >= c.readyFrame && c.wait switch
-        {
-            Coroutine n => n.done,
-            WaitForSeconds _ => Time.time >= c.until,
-            AsyncOperation a => a.isDone,
-            _ => true
-        };
+        static bool Ready(Coroutine c) => Time.frameCount >= c.readyFrame && (!(c.wait is Coroutine n) || n.done);
         static void Step(Coroutine c)
         {
             try { if (!c.it.MoveNext()) { c.done = true; return; } }
             catch (Exception e) { c.done = true; Debug.LogException(e); return; }
             var y = c.wait = c.it.Current;
             c.readyFrame = Time.frameCount + 1;
-            if (y is WaitForSeconds w) c.until = Time.time + w.seconds;
-            else if (y is IEnumerator e) c.wait = StartRoutine(c.owner, e);
+            if (y is IEnumerator inner) c.wait = StartRoutine(c.owner, inner);
         }
     }
 
@@ -164,40 +157,29 @@ namespace UnityEngine
         public static int frameCount { get; internal set; }
     }
 
-    public class YieldInstruction { }
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal MonoBehaviour owner; internal IEnumerator it; internal object wait;
-        internal bool done; internal int readyFrame; internal float until;
-    }
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float seconds;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
+        internal bool done; internal int readyFrame;
     }
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
         public object Current => null;
         public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
+        public void Reset() { }
     }
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
-        public virtual bool isDone => true;
-        public virtual float progress => isDone ? 1 : 0;
+        public bool isDone => true;
     }
 
     public static class Debug
     {
         public static readonly List<string> Logs = new List<string>();
         public static readonly List<Exception> Exceptions = new List<Exception>();
-        public static bool Echo;
-        static void Add(string s) { Logs.Add(s); if (Echo) Console.WriteLine(s); }
-        public static void Log(object message) => Add(message?.ToString() ?? "Null");
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-        public static void LogWarning(object message) => Add("Warning: " + message);
-        public static void LogError(object message) => Add("Error: " + message);
-        public static void LogException(Exception exception) { Exceptions.Add(exception); Add($"Exception: {exception.GetType().Name}: {exception.Message}"); }
+        public static void Log(object message) => Logs.Add(message?.ToString() ?? "Null");
+        public static void LogError(object message) => Logs.Add("Error: " + message);
+        public static void LogException(Exception exception) { Exceptions.Add(exception); Logs.Add($"Exception: {exception.GetType().Name}: {exception.Message}"); }
     }
 }

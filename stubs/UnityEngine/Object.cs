@@ -15,24 +15,17 @@ namespace UnityEngine
             get => this is Component c && c.gameObject is GameObject g && !ReferenceEquals(g, this) ? g.name : _name;
             set { if (this is Component c && c.gameObject != null) c.gameObject.name = value; else _name = value; }
         }
-        public int GetInstanceID() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
         static bool Dead(Object o) => ReferenceEquals(o, null) || o.destroyed;
         public static bool operator ==(Object a, Object b) => Dead(a) || Dead(b) ? Dead(a) && Dead(b) : ReferenceEquals(a, b);
         public static bool operator !=(Object a, Object b) => !(a == b);
         public static implicit operator bool(Object o) => !Dead(o);
         public override bool Equals(object o) => o is Object x ? this == x : o == null && destroyed;
-        public override int GetHashCode() => GetInstanceID();
+        public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
         public override string ToString() => $"{name} ({GetType().FullName})";
 
-        public static void Destroy(Object obj) => Destroy(obj, 0);
-        public static void Destroy(Object obj, float t)
-        {
-            if (Dead(obj)) return;
-            if (t > 0) EngineLoop.timed.Add((Time.time + t, obj)); else EngineLoop.pending.Add(obj);
-        }
-        public static void DestroyObject(Object obj) => Destroy(obj, 0);
-        public static void DestroyObject(Object obj, float t) => Destroy(obj, t);
-        public static void DestroyImmediate(Object obj) => EngineLoop.DestroyNow(obj);
+        /// <summary>As in Unity, the object goes at the end of the frame.</summary>
+        public static void Destroy(Object obj) { if (!Dead(obj)) EngineLoop.pending.Add(obj); }
+        public static void DestroyObject(Object obj) => Destroy(obj);
         public static void DontDestroyOnLoad(Object obj)
         {
             var go = obj as GameObject ?? (obj as Component)?.gameObject;
@@ -40,14 +33,7 @@ namespace UnityEngine
         }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-            => Clone(original, null, t => { t.position = position; t.rotation = rotation; });
-        public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, null);
-        public static Object Instantiate(Object original) => Clone(original, null, null);
-
-        static Object Clone(Object original, Transform parent, Action<Transform> place)
+        public static Object Instantiate(Object original)
         {
             if (Dead(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             var go = original as GameObject ?? (original as Component)?.gameObject;
@@ -58,9 +44,7 @@ namespace UnityEngine
             foreach (var c in map.Values.OfType<Component>()) if (!(c is Transform)) { Fresh(c); Remap(c, map); }
             foreach (var g in map.Values.OfType<GameObject>()) EngineLoop.Register(g);
             EngineLoop.behaviours.AddRange(map.Values.OfType<MonoBehaviour>());
-            var rt = root.transform; rt.parentT = null;
-            place?.Invoke(rt);
-            if (parent) { rt.parentT = parent; parent.children.Add(rt); }
+            root.transform.parentT = null;
             if (root.activeInHierarchy) EngineLoop.Activate(root);
             return (Object)map[original];
         }
@@ -105,7 +89,6 @@ namespace UnityEngine
         }
 
         public static T FindObjectOfType<T>() => FindObjectsOfType(typeof(T)).OfType<T>().FirstOrDefault();
-        public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() => FindObjectsOfType(typeof(T)).OfType<T>().ToArray();
         public static Object[] FindObjectsOfType(Type type) => EngineLoop.objects.Where(g => !g.destroyed && g.activeInHierarchy)
             .SelectMany(g => type.IsInstanceOfType(g) ? new Object[] { g } : g.comps.Where(type.IsInstanceOfType).ToArray()).ToArray();
@@ -117,7 +100,6 @@ namespace UnityEngine
         public GameObject gameObject => go;
         public Transform transform => go?.transform;
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
@@ -133,11 +115,7 @@ namespace UnityEngine
             {
                 if (_enabled == value) return;
                 _enabled = value;
-                if (this is MonoBehaviour mb && mb.awoken && go != null && go.activeInHierarchy)
-                {
-                    if (value && !mb.enableSent) { mb.enableSent = true; EngineLoop.Send(mb, "OnEnable"); }
-                    else if (!value && mb.enableSent) { mb.enableSent = false; EngineLoop.Send(mb, "OnDisable"); }
-                }
+                if (this is MonoBehaviour mb && mb.awoken && go != null) { if (value) EngineLoop.Enable(mb); else EngineLoop.Disable(mb); }
             }
         }
     }
@@ -150,16 +128,9 @@ namespace UnityEngine
             if (go == null || !go.activeInHierarchy) { Debug.LogError($"Coroutine couldn't be started because the game object '{name}' is inactive!"); return null; }
             return EngineLoop.StartRoutine(this, routine);
         }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopCoroutine(IEnumerator routine) { foreach (var c in EngineLoop.routines) if (c.owner == this && c.it == routine) c.done = true; }
-        public void StopAllCoroutines() => EngineLoop.StopAll(this);
     }
 
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public static ScriptableObject CreateInstance(Type type) => (ScriptableObject)Activator.CreateInstance(type, true);
-    }
+    public class ScriptableObject : Object { }
 
     public class TextAsset : Object
     {
@@ -173,6 +144,5 @@ namespace UnityEngine
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class MultilineAttribute : Attribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class MultilineAttribute : Attribute { }
 }

@@ -4,8 +4,8 @@ namespace UnityEngine
 {
     public class Texture : Object
     {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
+        public int width { get; set; }
+        public int height { get; set; }
     }
     public class Texture2D : Texture
     {
@@ -22,7 +22,7 @@ namespace UnityEngine
     }
     public class Sprite : Object
     {
-        public Texture2D texture { get; internal set; } = new Texture2D();
+        public Texture2D texture { get; } = new Texture2D();
     }
     public class Shader : Object
     {
@@ -30,8 +30,7 @@ namespace UnityEngine
     }
     public class Material : Object
     {
-        public Material(Shader shader) { this.shader = shader; }
-        public Shader shader { get; set; }
+        public Material(Shader shader) { }
         public Texture mainTexture { get; set; }
     }
 
@@ -39,7 +38,7 @@ namespace UnityEngine
     {
         public Vector3 center, extents;
         public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
-        public Vector3 size { get => extents * 2; set => extents = value * 0.5f; }
+        public Vector3 size => extents * 2;
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
         public bool Intersects(Bounds b) => min.x <= b.max.x && max.x >= b.min.x && min.y <= b.max.y && max.y >= b.min.y && min.z <= b.max.z && max.z >= b.min.z;
@@ -57,17 +56,13 @@ namespace UnityEngine
     public class MeshRenderer : Renderer { }
     public class SpriteRenderer : Renderer { public Sprite sprite { get; set; } }
 
+    /// <summary>A blank collider is a unit box: its bounds are the transform's position and scale.</summary>
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
+        public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
     }
-    public class BoxCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public Vector3 size { get; set; } = Vector3.one;
-        public override Bounds bounds => new Bounds(transform.TransformPoint(center), Vector3.Scale(transform.lossyScale, size));
-    }
+    public class BoxCollider : Collider { }
 
     /// <summary>Orthographic camera looking along +z; screen size from Screen.</summary>
     public class Camera : Behaviour
@@ -83,8 +78,7 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
+        public void Play() { }
+        public void Stop() { }
     }
 }

@@ -11,7 +11,6 @@ namespace UnityEngine
     public static class Resources
     {
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static Object Load(string path, Type type)
         {
             var file = Path.Combine(AppContext.BaseDirectory, "Resources", path.Replace('\\', '/').TrimStart('/'));
@@ -31,9 +30,8 @@ namespace UnityEngine
 
     public class ResourceRequest : AsyncOperation
     {
-        readonly Object _asset;
-        internal ResourceRequest(Object asset) { _asset = asset; }
-        public Object asset => _asset;
+        internal ResourceRequest(Object asset) { this.asset = asset; }
+        public Object asset { get; }
     }
 
     /// <summary>Unity's serializer rules for Newtonsoft.Json: fields only, public or [SerializeField], not [NonSerialized].</summary>
@@ -75,9 +73,7 @@ namespace UnityEngine
             return p;
         }
     }
-}
-namespace UnityEngine
-{
+
     public static class JsonUtility
     {
         public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, UnitySerializer.Settings);

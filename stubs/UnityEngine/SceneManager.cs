@@ -1,6 +1,4 @@
 // Stand-in for Unity's UnityEngine.SceneManagement: scene loading at the start of the next frame.
-using System;
-using System.Linq;
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
@@ -12,7 +10,6 @@ namespace UnityEngine.SceneManagement
     {
         static Scene active = new Scene { name = "" };
         static (string name, LoadSceneMode mode)? next;
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static Scene GetActiveScene() => active;
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => next = (sceneName, mode);
@@ -20,14 +17,10 @@ namespace UnityEngine.SceneManagement
         {
             if (next == null) return;
             var (name, mode) = next.Value; next = null;
-            var scene = new Scene { name = name };
-            if (mode == LoadSceneMode.Single)
-            {
-                foreach (var g in EngineLoop.objects.ToArray()) if (!g.destroyed && g.transform.parentT == null && !g.keep) EngineLoop.DestroyNow(g);
-                active = scene;
-            }
-            sceneLoaded?.Invoke(scene, mode);
+            if (mode == LoadSceneMode.Additive) return;
+            foreach (var g in EngineLoop.objects.ToArray()) if (!g.destroyed && g.transform.parentT == null && !g.keep) EngineLoop.DestroyNow(g);
+            active = new Scene { name = name };
         }
-        internal static void ResetScenes() { active = new Scene { name = "" }; next = null; sceneLoaded = null; }
+        internal static void ResetScenes() { active = new Scene { name = "" }; next = null; }
     }
 }

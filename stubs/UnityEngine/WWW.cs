@@ -16,7 +16,6 @@ namespace UnityEngine
         static readonly ConcurrentDictionary<string, HttpClient> clients = new ConcurrentDictionary<string, HttpClient>();
         readonly Task<(Dictionary<string, string> headers, byte[] body, string error)> task;
 
-        public WWW(string url) : this(url, null, null) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             task = Send(url, postData, headers ?? new Dictionary<string, string>());

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Info;
 using UnityEngine;
@@ -65,8 +64,7 @@ public sealed class GameplayLevel : IDisposable
     /// </summary>
     public GameplayLevel(bool enemies = true, Action<GameplayLevel> beforeStart = null)
     {
-        EngineLoop.Reset();
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "gameplay-" + Guid.NewGuid().ToString("N"));
+        GameServerSession.NewDevice();
         ServiceInitializer.Initialize();
         ServiceLocator.Register<IAssetBundleManager, TestAssets>();
         LevelStartupInfo.Instance.LevelData = new LevelData { GameLevelId = 1 };

@@ -10,27 +10,12 @@ using static GameServerSession;
 
 public class ProfileShopTests
 {
-    static GameServerSession Session()
-    {
-        var session = new GameServerSession();
-        ServiceLocator.Register<IThugStoreService, ThugStoreService>();
-        ServiceLocator.Register<IStatService, StatService>();
-        ServiceLocator.Register<IAchievementUiService, AchievementUiService>();
-        ServiceLocator.Register<IAssetBundleManager, AssetBundleManager>();
-        ServiceLocator.Register<IAnalyticsService, AnalyticsService>();
-        ServiceLocator.Register<ILevelManagementService, LevelManagementService>();
-        ServiceLocator.Register<IRewardService, RewardService>();
-        ServiceLocator.Register<ISkinnerBoxService, SkinnerBoxService>();
-        ServiceLocator.Register<ILocalNotificationService, LocalNotificationService>();
-        return session;
-    }
-
     static CharacterConfig Kerim() => Get<IUserProfileService>().ResolveCharactersConfig().Single(c => c.CharacterCode == "Kerim");
 
     [Fact]
     public void BuyingAndRentingWithCoinsChargesThePriceAndOwnsUntilTheRentEnds()
     {
-        using var session = Session();
+        using var session = new GameServerSession();
         var store = Get<IThugStoreService>();
         var profile = Get<IUserProfileService>();
         profile.AddScoreAndCoin(0, 1000);
@@ -55,7 +40,7 @@ public class ProfileShopTests
     [Fact]
     public void CoinPackIsAddedOnlyWhenBazaarPaysAndItsTokenIsNew()
     {
-        using var session = Session();
+        using var session = new GameServerSession();
         Register("ali");
         var store = Get<IThugStoreService>();
         Assert.Equal("ok", Settle((ok, fail) => store.StartMarket().Then(() => ok("ok"), () => fail("no"))));
@@ -75,7 +60,7 @@ public class ProfileShopTests
     [Fact]
     public void AchievementPaysOnceAndItsScoreIsUploaded()
     {
-        using var session = Session();
+        using var session = new GameServerSession();
         Register("ali");
         var profile = (UserProfileService)Get<IUserProfileService>();
         EngineLoop.Frame();
@@ -91,7 +76,7 @@ public class ProfileShopTests
     [Fact]
     public void ProfileKeepsCharactersAndGiftAndRanksByScore()
     {
-        using var session = Session();
+        using var session = new GameServerSession();
         var profile = Get<IUserProfileService>();
         profile.UpdateCharacter(new CharacterConfig { CharacterCode = "Kerim", PurchasableIds = new long[] { 1001 }, PurchasablePowerModeTypeName = "OochPurchasableItem" });
         profile.SetLastCharacter("Kerim");
@@ -112,7 +97,7 @@ public class ProfileShopTests
     [Fact]
     public void RewardIsGivenOnceForEachRankStarAndLevelMilestone()
     {
-        using var session = Session();
+        using var session = new GameServerSession();
         var rewards = Get<IRewardService>();
         var levels = Get<ILevelManagementService>();
         RewardResult Check() => (RewardResult)Settle((ok, fail) => rewards.CheckForReward().Then(r => ok(r), () => fail(null)));
@@ -144,7 +129,7 @@ public class ProfileShopTests
     [Fact]
     public void FreeBoxOpensOnceThenWaitsAndBoughtBoxesCountDown()
     {
-        using var session = Session();
+        using var session = new GameServerSession();
         var boxes = Get<ISkinnerBoxService>();
         var profile = Get<IUserProfileService>();
         void AssertGranted(BoxItemInfo item, int coinsBefore)
@@ -172,7 +157,7 @@ public class ProfileShopTests
     [Fact]
     public void LevelUnlocksWhenThePreviousIsFinishedAndStarsAreKept()
     {
-        using var session = Session();
+        using var session = new GameServerSession();
         var levels = Get<ILevelManagementService>();
         Assert.Equal((false, true, 1), (levels.IsLevelLocked(1), levels.IsLevelLocked(2), levels.GetLastPlayableGameLevelId()));
         var data = levels.ResolveGameSavedData();
@@ -188,7 +173,7 @@ public class ProfileShopTests
     [Fact]
     public void SavedStatIsReadBackAndUnsavedIsNot()
     {
-        using var session = Session();
+        using var session = new GameServerSession();
         var stats = Get<IStatService>();
         stats.UpdateStat(new MeterMovedStat { MeterMoved = 12 });
         stats.SaveStats();

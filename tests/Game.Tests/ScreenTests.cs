@@ -38,8 +38,7 @@ public class ScreenTests
     [Fact]
     public void PopUpTakesTheBackKeyWhileOpenAndEscapeClosesIt()
     {
-        NewDevice();
-        ServiceInitializer.Initialize();
+        using var session = new GameServerSession(false);
         var toggle = new GameObject("ShopButton").AddComponent<PopUpWindowToggle>();
         toggle.DialoguePanel = new GameObject("Panel");
         toggle.ActivatorButton = new GameObject("Open").AddComponent<UIButton>();

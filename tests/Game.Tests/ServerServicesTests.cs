@@ -115,9 +115,7 @@ public class ServerServicesTests
         Assert.Equal(9, storage.ResolveData<UserCoinScoreConfig>().AddedScore);
         EngineLoop.Frame();
 
-        var path = Application.persistentDataPath;
-        EngineLoop.Reset();
-        Application.persistentDataPath = path;
+        EngineLoop.Reset(); // same data folder
         var reopened = Get<IStorageService>();
         Assert.NotSame(storage, reopened);
         Assert.Equal("ali", reopened.ResolveData<AuthenticationData>().Username);

@@ -13,13 +13,6 @@ public class StartAndEngineServicesTests
 
     static string Active => SceneManager.GetActiveScene().name;
 
-    static GameServerSession Boot(bool serverRunning = false)
-    {
-        var session = new GameServerSession(serverRunning);
-        ServiceInitializer.Initialize();
-        return session;
-    }
-
     /// <summary>Unity's part: the first scene's named objects with blank art, then LevelTransition.</summary>
     static UILabel FirstScene()
     {
@@ -40,14 +33,12 @@ public class StartAndEngineServicesTests
     public void StartLoadsTheFirstLevelOnANewProfileAndTheMenuLater()
     {
         NewDevice();
-        var data = Application.persistentDataPath;
         Assert.Equal("100", FirstScene().text);
         Assert.Equal("TestLevel", Active);
         Assert.Equal(InfoResolver.ThugInfo.GameLevelConfig.GameLevelCategories[0].GameLevelInfos[0].Id, LevelStartupInfo.Instance.LevelData.GameLevelId);
         Assert.Empty(Debug.Exceptions);
 
-        EngineLoop.Reset();
-        Application.persistentDataPath = data;
+        EngineLoop.Reset(); // same data folder
         FirstScene();
         Assert.Equal("MainMenuScene", Active);
         Assert.Empty(Debug.Exceptions);
@@ -56,7 +47,7 @@ public class StartAndEngineServicesTests
     [Fact]
     public void BackStackPushesForwardPopsBackAndClearsOnTheGame()
     {
-        using var session = Boot();
+        using var session = new GameServerSession(false);
         var loader = Get<ISceneLoader>();
         var exits = 0;
         loader.RequestExit += (s, e) => exits++;
@@ -87,7 +78,7 @@ public class StartAndEngineServicesTests
     [Fact]
     public void GuardedPurchaseBuysWithEnoughCoinsAndRejectsWithTooFew()
     {
-        using var session = Boot();
+        using var session = new GameServerSession(false);
         Get<IUserProfileService>().AddScoreAndCoin(0, 150);
         var ui = Get<IUiHelperService>();
         Assert.Equal("ok", Settle((ok, fail) => ui.PurchaseItem(2001, 100).Then(() => ok("ok"), e => fail(e))));
@@ -100,7 +91,7 @@ public class StartAndEngineServicesTests
     [Fact]
     public void ActorSoundPlaysAtItsVolumeAndMusicFollowsTheState()
     {
-        using var session = Boot();
+        using var session = new GameServerSession(false);
         var audio = Get<IAudioService>();
         EngineLoop.Frame();
         var actor = new GameObject("actor").AddComponent<TestActor>();
@@ -132,7 +123,7 @@ public class StartAndEngineServicesTests
     [Fact]
     public void RewardedVideoWithTheAdStandInRejectsAndGivesNoCoins()
     {
-        using var session = Boot(serverRunning: true);
+        using var session = new GameServerSession();
         var balance = Get<IThugStoreService>().Balance;
         Assert.Equal("rejected", Settle((ok, fail) => Get<IAdvertisementService>().ShowVideo(VideoZone.AddCoin)
             .Then(() => Get<IUserProfileService>().AddScoreAndCoin(0, 100), () => fail("rejected"))));

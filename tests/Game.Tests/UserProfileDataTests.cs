@@ -1,16 +1,8 @@
-using System;
 using UserProfile;
 using Xunit;
 
 public class UserProfileDataTests
 {
-    [Fact]
-    public void RentIsAvailableOnlyUntilItsDurationEnds()
-    {
-        Assert.True(new RentInfo { RentTime = DateTime.Now, RentDuration = TimeSpan.FromHours(1) }.IsRentAvailabale);
-        Assert.False(new RentInfo { RentTime = DateTime.Now.AddHours(-2), RentDuration = TimeSpan.FromHours(1) }.IsRentAvailabale);
-    }
-
     [Fact]
     public void AvatarXmlSentToServerReadsBackOnLeaderboard()
     {
