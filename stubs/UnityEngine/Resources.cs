@@ -1,4 +1,5 @@
-// Stand-in for Unity's Resources (files under Resources/ beside the running assembly) and its serializer rules.
+// Stand-in for Unity's Resources (files under Resources/ beside the running assembly; a prefab is a .prefab file
+// of Prefab.cs lines) and its serializer rules.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,6 +21,11 @@ namespace UnityEngine
                 if (o != null) o.name = Path.GetFileName(file);
                 return o;
             }
+            if ((type.IsAssignableFrom(typeof(GameObject)) || typeof(Component).IsAssignableFrom(type)) && File.Exists(file + ".prefab"))
+            {
+                var prefab = Prefab.Build(Path.GetFileName(file), File.ReadLines(file + ".prefab").Select(l => l.Trim()).Where(l => l != ""), Load);
+                return type == typeof(GameObject) ? prefab : prefab.comps.FirstOrDefault(type.IsInstanceOfType);
+            }
             if (!type.IsAssignableFrom(typeof(TextAsset))) return null;
             foreach (var ext in new[] { ".txt", ".xml", ".bytes", ".json" })
                 if (File.Exists(file + ext)) return new TextAsset(File.ReadAllBytes(file + ext)) { name = Path.GetFileName(file) };
@@ -37,7 +43,8 @@ namespace UnityEngine
     /// <summary>Unity's serializer rules for Newtonsoft.Json: fields only, public or [SerializeField], not [NonSerialized].</summary>
     internal class UnitySerializer : DefaultContractResolver
     {
-        internal static readonly JsonSerializerSettings Settings = new JsonSerializerSettings { ContractResolver = new UnitySerializer() };
+        static readonly UnitySerializer Instance = new UnitySerializer();
+        internal static readonly JsonSerializerSettings Settings = new JsonSerializerSettings { ContractResolver = Instance };
         protected override List<MemberInfo> GetSerializableMembers(Type type)
         {
             var r = new List<MemberInfo>(); var seen = new HashSet<string>();
@@ -53,10 +60,10 @@ namespace UnityEngine
             c.OnDeserializedCallbacks.Add((o, _) => Fill(o, 0));
             return c;
         }
-        void Fill(object o, int depth)
+        internal static void Fill(object o, int depth)
         {
             if (depth > 7) return;
-            foreach (var f in GetSerializableMembers(o.GetType()).OfType<FieldInfo>().Where(f => f.GetValue(o) == null))
+            foreach (var f in Instance.GetSerializableMembers(o.GetType()).OfType<FieldInfo>().Where(f => f.GetValue(o) == null))
             {
                 var t = f.FieldType;
                 var v = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0)

@@ -68,7 +68,7 @@ public sealed class GameplayLevel : IDisposable
         ServiceInitializer.Initialize();
         ServiceLocator.Register<IAssetBundleManager, TestAssets>();
         LevelStartupInfo.Instance.LevelData = new LevelData { GameLevelId = 1 };
-        foreach (var spec in Scene.Concat(Enumerable.Range(0, 10).Select(i => $"HUD UI Root/Score/{i}:UILabel"))) Make(spec);
+        SceneObjects.Make(Scene.Concat(Enumerable.Range(0, 10).Select(i => $"HUD UI Root/Score/{i}:UILabel")).ToArray());
         _prefabs = new GameObject("Prefabs");
         _prefabs.SetActive(false);
         GameObject.Find("ReviveTimerBackGround").GetComponent<UISlider>().value = 0;
@@ -148,24 +148,8 @@ public sealed class GameplayLevel : IDisposable
             + "</Transitions></StateInfo>")) + "</StateInfos></StateMachineInfo>";
     }
 
-    /// <summary>"Parent/Child:Component,..." makes the path (reusing existing parents) with the components.</summary>
-    static GameObject Make(string spec)
-    {
-        var parts = spec.Split(':');
-        Transform parent = null;
-        foreach (var name in parts[0].Split('/'))
-        {
-            var found = parent == null ? GameObject.Find("/" + name)?.transform : parent.Find(name);
-            if (found == null) { found = new GameObject(name).transform; found.parent = parent; }
-            parent = found;
-        }
-        foreach (var type in parts[1].Split(',').Where(t => t != ""))
-            Add(parent.gameObject, typeof(UILabel).Assembly.GetType(type) ?? typeof(BaseHUD).Assembly.GetType(type) ?? typeof(Camera).Assembly.GetType("UnityEngine." + type));
-        return parent.gameObject;
-    }
-
     /// <summary>As an inspector-made component: no null strings, arrays or [Serializable] class fields; clips named as their fields.</summary>
-    static void Add(GameObject gameObject, Type type)
+    internal static void Add(GameObject gameObject, Type type)
     {
         var component = gameObject.AddComponent(type);
         foreach (var f in type.GetFields().Where(f => f.GetValue(component) == null))
