@@ -9,7 +9,7 @@ public class BaseCameraManager : CameraManager
   public override void InitializeCamera()
   {
     base.InitializeCamera();
-    Camera.transform.position = new Vector3(Pawn.transform.position.x, Camera.transform.position.y, Camera.transform.position.z);
+    Camera.Position = new Vector3(Pawn.transform.position.x, Camera.Position.y, Camera.Position.z);
     _isCameraLockOnPlayer = true;
   }
 

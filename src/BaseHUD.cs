@@ -384,7 +384,7 @@ public class BaseHUD : HUD
 
     public void OnSkipTutorialClicked()
     {
-        // The skip sound only plays while a control tutorial is active.
+        // Skipping, with its sound, only happens while a control tutorial is active.
         if (this.GameInfo.ControlTutorialManager != null)
         {
             ServiceLocator.Resolve<IAudioService>().Play(new GameAudioPlayBackInfo
@@ -394,6 +394,7 @@ public class BaseHUD : HUD
                 AudioData = this.Random(InfoResolver.ThugInfo.TutorialConfig.TutorialSkip),
                 GameCategory = AudioGameCategory.TutorialSkip,
             });
+            this.GameInfo.ControlTutorialManager.SkipTutorial();
         }
     }
 

@@ -37,7 +37,7 @@ public static class CharacterConfigHelper
         else if (item is PostProcessPurchasableItem)
             profile.SetActivePostProcessId(item.Id);
         else if (item is WeaponPurchasableItem || item is PowerModePurchasableItem)
-            foreach (var code in ((LevelBasePurchasableItem) item).CharacterCodes ?? new[] {InfoResolver.ThugInfo.PlayableCharacters.First().Code})
+            foreach (var code in ((LevelBasePurchasableItem) item).CharacterCodes.DefaultIfEmpty(InfoResolver.ThugInfo.PlayableCharacters.First().Code))
             {
                 var config = ResolveConfig(profile, code);
                 if (item is WeaponPurchasableItem)

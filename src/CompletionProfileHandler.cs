@@ -164,9 +164,14 @@ public class CompletionProfileHandler : MonoBehaviour{
         {
             userInfo.email = string.Empty;
         }
-        // Only on success is the profile achievement claimed and the message turned green.
+        // Only on success is the profile achievement claimed and the message turned green. The
+        // sent values become the loaded ones, so nothing counts as changed and the message stays.
         _userManagementService.UpdadeExtraInfo(userInfo).Then(()=>{
            ServiceLocator.Resolve<UserProfile.IUserProfileService>().ClaimAchievement(InfoResolver.ThugInfo.AchivementConfig.CompleteProfileAchievement);
+            NameFromServer = _uiName.text;
+            FamilyNameFromServer = _uiFamilyName.text;
+            MobileFromServer = _uiMobile.text;
+            EmailFromServer = _uiEmail.text;
             _uncorrectInformation.text = "اطلاعات به درستی وارد شد.".Persian();
             _uncorrectInformation.color = Color.green;});
     }
@@ -176,10 +181,10 @@ public class CompletionProfileHandler : MonoBehaviour{
 	{
 
 
-      // Submit is disabled when every field equals its loaded value and both validators pass.
-      // Calling the validators here also resets the error label each frame.
+      // Submit is disabled when every field equals its loaded value or a validator fails. The
+      // validators run only when something changed, and set the error label each frame.
       if (_uiName.text == NameFromServer && _uiFamilyName.text == FamilyNameFromServer && _uiMobile.text == MobileFromServer
-	        && _uiEmail.text == EmailFromServer && OnMobileChangeValue() && OnEmailChangeValue())
+	        && _uiEmail.text == EmailFromServer || !OnMobileChangeValue() || !OnEmailChangeValue())
                {
                 _submitButton.isEnabled = false;
                }

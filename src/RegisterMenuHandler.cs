@@ -155,11 +155,13 @@ public class RegisterMenuHandler : MonoBehaviour
         _usernameInput.enabled = false;
         _errorLabel.text = string.Empty;
         string password = null;
-        // Login is refused when the single-line username fails ValidPersian, and the form stays
-        // locked in that case.
+        // Login is refused when the single-line username fails ValidPersian; after the message the
+        // form is unlocked again.
         if (!_usernameInput.value.SingleLine().ValidPersian())
         {
             ServiceLocator.Resolve<IUiHelperService>().ShowMessage("نام کاربری اشتباه است.".Persian() + "\n" + "نام کاربری را انگلیسی وارد کنید.".Persian(), "محله".Persian(), MessageBoxButtonType.Ok, MessageBoxIcon.Error);
+            _usernameInput.enabled = true;
+            CheckForLoginEnabality();
             return;
         }
 

@@ -58,12 +58,11 @@ public class RewardService : MonoBehaviour, IRewardService
         {
             for (var i = InfoResolver.ThugInfo.RewardInfo.UserRankIds.Length - 1; i >= 0; i--)
             {
-                // Only the last rewarded rank is skipped; other ranks, lower ones included, stay
-                // eligible.
-                if (InfoResolver.ThugInfo.RewardInfo.UserRankIds[i] != _resolveData.LastUserRankId.Value)
-                {
-                    rankRewardIds.Add(InfoResolver.ThugInfo.RewardInfo.UserRankIds[i]);
-                }
+                // Stops at the last rewarded rank, so only ranks configured after it are
+                // candidates.
+                if (InfoResolver.ThugInfo.RewardInfo.UserRankIds[i] == _resolveData.LastUserRankId.Value)
+                    break;
+                rankRewardIds.Add(InfoResolver.ThugInfo.RewardInfo.UserRankIds[i]);
             }
         }
         

@@ -22,6 +22,7 @@ public class ServerSetting
         LastNews = "تابناک: بازی رایانه ای";
         StartMoney = 400;
         VideoCoin = 25;
+        TapsellConfig = new TapsellConfig();
     }
 
     #endregion Constructors

@@ -278,7 +278,9 @@ public class SettingMenuHandler : MonoBehaviour
 
     private void OnDestroy()
     {
-        // Puts back the saved music volume, undoing unconfirmed slider changes or the mute.
+        // Puts back the saved music and game-sound volumes, undoing unconfirmed slider changes or
+        // the mute.
         _audioService.UpdateVolume(AudioCategory.Music, _settingService.GetVolume(AudioCategory.Music));
+        _audioService.UpdateVolume(AudioCategory.GameSound, _settingService.GetVolume(AudioCategory.GameSound));
     }
 }

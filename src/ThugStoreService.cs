@@ -48,12 +48,13 @@ public class ThugStoreService : MonoBehaviour, IThugStoreService {
         } else {
             var packages = new[] { package }.Concat(_packageInfoes.Where(info => info.info.BasePackage == packageId)).ToArray();
             var counter = 0;
+            var lastResult = ReportPurchaseResult.Failed;
             var deferred = new ErrorDeferred<ReportPurchaseResult>();
             Action callReport = null;
 
             callReport = () => {
                 if (counter >= packages.Length) {
-                    deferred.Reject(ReportPurchaseResult.Failed);
+                    deferred.Reject(lastResult);
                 } else {
                     InternalReportPurchaseCoinPack(packages[counter].id, purchaseToken).Then(() => {
                         deferred.Resolve();
@@ -61,6 +62,7 @@ public class ThugStoreService : MonoBehaviour, IThugStoreService {
                         switch (result) {
                             case ReportPurchaseResult.Failed:
                             case ReportPurchaseResult.InvalidPurchaseToken:
+                                lastResult = result;
                                 counter++;
                                 callReport();
                                 break;

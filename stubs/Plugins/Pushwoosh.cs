@@ -1,5 +1,6 @@
 // Stand-in for the Pushwoosh push SDK. There is no push service: registration is logged and answered with
-// OnFailedToRegisteredForPushNotifications, and no push is ever received.
+// OnFailedToRegisteredForPushNotifications. A push arrives only when a caller standing in for the push service
+// hands its payload to Deliver.
 using System;
 using UnityEngine;
 
@@ -19,5 +20,11 @@ public class Pushwoosh
     {
         Debug.Log("Pushwoosh register");
         OnFailedToRegisteredForPushNotifications?.Invoke("push service not available");
+    }
+
+    public void Deliver(string payload)
+    {
+        Debug.Log("Pushwoosh push " + payload);
+        OnPushNotificationsReceived?.Invoke(payload);
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the Tapsell rewarded-video SDK (DeveloperInterface). No ad network: every request is answered
-// "connected, no video available, award 0", so no award is ever granted. Calls are logged.
+// "connected, no video available, award 0", so no award is granted. Only a test's own call to
+// PlayNextVideoForTest makes the single next video play to its end with the minimum award asked for. Calls are logged.
 using System;
 using UnityEngine;
 
@@ -8,6 +9,7 @@ public class DeveloperInterface
     public const int VideoPlay_TYPE_SKIPPABLE = 1;
     public const int VideoPlay_TYPE_NON_SKIPPABLE = 2;
     static DeveloperInterface _instance;
+    static bool _playNext;
 
     public static DeveloperInterface getInstance() => _instance ??= new DeveloperInterface();
 
@@ -16,9 +18,13 @@ public class DeveloperInterface
     public void showNewVideo(int minimumAward, int playType, Action<bool, bool, int> onResult)
     {
         Debug.Log($"Tapsell showNewVideo {minimumAward} {playType}");
-        onResult?.Invoke(true, false, 0);
+        var play = _playNext;
+        _playNext = false;
+        onResult?.Invoke(true, play, play ? minimumAward : 0);
     }
 
     public void notifyCtaAvailability(string message) => Debug.Log("Tapsell notifyCtaAvailability " + message);
     public void notifyVideo(string message) => Debug.Log("Tapsell notifyVideo " + message);
+
+    public static void PlayNextVideoForTest() => _playNext = true;
 }
