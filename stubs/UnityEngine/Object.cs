@@ -79,10 +79,10 @@ namespace UnityEngine
                 {
                     var v = f.GetValue(c);
                     if (v is Object && map.TryGetValue(v, out var n)) f.SetValue(c, n);
-                    else if (v is Array a && typeof(Object).IsAssignableFrom(a.GetType().GetElementType()) && a.Cast<object>().Any(e => e != null && map.ContainsKey(e)))
+                    else if (v is Array || v is IList && v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>)) // serialized arrays and lists are the copy's own
                     {
-                        var b = (Array)a.Clone();
-                        for (int i = 0; i < b.Length; i++) if (b.GetValue(i) is object e && map.TryGetValue(e, out var m)) b.SetValue(m, i);
+                        var b = v is Array ? (IList)((Array)v).Clone() : (IList)Activator.CreateInstance(v.GetType(), v);
+                        for (int i = 0; i < b.Count; i++) if (b[i] is object e && map.TryGetValue(e, out var m)) b[i] = m;
                         f.SetValue(c, b);
                     }
                 }
