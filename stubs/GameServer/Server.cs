@@ -108,11 +108,18 @@ namespace GameServer
             }
             var text = answer.body as string ?? (answer.body is int n ? n.ToString() : JsonSerializer.Serialize(answer.body, Json));
             var bytes = Encoding.UTF8.GetBytes(text);
-            context.Response.StatusCode = answer.status;
-            context.Response.ContentType = (answer.body is string || answer.body is int ? "text/plain" : "application/json") + "; charset=utf-8";
-            context.Response.ContentLength64 = bytes.Length;
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
+            try
+            {
+                context.Response.StatusCode = answer.status;
+                context.Response.ContentType = (answer.body is string || answer.body is int ? "text/plain" : "application/json") + "; charset=utf-8";
+                context.Response.ContentLength64 = bytes.Length;
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+            catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException)
+            {
+                // Stopped (or the client left) while answering: nobody to answer.
+            }
         }
 
         private (int, object) Handle(string call, NameValueCollection f, string bearer)

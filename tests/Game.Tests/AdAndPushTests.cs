@@ -1,11 +1,11 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 using static GameServerSession;
 
 /// <summary>
-/// The rewarded video and the push, through the main menu. Its scene is the host's part and the message box prefab
-/// does not ship yet, so both are built in code: the objects the menu and the message box look up by name.
+/// The rewarded video and the push, through the main menu; its scene's objects are made here (the host's part).
 /// </summary>
 public class AdAndPushTests : IDisposable
 {
@@ -20,43 +20,14 @@ public class AdAndPushTests : IDisposable
         "VideoCoinLabelMainSceen:UILabel", "NiazmandihaContent:UIWidget", "AdsPosition:UIWidget", "Camera:Camera",
         "LoadingAndError:UIPanel", "PushNotificator:PushNotificator"
     };
-    static readonly string[] MessageBox =
-    {
-        "ErrorWindow:UISprite", "ErrorLabel:UILabel", "TitleLabel:UILabel", "BtnYes:UIButton", "BtnOk:UIButton",
-        "BtnCancel:UIButton", "BtnCancel/BtnLabel:UILabel"
-    };
-
     readonly GameServerSession _session = new GameServerSession();
     readonly MainMenuHandler _menu;
 
     public AdAndPushTests()
     {
-        ServiceLocator.Register<IAssetBundleManager, TestAssets>();
-        TestAssets.Prefabs.Clear();
-        var root = new GameObject("UI Root").transform;
-        foreach (var spec in Scene) Make(root, spec);
-        var prefabs = new GameObject("Prefabs");
-        prefabs.SetActive(false);
-        TestAssets.Prefabs[@"Characters\PlayerCharacter\Kerim\KerimPreviewCharacter"] = Make(prefabs.transform, "Kerim:");
-        TestAssets.Prefabs["Error_Prefab"] = Make(prefabs.transform, "Error_Prefab:");
-        foreach (var spec in MessageBox) Make(TestAssets.Prefabs["Error_Prefab"].transform, spec);
+        SceneObjects.Make(Scene.Select(spec => "UI Root/" + spec).ToArray());
         _menu = new GameObject("MainMenu").AddComponent<MainMenuHandler>();
         EngineLoop.Frame();
-    }
-
-    /// <summary>"Parent/Child:Component,..." under the root, reusing existing parents.</summary>
-    static GameObject Make(Transform root, string spec)
-    {
-        var parts = spec.Split(':');
-        foreach (var name in parts[0].Split('/'))
-        {
-            var child = root.Find(name);
-            if (child == null) { child = new GameObject(name).transform; child.parent = root; }
-            root = child;
-        }
-        foreach (var type in parts[1].Split(',', StringSplitOptions.RemoveEmptyEntries))
-            root.gameObject.AddComponent(typeof(UILabel).Assembly.GetType(type) ?? typeof(MainMenuHandler).Assembly.GetType(type) ?? typeof(Camera));
-        return root.gameObject;
     }
 
     static string Shown(string label) => GameObject.Find("UI Root").transform.FindChildRecursive(label)?.GetComponent<UILabel>().text;
@@ -91,7 +62,6 @@ public class AdAndPushTests : IDisposable
     public void Dispose()
     {
         var exceptions = Debug.Exceptions.ToArray();
-        ServiceLocator.Register<IAssetBundleManager, AssetBundleManager>();
         _session.Dispose();
         Assert.Empty(exceptions);
     }
