@@ -307,6 +307,16 @@ public class PlayerPawn : BasePawn
 
     #region Behaviour Overrides
 
+    /// <summary>
+    /// Power-ups still running end with the pawn, so their timeouts do not fire on a pawn (or a level) that is gone.
+    /// </summary>
+    protected override void EndPlay()
+    {
+        foreach (var token in _powerUpTimeOutTokens.Values)
+            ServiceLocator.Resolve<ITimeOutService>().RemoveTimeOut(token);
+        base.EndPlay();
+    }
+
     protected override bool DestroyControllerOnDie()
     {
         return false;

@@ -37,7 +37,7 @@ public class GameplayTests
         using var level = new GameplayLevel(enemies: false);
         var (game, player) = (level.GameInfo, level.Player);
         player.AddScore(10);
-        var enemy = level.Spawn("L1", player.transform.position + Vector3.right).GetComponent<L1Pawn>();
+        var enemy = level.Spawn("characters", "L1", player.transform.position + Vector3.right).GetComponent<L1Pawn>();
         Controller.CreateControllerAndPosse(typeof(AiController), enemy);
         enemy.CharacterInfo = InfoResolver.ThugInfo.AiCharacterInfo[0];
         enemy.Health = 100;
@@ -50,8 +50,8 @@ public class GameplayTests
         Assert.Equal(10 + 10 * 2, game.ScoreWhilePlaying);
         Assert.Equal(100 - 10 - 10 - 15, enemy.Health);
         player.ApplyDamage(new DamageInfo { Amount = 5, CauseWith = game });
-        level.Spawn("DoubleScorePowerUp", player.transform.position);
-        level.Spawn("ShieldPowerUp", player.transform.position);
+        level.Spawn("powerups", "DoubleScorePowerUp", player.transform.position);
+        level.Spawn("powerups", "ShieldPowerUp", player.transform.position);
         level.Spawner.PowerUps.AddRange(Object.FindObjectsOfType<ThugPowerUp>());
         EngineLoop.Frame();
         player.AddScore(10);
@@ -61,13 +61,13 @@ public class GameplayTests
     }
 
     [Fact]
-    public void FreezePowerUpRunsForItsDurationARepeatRestartsItThenItEnds()
+    public void FreezePowerUpRunsForItsDurationARepeatRestartsItThenItEndsAndHealthHealsItsShare()
     {
         using var level = new GameplayLevel(enemies: false);
         var (game, grid) = (level.GameInfo, GameObject.Find("PowerUpIconDisplayGrid").transform);
         void PickFreeze()
         {
-            level.Spawner.PowerUps.Add(level.Spawn("FreezPowerUp", level.Player.transform.position).GetComponent<FreezPowerUp>());
+            level.Spawner.PowerUps.Add(level.Spawn("powerups", "FreezPowerUp", level.Player.transform.position).GetComponent<FreezPowerUp>());
             EngineLoop.Frame();
         }
         PickFreeze();
@@ -85,6 +85,10 @@ public class GameplayTests
         Assert.Equal(1f, game.FreezSpeedScale);
         Assert.Equal(1f, ServiceLocator.Resolve<IAudioService>().Speed);
         Assert.Equal(0, grid.childCount);
+        level.Player.ApplyDamage(new DamageInfo { Amount = 60, CauseWith = game });
+        level.Spawner.PowerUps.Add(level.Spawn("powerups", "HealthPowerUp", level.Player.transform.position).GetComponent<HealthPowerUp>());
+        EngineLoop.Frame();
+        Assert.Equal(40 + 30, level.Player.Health);
     }
 
     [Fact]
@@ -117,7 +121,6 @@ public class GameplayTests
     {
         using var level = new GameplayLevel(false, l =>
         {
-            l.Prefab("Knife", typeof(KnifeWeapon));
             ServiceLocator.Resolve<IUserProfileService>().UpdateCharacter(new CharacterConfig
                 { CharacterCode = "Kerim", PurchasableWeaponTypeName = "KnifePurchasableItem", PurchasableWeaponLevel = 0 });
         });
@@ -170,5 +173,48 @@ public class GameplayTests
         Assert.False(controller);
         Assert.Equal(timer + 2 - 3, level.GameInfo.Timer, 1);
         Assert.Equal(10, level.GameInfo.ScoreWhilePlaying);
+    }
+
+    [Theory]
+    [InlineData(1, "NazemAdasi", "BrickPurchasableItem")]
+    [InlineData(2, "HeshmatGhazab", "KaftarPurchasableItem")]
+    [InlineData(3, "SiaBoghche", "BabaKaramPurchasableItem")]
+    [InlineData(4, "SibilYeKoti", "BrickPurchasableItem")]
+    public void LevelPlaysToItsFinishWithItsBossDefeatedAPowerUpRunOutAndThePowerActionFired(int levelId, string boss, string powerMode)
+    {
+        InfoResolver.ThugInfo.Debug.SpawnPowerUpOnAllEnemyKill = true;
+        try
+        {
+            using var level = new GameplayLevel(true, l =>
+            {
+                var profile = ServiceLocator.Resolve<IUserProfileService>();
+                profile.ItemPurchased(InfoResolver.ThugInfo.GetPurchasableItemInfos().First(info => info.GetType().Name == powerMode).Id);
+                profile.ItemPurchased(InfoResolver.ThugInfo.PurchasableItemConfig.LifePurchasableItem.Id + 1);
+                profile.UpdateCharacter(new CharacterConfig { CharacterCode = "Kerim", PurchasablePowerModeTypeName = powerMode });
+            }, levelId);
+            var x = level.Player.transform.position.x;
+            Input.SetAxis("Horizontal", 1);
+            EngineLoop.Run(0.5f);
+            Input.SetAxis("Horizontal", 0);
+            Assert.InRange(level.Player.transform.position.x - x, 1, 3);
+
+            level.PlayUntil(() => Debug.Logs.Any(l => l.StartsWith("Power Up Achieved")) && level.GameInfo.AiControllers.All(c => c.Pawn == null || c.Pawn.Health <= 0), false);
+            EngineLoop.Run(10.5f);
+            Assert.Contains(Debug.Logs.First(l => l.StartsWith("Power Up Achieved")).Replace("Achieved", "Finished"), Debug.Logs);
+            RegularBossPawn bossPawn = null;
+            level.PlayUntil(() => (bossPawn = level.GameInfo.AiControllers.Select(c => c.Pawn).OfType<RegularBossPawn>().FirstOrDefault())?.SpawnState != null
+                                  && bossPawn.GetCurrentState() != bossPawn.SpawnState && level.GameInfo.CanTriggerPowerAction());
+            Assert.Equal(boss, bossPawn.CharacterInfo.Code);
+            level.GameInfo.TriggerPowerAction();
+            Assert.Equal(powerMode.Replace("PurchasableItem", "PowerAction"), Object.FindObjectOfType<BasePowerAction>().GetType().Name);
+            level.PlayUntil(() => SceneManager.GetActiveScene().name == "LevelFinishedScene");
+            Assert.Equal("LevelFinishedScene", SceneManager.GetActiveScene().name);
+            Assert.Equal(0, bossPawn.Health);
+            Assert.InRange(LevelStartupInfo.Instance.LevelFinishStat.Stars, 1, 3);
+        }
+        finally
+        {
+            InfoResolver.ThugInfo.Debug.SpawnPowerUpOnAllEnemyKill = false;
+        }
     }
 }
