@@ -1,13 +1,11 @@
 // Stand-in for Unity's prefab assets: a prefab is built, when its bundle or Resources file loads it, from a plain
 // description of the tree, one line each:
 //   Path/To/Child:Component,Component       the child (made along the path) with those components; ":X" is the root
-//   Path:Component#Member=value             an inspector value of that component ("GameObject#active=false" too)
-// A value is parsed by the member's type: text, number, bool or enum name; "@Path" a child of this prefab (the
-// object or its component of the member's type); "&Name" an asset of the same bundle (or a Resources path);
-// arrays and lists take values split by ","; any other type is JSON. Fields the inspector leaves alone are
-// filled as Unity's deserialiser leaves them (no null strings, arrays, lists or [Serializable] classes).
+//   Path:Component#Field=value              an inspector value of that component ("GameObject#active=false" too)
+// A value is parsed by the field's type: text, number, bool or enum name; "&Name" an asset of the same bundle (or a
+// Resources path); any other type is JSON. Fields the inspector leaves alone are filled as Unity's deserialiser
+// leaves them (no null strings, arrays, lists or [Serializable] classes).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -36,7 +34,8 @@ namespace UnityEngine
                 var typeName = rest.Substring(0, hash);
                 object target = typeName == "GameObject" ? node : node.comps.FirstOrDefault(c => c.GetType() == TypeOf(typeName));
                 if (target == null) throw new FormatException($"{name}: {line}: no such component");
-                Set(target, rest.Substring(hash + 1, eq - hash - 1), rest.Substring(eq + 1), root, asset);
+                var field = Field(target.GetType(), rest.Substring(hash + 1, eq - hash - 1));
+                field.SetValue(target, Value(field.FieldType, rest.Substring(eq + 1), asset));
             }
             EngineLoop.objects.RemoveAll(made.Contains);
             EngineLoop.behaviours.RemoveAll(b => made.Contains(b.gameObject));
@@ -55,48 +54,19 @@ namespace UnityEngine
             return t.gameObject;
         }
 
-        static void Set(object target, string member, string text, GameObject root, Func<string, Type, Object> asset)
-        {
-            const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            var names = member.Split('.');
-            for (int i = 0; i < names.Length - 1; i++) target = Member(target.GetType(), names[i], all).Get(target);
-            var m = Member(target.GetType(), names[^1], all);
-            m.Set(target, Value(m.Type, text, root, asset));
-        }
-
-        static (Type Type, Func<object, object> Get, Action<object, object> Set) Member(Type type, string name, BindingFlags flags)
+        static FieldInfo Field(Type type, string name)
         {
             for (var t = type; t != null; t = t.BaseType)
-            {
-                if (t.GetField(name, flags | BindingFlags.DeclaredOnly) is FieldInfo f) return (f.FieldType, f.GetValue, f.SetValue);
-                if (t.GetProperty(name, flags | BindingFlags.DeclaredOnly) is PropertyInfo p) return (p.PropertyType, p.GetValue, p.SetValue);
-            }
-            throw new MissingMemberException(type.Name, name);
+                if (t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo f) return f;
+            throw new MissingFieldException(type.Name, name);
         }
 
-        static object Value(Type type, string text, GameObject root, Func<string, Type, Object> asset)
+        static object Value(Type type, string text, Func<string, Type, Object> asset)
         {
-            var element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
-            if (element != null && (element == typeof(string) || element.IsPrimitive || element.IsEnum || typeof(Object).IsAssignableFrom(element)))
-            {
-                var items = text.Split(',').Where(s => s != "").Select(s => Value(element, s.Trim(), root, asset)).ToArray();
-                var list = (IList)Activator.CreateInstance(type.IsArray ? typeof(List<>).MakeGenericType(element) : type);
-                foreach (var item in items) list.Add(item);
-                if (!type.IsArray) return list;
-                var array = Array.CreateInstance(element, items.Length);
-                list.CopyTo(array, 0);
-                return array;
-            }
             if (type == typeof(string)) return text;
             if (type.IsEnum) return Enum.Parse(type, text);
             if (type.IsPrimitive) return Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
-            if (typeof(Object).IsAssignableFrom(type))
-            {
-                if (text.StartsWith("&")) return asset(text.Substring(1), type);
-                var node = text == "@" ? root.transform : root.transform.Find(text.Substring(1));
-                if (node == null) throw new FormatException($"{root.name}: no child {text}");
-                return type == typeof(GameObject) ? node.gameObject : node.gameObject.comps.FirstOrDefault(type.IsInstanceOfType);
-            }
+            if (typeof(Object).IsAssignableFrom(type)) return asset(text.TrimStart('&'), type);
             return JsonConvert.DeserializeObject(text, type, UnitySerializer.Settings);
         }
 

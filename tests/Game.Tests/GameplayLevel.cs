@@ -82,17 +82,6 @@ public sealed class GameplayLevel : IDisposable
         Input.SetAxis("Vertical", 0);
     }
 
-    /// <summary>As an inspector-made component: no null strings, arrays or [Serializable] class fields; clips named as their fields.</summary>
-    internal static void Add(GameObject gameObject, Type type)
-    {
-        var component = gameObject.AddComponent(type);
-        foreach (var f in type.GetFields().Where(f => f.GetValue(component) == null))
-            f.SetValue(component, f.FieldType == typeof(string) ? (f.Name.EndsWith("Animation") ? f.Name : "")
-                : f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0)
-                : f.FieldType.IsSerializable && f.FieldType.GetInterface("IEnumerable") == null
-                    ? typeof(JsonUtility).GetMethod("FromJson").MakeGenericMethod(f.FieldType).Invoke(null, new object[] { "{}" }) : null);
-    }
-
     /// <summary>Also fails the test when the game logged an exception.</summary>
     public void Dispose()
     {

@@ -22,8 +22,18 @@ public static class SceneObjects
             parent = found;
         }
         foreach (var type in parts[1].Split(',').Where(t => t != ""))
-            GameplayLevel.Add(parent.gameObject, typeof(UILabel).Assembly.GetType(type) ?? typeof(BaseHUD).Assembly.GetType(type) ?? typeof(Camera).Assembly.GetType("UnityEngine." + type));
+            Add(parent.gameObject, typeof(UILabel).Assembly.GetType(type) ?? typeof(BaseHUD).Assembly.GetType(type) ?? typeof(Camera).Assembly.GetType("UnityEngine." + type));
         return parent.gameObject;
     }
 
+    /// <summary>As an inspector-made component: no null strings, arrays or [Serializable] class fields.</summary>
+    static void Add(GameObject gameObject, Type type)
+    {
+        var component = gameObject.AddComponent(type);
+        foreach (var f in type.GetFields().Where(f => f.GetValue(component) == null))
+            f.SetValue(component, f.FieldType == typeof(string) ? ""
+                : f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0)
+                : f.FieldType.IsSerializable && f.FieldType.GetInterface("IEnumerable") == null
+                    ? typeof(JsonUtility).GetMethod("FromJson").MakeGenericMethod(f.FieldType).Invoke(null, new object[] { "{}" }) : null);
+    }
 }
