@@ -72,12 +72,12 @@ public class CompletionProfileHandler : MonoBehaviour{
 	}
     /// <summary>
     /// Accepts +&amp;lt;12 digits&amp;gt;, 09&amp;lt;9 digits&amp;gt; or 9&amp;lt;9 digits&amp;gt;,
-    /// for example 09123456789 or 9123456789. An empty field also passes.
+    /// for example 09123456789 or 9123456789. An empty field, or its placeholder, also passes.
     /// </summary>
     public bool OnMobileChangeValue()
     {
 
-        if (!System.Text.RegularExpressions.Regex.IsMatch(_uiMobile.text, @"(?:^\+\d{12}$)|(?:^09\d{9}$)|(?:^9\d{9}$)") && _uiMobile.text != string.Empty)
+        if (!System.Text.RegularExpressions.Regex.IsMatch(_uiMobile.text, @"(?:^\+\d{12}$)|(?:^09\d{9}$)|(?:^9\d{9}$)") && _uiMobile.text != string.Empty && _uiMobile.text != "ﻞﻳﺎﺑﻮﻣ")
         {
                 _submitButton.isEnabled = false;
             _uncorrectInformation.text = "شماره ناصحیح موبایل".Persian();
@@ -90,7 +90,7 @@ public class CompletionProfileHandler : MonoBehaviour{
         return true;
     }
     /// <summary>
-    /// A matching address or an empty field passes. Anything else disables submit and shows an
+    /// A matching address, an empty field or its placeholder passes. Anything else disables submit and shows an
     /// error.
     /// </summary>
     public bool OnEmailChangeValue()
@@ -103,7 +103,7 @@ public class CompletionProfileHandler : MonoBehaviour{
             return true;
         }
 
-        if (_uiEmail.text != string.Empty)
+        if (_uiEmail.text != string.Empty && _uiEmail.text != "ﻞﻳﺎﺑﻮﻣ")
         {
             _submitButton.isEnabled = false;
             _uncorrectInformation.text = "ایمیل ناصحیح".Persian();

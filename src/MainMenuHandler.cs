@@ -166,7 +166,9 @@ public class MainMenuHandler : MonoBehaviour
                                 panel2.transform.FindChildRecursive("RewardImage1").GetComponent<UITexture>().mainTexture = image;
                                 panel2.transform.FindChildRecursive("RewardImage2").GetComponent<UITexture>().mainTexture = image;
                             }
-                            var name = result.RewardItemInfo.IsSet ? InfoResolver.ThugInfo.PurchasableItemConfig.PurchasableSetInfos.First(info => info.Id == result.RewardItemInfo.PurchaseItemId).Name : InfoResolver.ThugInfo.GetPurchaseItemInfoName(result.RewardItemInfo.PurchaseItemId);
+                            // A coin reward names its coin count where an item's name stands.
+                            var name = result.RewardItemInfo.RewardItemType == RewardItemType.Coin ? string.Format("{0} سکه", result.RewardItemInfo.CoinCount)
+                                : (result.RewardItemInfo.IsSet ? InfoResolver.ThugInfo.PurchasableItemConfig.PurchasableSetInfos.First(info => info.Id == result.RewardItemInfo.PurchaseItemId).Name : InfoResolver.ThugInfo.GetPurchaseItemInfoName(result.RewardItemInfo.PurchaseItemId)).DePersian();
                             const string template = "{0} به مدت {1} ساعت واست باز شد";
                             // RentDuration is divided by 3600 as a float, so it is taken as
                             // seconds and can show a fractional hour. Example: 5400 gives 1.5.

@@ -208,7 +208,7 @@ public class RegisterMenuHandler : MonoBehaviour
                                 {
                                     _uiHelperService.HideLoading();
                                     ServiceLocator.Resolve<IUiHelperService>().ShowMessage("محل تو انتخاب کن".Persian(), "محله".Persian(), MessageBoxButtonType.Ok, MessageBoxIcon.Error);
-                                    return;
+                                    break;
                                 }
                                 // Registration uses the same password as the failed login, so a
                                 // later login from this device can match it.

@@ -9,7 +9,7 @@ using static GameServerSession;
 /// </summary>
 public class AdAndPushTests : IDisposable
 {
-    static readonly string[] Scene =
+    internal static readonly string[] Scene =
     {
         "Logo/SabzeEyd:UIButton", "Logo/SabzeEyd/SabzeEydLabel:UILabel", "BoghcheMadarBozorg/BoghcheEnable:",
         "BoghcheMadarBozorg/BoghcheDisable:", "BoghcheMadarBozorg/BoghcheArrow:", "AvatarButton/LevelNumber:UILabel",

@@ -3,11 +3,12 @@ using System.Linq;
 using Audio;
 using Info;
 using UnityEngine;
+using UserManagement;
 using UserProfile;
 using Xunit;
 using static GameServerSession;
 
-/// <summary>The faults seen when the jobs were run (issue 12), each through the code that showed it.</summary>
+/// <summary>The faults seen when the jobs were run (issues 12 and 18), each through the code that showed it.</summary>
 public class FaultTests
 {
     class TestActor : Actor { }
@@ -81,6 +82,72 @@ public class FaultTests
         Until(() => labels[4].color.Equals(Color.green));
         EngineLoop.Frame();
         Assert.Equal(("اطلاعات به درستی وارد شد.".Persian(), false), (labels[4].text, submit.isEnabled));
+    }
+
+    [Fact]
+    public void RewardPanelsShapeTheirLinesAndNameCoinsRegisterUnlocksWithoutARegionAndAFreshProfileSavesAName()
+    {
+        using var session = new GameServerSession();
+        Get<ISceneLoader>().LoadSceneEx(SceneLoader.RegisterScene, null);
+        EngineLoop.Frame();
+        SceneObjects.Make("UI Root/LoadingAndError:UIPanel", "LoginButton:UIButton", "UsernameInput:UIInput", "ErrorLabel:UILabel", "RegionSelectionTable:UITable");
+        var (login, username) = (GameObject.Find("LoginButton").GetComponent<UIButton>(), GameObject.Find("UsernameInput").GetComponent<UIInput>());
+        var register = new GameObject("Register").AddComponent<RegisterMenuHandler>();
+        var (rows, box) = (GameObject.Find("RegionSelectionTable").transform, GameObject.Find("LoadingAndError").transform);
+        Until(() => rows.childCount == 5);
+        username.value = "reza";
+        register.UsernameChanged();
+        register.LoginClicked();
+        Until(() => box.FindChildRecursive("BtnOk") != null);
+        Assert.Equal("محل تو انتخاب کن".Persian(), box.FindChildRecursive("ErrorLabel").GetComponent<UILabel>().text);
+        box.FindChildRecursive("BtnOk").GetComponent<UIButton>().OnClick();
+        Assert.True(username.enabled);
+        username.value = "reza";
+        register.UsernameChanged();
+        Assert.True(login.isEnabled);
+        rows.GetChild(1).FindChildRecursive("BackRow").GetComponent<UIButton>().OnClick();
+        register.LoginClicked();
+        Until(() => Get<IUserManagementService>().IsRegistered);
+
+        UILabel RewardText()
+        {
+            SceneObjects.Make(AdAndPushTests.Scene.Select(spec => "UI Root/" + spec).ToArray());
+            new GameObject("MainMenu").AddComponent<MainMenuHandler>();
+            Until(() => GameObject.Find("RewardPanel(Clone)") != null);
+            return GameObject.Find("RewardPanel(Clone)").transform.FindChildRecursive("RewardText").GetComponent<UILabel>();
+        }
+        var rewards = new RewardData { LastRewardType = RewardType.Discount, LastRewardDate = DateTime.Now.AddHours(-2) };
+        Get<IStorageService>().UpdateData(rewards);
+        Get<ILevelManagementService>().ResolveGameSavedData().GameLevelSavedDatas[2] = new GameLevelSavedData();
+        Assert.Equal("باریکلا مرحله  2 رو رد کردی".Persian() + "\n" + "کلاه شاپو به مدت 24 ساعت واست باز شد".Persian(), RewardText().text);
+        Get<ISceneLoader>().LoadScene("MainMenuScene");
+        EngineLoop.Frame();
+        (rewards.LastRewardType, rewards.LastRewardDate) = (RewardType.Discount, DateTime.Now.AddHours(-2));
+        Get<IUserProfileService>().AddScoreAndCoin(5000, 0);
+        var coins = Get<IThugStoreService>().Balance;
+        var text = RewardText();
+        Assert.EndsWith("100 سکه به مدت 0 ساعت واست باز شد".Persian(), text.text);
+        Assert.Equal(coins + 100, Get<IThugStoreService>().Balance);
+        text.transform.parent.FindChildRecursive("RewardButton").GetComponent<UIButton>().OnClick();
+        EngineLoop.Frame();
+        Assert.Equal("TestLevel", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+
+        var labels = new[] { "InputNameLabel", "InputFamilyNameLabel", "MobileInputLabel", "EmailInputLabel", "UncorrectInformation" }.Select(n => Make<UILabel>(n)).ToArray();
+        Make<UIPopupList>("JensiatlInput");
+        var submit = Make<UIButton>("SubmitButton");
+        var form = Make<CompletionProfileHandler>("Form");
+        Until(() => form.SexFromServer != null);
+        labels[0].text = "Ali";
+        EngineLoop.Frame();
+        Assert.Equal(("", true), (labels[4].text, submit.isEnabled));
+        form.OnSubmitClicked();
+        Until(() => labels[4].color.Equals(Color.green));
+        var saved = (UserExtraInfo)Settle((ok, fail) => Get<IUserManagementService>().ResolveExtraInfo().Then(info => ok(info)));
+        Assert.Equal(("Ali", "", ""), (saved.name, saved.mobile, saved.email));
+        labels[2].text = "0912";
+        EngineLoop.Frame();
+        Assert.Equal(("شماره ناصحیح موبایل".Persian(), false), (labels[4].text, submit.isEnabled));
+        Assert.Empty(Debug.Exceptions);
     }
 
     [Fact]
