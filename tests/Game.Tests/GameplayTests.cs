@@ -159,6 +159,48 @@ public class GameplayTests
     }
 
     [Fact]
+    public void BrokenGlassOnKerimsHandDealsItsDamage()
+    {
+        using var level = new GameplayLevel(false, l => ServiceLocator.Resolve<IUserProfileService>().UpdateCharacter(new CharacterConfig
+            { CharacterCode = "Kerim", PurchasableWeaponTypeName = "BrokenGlassPurchasableItem", PurchasableWeaponLevel = 0 }));
+        var glass = Assert.IsType<BrokenGlassWeapon>(level.Player.InventoryManager.ActiveInventory);
+        Assert.Equal("B_RWeapon", glass.transform.parent.name);
+        var enemy = level.Spawn("characters", "L1", level.Player.transform.position + Vector3.right * 0.5f).GetComponent<L1Pawn>();
+        Controller.CreateControllerAndPosse(typeof(AiController), enemy);
+        enemy.CharacterInfo = InfoResolver.ThugInfo.AiCharacterInfo[0];
+        enemy.Health = 100;
+        EngineLoop.Run(0.2f);
+        level.Player.TriggerWeapon(0);
+        EngineLoop.Run(0.2f);
+        Assert.Equal(100 - 6, enemy.Health);
+    }
+
+    [Fact]
+    public void OochPowerPlaysKerimsStartAndEndThenKillsTheEnemiesAndHurtsTheBoss()
+    {
+        using var level = new GameplayLevel(true, l =>
+        {
+            var profile = ServiceLocator.Resolve<IUserProfileService>();
+            profile.ItemPurchased(InfoResolver.ThugInfo.PurchasableItemConfig.OochPurchasableItem.Id);
+            profile.UpdateCharacter(new CharacterConfig { CharacterCode = "Kerim", PurchasablePowerModeTypeName = "OochPurchasableItem" });
+        });
+        level.Spawner.SpawnFreeEnemy(InfoResolver.ThugInfo.AiCharacterInfo.First(info => info.Code == "NazemAdasi"), true);
+        EngineLoop.Run(0.5f);
+        var pawns = level.GameInfo.AiControllers.Select(c => c.Pawn).ToArray();
+        var boss = Assert.Single(pawns.OfType<BaseBossPawn>());
+        level.GameInfo.PowerModeCoolDown = level.GameInfo.PowerModeCoolDownMax;
+        EngineLoop.Frame();
+        Assert.True(GameObject.Find("Power1Btn").GetComponent<UIButton>().isEnabled);
+        level.GameInfo.PlayerController.HUD.Cast<BaseHUD>().OnPowerOneClicked();
+        var action = Assert.IsType<OochPowerAction>(Object.FindObjectOfType<BasePowerAction>());
+        EngineLoop.Run(1);
+        Assert.False(action);
+        Assert.InRange(Debug.Logs.FindIndex(log => log.Contains("'OochStart'")), 0, Debug.Logs.FindIndex(log => log.Contains("'OochEnd'")) - 1);
+        Assert.Equal(new[] { 0f }, pawns.Where(pawn => pawn != boss).Select(pawn => pawn.Health));
+        Assert.Equal(250 - 20, boss.Health);
+    }
+
+    [Fact]
     public void SpawnedEnemyIsPossessedListedAndItsDeathAddsTimeAndScore()
     {
         using var level = new GameplayLevel();

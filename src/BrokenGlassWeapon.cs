@@ -1,0 +1,6 @@
+/// <summary>
+/// Player melee weapon bought as BrokenGlassPurchasableItem.
+/// </summary>
+public class BrokenGlassWeapon : MeleeWeapon<Info.BrokenGlassPurchasableItem, Info.BrokenGlassPurchasableLevelInfo>
+{
+}
