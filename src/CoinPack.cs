@@ -11,8 +11,9 @@ public class CoinPack : Actor
 
     protected override void EndPlay()
     {
-        // Removes this pack from the spawner's list so the list never holds a destroyed pack.
-        SceneCutSpawner.CoinPacks.Remove(this);
+        // Removes this pack from the spawner's list so the list never holds a destroyed pack; when
+        // the level unloads, its LevelInfo may be gone first.
+        if (LevelInfo != null) SceneCutSpawner.CoinPacks.Remove(this);
         base.EndPlay();
     }
 

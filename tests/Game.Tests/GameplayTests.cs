@@ -175,6 +175,35 @@ public class GameplayTests
         Assert.Equal(10, level.GameInfo.ScoreWhilePlaying);
     }
 
+    [Fact]
+    public void StickMovesThePlayerWithinTheSceneryStripWhereEnemiesSpawnAndAnLR1HitsWithItsJaroo()
+    {
+        using var level = new GameplayLevel(levelId: 2);
+        var (player, spawner) = (level.Player, level.Spawner);
+        EngineLoop.Run(0.2f);
+        var enemies = level.GameInfo.AiControllers.Select(c => c.Pawn).ToArray();
+        Assert.Equal(2, enemies.Select(p => p.transform.position.y).Distinct().Count());
+        Assert.All(enemies, p => Assert.InRange(p.transform.position.y, spawner.MinPlayAreaY, spawner.MaxPlayAreaY));
+        var jaroo = Assert.IsType<JarooWeapon>(enemies.OfType<LR1Pawn>().Single().InventoryManager.ActiveInventory);
+        var y = player.transform.position.y;
+        Input.SetAxis("Vertical", 1);
+        EngineLoop.Run(1);
+        Assert.True(player.transform.position.y > y);
+        Assert.Equal(spawner.MaxPlayAreaY, player.transform.position.y);
+        Input.SetAxis("Vertical", -1);
+        EngineLoop.Run(2);
+        Input.SetAxis("Vertical", 0);
+        Assert.Equal(spawner.MinPlayAreaY, player.transform.position.y);
+        float health;
+        var end = Time.time + 20;
+        do
+        {
+            health = player.Health;
+            EngineLoop.Frame();
+        } while (health - player.Health != jaroo.AttackInfo.DamgeAmount && Time.time < end);
+        Assert.Equal(jaroo.AttackInfo.DamgeAmount, health - player.Health);
+    }
+
     [Theory]
     [InlineData(1, "NazemAdasi", "BrickPurchasableItem")]
     [InlineData(2, "HeshmatGhazab", "KaftarPurchasableItem")]
