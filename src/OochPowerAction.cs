@@ -1,3 +1,7 @@
+/// <summary>
+/// Ooch power mode: Kerim plays the Ooch start and end animations, then the base finalize hits every enemy and the
+/// boss. The Unity messages come from the generic base.
+/// </summary>
 public class OochPowerAction : BasePowerAction<Info.OochPurchasableItem, Info.OochPurchasableItemLevelInfo>
 {
     public OochPowerAction()
@@ -5,25 +9,6 @@ public class OochPowerAction : BasePowerAction<Info.OochPurchasableItem, Info.Oo
         PowerActionType = PowerActionType.Custom;
         InActiveWeapons = true;
     }
-
-    #region Unity Methods
-
-    private void Start()
-    {
-        BeginPlay();
-    }
-
-    private void Update()
-    {
-        InternalTick();
-    }
-
-    private void OnDestroy()
-    {
-        EndPlay();
-    }
-
-    #endregion
 
     protected override void BeginPlay()
     {
