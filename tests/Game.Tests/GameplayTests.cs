@@ -9,6 +9,13 @@ using Xunit;
 
 public class GameplayTests
 {
+    static void BuyAndEquipPowerMode(string typeName)
+    {
+        var profile = ServiceLocator.Resolve<IUserProfileService>();
+        profile.ItemPurchased(InfoResolver.ThugInfo.GetPurchasableItemInfos().First(info => info.GetType().Name == typeName).Id);
+        profile.UpdateCharacter(new CharacterConfig { CharacterCode = "Kerim", PurchasablePowerModeTypeName = typeName });
+    }
+
     [Fact]
     public void StateMachineSwitchesOnTheEventsOfItsXml()
     {
@@ -142,12 +149,7 @@ public class GameplayTests
     [Fact]
     public void PowerModeSendsTheEnemyOffAndKillsIt()
     {
-        using var level = new GameplayLevel(true, l =>
-        {
-            var profile = ServiceLocator.Resolve<IUserProfileService>();
-            profile.ItemPurchased(InfoResolver.ThugInfo.PurchasableItemConfig.BabaKaramPurchasableItem.Id);
-            profile.UpdateCharacter(new CharacterConfig { CharacterCode = "Kerim", PurchasablePowerModeTypeName = "BabaKaramPurchasableItem" });
-        });
+        using var level = new GameplayLevel(true, l => BuyAndEquipPowerMode("BabaKaramPurchasableItem"));
         EngineLoop.Run(0.5f);
         var enemy = Assert.Single(level.GameInfo.AiControllers).Pawn;
         level.GameInfo.TriggerPowerAction();
@@ -178,12 +180,7 @@ public class GameplayTests
     [Fact]
     public void OochPowerPlaysKerimsStartAndEndThenKillsTheEnemiesAndHurtsTheBoss()
     {
-        using var level = new GameplayLevel(true, l =>
-        {
-            var profile = ServiceLocator.Resolve<IUserProfileService>();
-            profile.ItemPurchased(InfoResolver.ThugInfo.PurchasableItemConfig.OochPurchasableItem.Id);
-            profile.UpdateCharacter(new CharacterConfig { CharacterCode = "Kerim", PurchasablePowerModeTypeName = "OochPurchasableItem" });
-        });
+        using var level = new GameplayLevel(true, l => BuyAndEquipPowerMode("OochPurchasableItem"));
         level.Spawner.SpawnFreeEnemy(InfoResolver.ThugInfo.AiCharacterInfo.First(info => info.Code == "NazemAdasi"), true);
         EngineLoop.Run(0.5f);
         var pawns = level.GameInfo.AiControllers.Select(c => c.Pawn).ToArray();
@@ -258,10 +255,8 @@ public class GameplayTests
         {
             using var level = new GameplayLevel(true, l =>
             {
-                var profile = ServiceLocator.Resolve<IUserProfileService>();
-                profile.ItemPurchased(InfoResolver.ThugInfo.GetPurchasableItemInfos().First(info => info.GetType().Name == powerMode).Id);
-                profile.ItemPurchased(InfoResolver.ThugInfo.PurchasableItemConfig.LifePurchasableItem.Id + 1);
-                profile.UpdateCharacter(new CharacterConfig { CharacterCode = "Kerim", PurchasablePowerModeTypeName = powerMode });
+                BuyAndEquipPowerMode(powerMode);
+                ServiceLocator.Resolve<IUserProfileService>().ItemPurchased(InfoResolver.ThugInfo.PurchasableItemConfig.LifePurchasableItem.Id + 1);
             }, levelId);
             var x = level.Player.transform.position.x;
             Input.SetAxis("Horizontal", 1);
