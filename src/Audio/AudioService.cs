@@ -105,7 +105,15 @@ namespace Audio
           {
             fadeAudioPlayBack.AudioPlayBackData.AudioPlayBackInfo.Actor.AudioSource.Stop();
             fadeAudioPlayBack.LastAudioPlayBackData.AudioPlayBackInfo.Actor.AudioSource.volume = fadeAudioPlayBack.MainVolume;
-            fadeAudioPlayBack.LastAudioPlayBackData.AudioPlayBackInfo.Actor.AudioSource.PlayOneShot(fadeAudioPlayBack.LastAudioPlayBackData.AudioClip);
+            if (fadeAudioPlayBack.LastAudioPlayBackData.AudioPlayBackInfo.Loop)
+            {
+              fadeAudioPlayBack.LastAudioPlayBackData.AudioPlayBackInfo.Actor.AudioSource.clip = fadeAudioPlayBack.LastAudioPlayBackData.AudioClip;
+              fadeAudioPlayBack.LastAudioPlayBackData.AudioPlayBackInfo.Actor.AudioSource.Play();
+            }
+            else
+            {
+              fadeAudioPlayBack.LastAudioPlayBackData.AudioPlayBackInfo.Actor.AudioSource.PlayOneShot(fadeAudioPlayBack.LastAudioPlayBackData.AudioClip);
+            }
             fadeAudioPlayBack.LastAudioPlayBackData.AudioPlayBackInfo.Actor.IsDialogPlaying = fadeAudioPlayBack.LastAudioPlayBackData.AudioPlayBackInfo.AudioData.IsDialog;
           
             _fadeAudioPlayBacks.Remove(fadeAudioPlayBack);
@@ -179,9 +187,9 @@ namespace Audio
       if (audioPlayBackInfo.AudioData.ChanceOfFake > 0)
       {
         var random = new System.Random();
-        // Next(100) yields 0 to 99 and the test is <=, so a chance of N skips N+1 out of 100
-        // calls; 99 or more skips every call.
-        if (random.Next(100) <= audioPlayBackInfo.AudioData.ChanceOfFake)
+        // Next(100) yields 0 to 99, so a chance of N skips N out of 100 calls; 100 or more skips
+        // every call.
+        if (random.Next(100) < audioPlayBackInfo.AudioData.ChanceOfFake)
         {
           return;
         }
@@ -416,7 +424,16 @@ if (_audioRestrictionRules.All(rule =>
 
     // Stop cuts any earlier one-shot so the clip does not overlap older sound on the same source.
     audioPlayBackInfo.Actor.AudioSource.Stop();
-    audioPlayBackInfo.Actor.AudioSource.PlayOneShot(clip);
+    // A one-shot ignores the source's loop flag, so a looping sound plays as the source clip.
+    if (audioPlayBackInfo.Loop)
+    {
+      audioPlayBackInfo.Actor.AudioSource.clip = clip;
+      audioPlayBackInfo.Actor.AudioSource.Play();
+    }
+    else
+    {
+      audioPlayBackInfo.Actor.AudioSource.PlayOneShot(clip);
+    }
     audioPlayBackInfo.Actor.IsDialogPlaying = audioPlayBackInfo.AudioData.IsDialog;
     
   

@@ -104,6 +104,9 @@ public class StartAndEngineServicesTests
         Assert.Equal((true, 0.5f), (actor.IsDialogPlaying, actor.AudioSource.volume));
         EngineLoop.Frame();
         Assert.False(actor.IsDialogPlaying);
+        audio.Play(new GameAudioPlayBackInfo { Actor = actor, AudioData = dialog, AudioPriority = 1, Loop = true });
+        EngineLoop.Frame();
+        Assert.True(actor.AudioSource.isPlaying);
 
         audio.InitializeMusicSource();
         var music = ((AudioService)audio).MusicSource;
