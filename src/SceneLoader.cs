@@ -160,14 +160,14 @@ public class SceneLoader : MonoBehaviour, ISceneLoader
     public void ResolveSceneStatus(bool secceded, object context)
     {
         // The field is cleared before settling, so a callback that starts another LoadSceneEx
-        // keeps its new deferred.
+        // keeps its new deferred. With none pending there is nothing to settle.
         var complitionDeferred = this._deferred;
         this._deferred = null;
         if (secceded)
-            complitionDeferred.Resolve(context);
+            complitionDeferred?.Resolve(context);
         else
         {
-            complitionDeferred.Reject();
+            complitionDeferred?.Reject();
             // On failure, the user returns to the scene that called LoadSceneEx.
             LoadSceneInternally(_beforExSceneName, false);
         }
@@ -208,8 +208,9 @@ public class SceneLoader : MonoBehaviour, ISceneLoader
         }
         
         // Only forward loads push, because pops pass addToStack false. The results screen is never
-        // pushed and never pushes the scene before it.
-        if (this._currentScene!= LevelFinishedScene && sceneName != LevelFinishedScene && addToStack && !string.IsNullOrEmpty(_currentScene))
+        // pushed and never pushes the scene before it, nor is a LoadSceneEx scene once it has
+        // reported its result.
+        if (this._currentScene!= LevelFinishedScene && sceneName != LevelFinishedScene && addToStack && !string.IsNullOrEmpty(_currentScene) && (_currentScene != _lastExSceneName || _deferred != null))
             _scenes.Push(_currentScene);
 
         

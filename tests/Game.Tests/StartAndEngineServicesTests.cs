@@ -72,7 +72,11 @@ public class StartAndEngineServicesTests
         Assert.Equal(("GearScene", "failed"), (Active, done));
         loader.LoadSceneEx("RegisterScene").Then(o => done = (string)o);
         loader.ResolveSceneStatus(true, "registered");
+        loader.ResolveSceneStatus(true, "again");
         Assert.Equal("registered", done);
+        Go("ProfileScene");
+        Back();
+        Assert.Equal("TestLevel", Active);
     }
 
     [Fact]
