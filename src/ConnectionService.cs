@@ -146,8 +146,9 @@ public class ConnectionService : MonoBehaviour, IConnectionService
     }
 
     /// <summary>
-    /// A 401 triggers one re-login and one retry; secondaryCall prevents a second retry. Other
-    /// failures fall back to stored data when PersistType allows loading.
+    /// A 401 on a call that sends the token triggers one re-login and one retry; secondaryCall
+    /// prevents a second retry. Other failures fall back to stored data when PersistType allows
+    /// loading.
     /// </summary>
     private Task.Promise<Object, WebError> LoginCaptureCall(MethodData methodInfo, Dictionary<string, object> parameters, bool secondaryCall, bool isGet, Type resultType)
     {
@@ -158,7 +159,7 @@ public class ConnectionService : MonoBehaviour, IConnectionService
             {
                 promise.Resolve(result);
             }
-            else if (!secondaryCall && webError.WebErrorType == WebErrorType.StatusError && webError.Status == 401)
+            else if (!secondaryCall && methodInfo.ContainLoginInfo && webError.WebErrorType == WebErrorType.StatusError && webError.Status == 401)
             {
                 // If the re-login fails, the caller sees a connection failure instead of the
                 // original 401.
