@@ -933,8 +933,8 @@ namespace UserProfile
 			var purchasableItemInfo =
 				(NoneLevelBasePurchasableItem)InfoResolver.ThugInfo.GetPurchasableItemInfos().First(info => info.GetType() == type);
 
-			// The item's SetId must match a set info, or First throws.
-			if (_userProfileConfig.PurchaseItems.ContainsKey(purchasableItemInfo.Id) || _userProfileConfig.PurchaseSets.ContainsKey(InfoResolver.ThugInfo.PurchasableItemConfig.PurchasableSetInfos.First(info => info.Id == purchasableItemInfo.SetId).Id))
+			// SetId 0 means no set; any other SetId must match a set info, or First throws.
+			if (_userProfileConfig.PurchaseItems.ContainsKey(purchasableItemInfo.Id) || purchasableItemInfo.SetId != 0 && _userProfileConfig.PurchaseSets.ContainsKey(InfoResolver.ThugInfo.PurchasableItemConfig.PurchasableSetInfos.First(info => info.Id == purchasableItemInfo.SetId).Id))
 			{
 				return true;
 			}

@@ -85,8 +85,10 @@ public class StartAndEngineServicesTests
         using var session = new GameServerSession(false);
         Get<IUserProfileService>().AddScoreAndCoin(0, 150);
         var ui = Get<IUiHelperService>();
+        Assert.False(((UserProfileService)Get<IUserProfileService>()).IsNoneLevelBasePurchaseItemPurchased<PostProcessPurchasableItem>());
         Assert.Equal("ok", Settle((ok, fail) => ui.PurchaseItem(2001, 100).Then(() => ok("ok"), e => fail(e))));
         Assert.True(Get<IUserProfileService>().IsGearNoneLevelBasePurchaseItemPurchased(2001));
+        Assert.True(((UserProfileService)Get<IUserProfileService>()).IsNoneLevelBasePurchaseItemPurchased<PostProcessPurchasableItem>());
         var balance = Get<IThugStoreService>().Balance;
         Assert.Equal(PurchaseErrorType.InsufficientCash, Settle((ok, fail) => ui.PurchaseItem(2001, balance + 1).Then(() => ok("ok"), e => fail(e))));
         Assert.Equal(balance, Get<IThugStoreService>().Balance);
