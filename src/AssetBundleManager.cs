@@ -348,7 +348,7 @@ public class AssetBundleManager : MonoBehaviour, IAssetBundleManager {
             bundlePlatform = "Windows";
         }
 
-        string path = string.Format( "LocalBundle\\{0}", bundlePlatform );
+        string path = string.Format( "LocalBundle/{0}", bundlePlatform );
         // The list holds one bundle name per line. If it is missing, Resources.Load returns null
         // and reading .text throws.
         TextAsset bundleList = Resources.Load< TextAsset >( Path.Combine( path, "LocalAssetBundles" ) );
@@ -363,7 +363,7 @@ public class AssetBundleManager : MonoBehaviour, IAssetBundleManager {
             // A bundle whose "_version" asset is missing or holds a non-numeric first line is
             // skipped and stays unregistered.
             try {
-                path = string.Format( "LocalBundle\\{0}\\{1}", bundlePlatform, bundle );
+                path = string.Format( "LocalBundle/{0}/{1}", bundlePlatform, bundle );
                 TextAsset assetBundleTextAsset = Resources.Load< TextAsset >( path + "_version" );
                 var assetBundleTextReader = new StringReader( assetBundleTextAsset.text );
                 string bundleVersion = assetBundleTextReader.ReadLine();

@@ -29,7 +29,7 @@ public class AssetBundleVersion {
             bundlePlatform = "Windows";
         }
 
-        var path = string.Format( "LocalBundle\\{0}\\{1}", bundlePlatform, BundlePath );
+        var path = string.Format( "LocalBundle/{0}/{1}", bundlePlatform, BundlePath );
         return Resources.LoadAsync<TextAsset>( path );
     }
 
@@ -47,7 +47,7 @@ public class AssetBundleVersion {
                 bundlePlatform = "Windows";
             }
 
-            string path = string.Format( "LocalBundle\\{0}\\{1}", bundlePlatform, BundlePath );
+            string path = string.Format( "LocalBundle/{0}/{1}", bundlePlatform, BundlePath );
             TextAsset assetBundleTextAsset = Resources.Load< TextAsset >( path );
             AssetBundle assetBundle = ResolveAssetBundleFromTextAsset( assetBundleTextAsset );
             _assetBundle = assetBundle;
