@@ -116,10 +116,17 @@ public class AssetBundleManager : MonoBehaviour, IAssetBundleManager {
                 Action assetBundleResolveRequest = null;
                 assetBundleResolveRequest = () => {
                     if ( resloveTextAsset.isDone ) {
-                        correspondingAssetBundle = AssetBundleVersion.ResolveAssetBundleFromTextAsset( ( TextAsset ) resloveTextAsset.asset );
+                        // A bundle that cannot be read rejects the promise.
+                        try {
+                            correspondingAssetBundle = AssetBundleVersion.ResolveAssetBundleFromTextAsset( ( TextAsset ) resloveTextAsset.asset );
 
-                        // Adds another poll action, which first runs on the next Update.
-                        resolveData();
+                            // Adds another poll action, which first runs on the next Update.
+                            resolveData();
+                        }
+                        catch ( Exception e ) {
+                            Debug.LogException( e );
+                            result.Reject();
+                        }
 
                         _promiseActions.Remove( assetBundleResolveRequest );
                     }
@@ -263,12 +270,14 @@ public class AssetBundleManager : MonoBehaviour, IAssetBundleManager {
         }
 
         // Iterates over a copy because actions remove themselves or add new ones while running.
-        // Exceptions are swallowed so the remaining actions still run.
+        // An action that throws is logged and dropped, so the remaining actions still run.
         foreach ( Action action in _promiseActions.ToList() ) {
             try {
                 action();    
             }
             catch ( Exception e ) {
+                Debug.LogException( e );
+                _promiseActions.Remove( action );
             }
         }
         if ( _loadAssetInfos == null ) {
