@@ -192,8 +192,7 @@ public class AssetBundleManager : MonoBehaviour, IAssetBundleManager {
         _loadingDeferred = new Task.Deferred();
         LoadAllAssetBundles( f => {
             progress( f );
-            _allAssetLoaded = true;
-        } ).Then( () => { _loadingDeferred.Resolve(); } );
+        } ).Then( () => { _allAssetLoaded = true; _loadingDeferred.Resolve(); } );
 
         return _loadingDeferred.Promise();
     }
