@@ -15,9 +15,8 @@ public static class Helper
         }
         if (pair.Value is long)
         {
-            // Narrowed to int without a range check in the default unchecked context, so
-            // 2147483648 becomes -2147483648.
-            form.AddField(pair.Key, (int)(long)pair.Value);
+            // Sent as its text, so values outside the int range keep their digits.
+            form.AddField(pair.Key, ((long)pair.Value).ToString());
             return;
         }
         if (pair.Value is int)

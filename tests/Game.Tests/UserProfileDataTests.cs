@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine;
 using UserProfile;
 using Xunit;
 
@@ -10,5 +13,8 @@ public class UserProfileDataTests
         var avatar = AvatarInfo.LoadFromXmlString(xml);
         Assert.Equal("Kerim", avatar.SelectedCharacterCode);
         Assert.Equal(new long[] { 1001, 4000001 }, avatar.PurchasableIds);
+        var form = new WWWForm();
+        form.AddField(new KeyValuePair<string, object>("id", 4000000000L));
+        Assert.Equal("id=4000000000", Encoding.UTF8.GetString(form.data));
     }
 }
