@@ -52,7 +52,7 @@ namespace Info
          {
             // Matching is exact and case-sensitive on the field name. A tag with no matching field
             // is left as is.
-            result = result.Replace("{" + field.Name + "}", field.GetValue(this).ToString());
+            result = result.Replace("{" + field.Name + "}", field.GetValue(this)?.ToString() ?? string.Empty);
          }
 
          return result;

@@ -31,6 +31,7 @@ public class InfoTests
         Assert.Equal(2, timer.GetAchivementLevelInfos().Length);
         Assert.Equal("3 بار وقت رو زیر 5 نگه دار".Persian(), timer.GetDisplayName(1));
         Assert.Equal("{Count} بار وقت رو زیر 5 نگه دار".Persian(), timer.GetDisplayName(-1));
+        Assert.Equal("50 coins", new TelegramAchievement { DisplayName = "{Coin} coins", Coin = 50 }.GetDisplayName());
     }
 
     [Fact]
