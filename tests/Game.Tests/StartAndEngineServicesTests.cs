@@ -113,6 +113,7 @@ public class StartAndEngineServicesTests
         audio.Play(new GameAudioPlayBackInfo { Actor = actor, AudioData = dialog, AudioPriority = 1, Loop = true });
         EngineLoop.Frame();
         Assert.True(actor.AudioSource.isPlaying);
+        Assert.Same(dialog, actor.Random(new[] { dialog, dialog }));
 
         audio.InitializeMusicSource();
         var music = ((AudioService)audio).MusicSource;
