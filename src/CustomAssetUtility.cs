@@ -34,6 +34,7 @@ public static class CustomAssetUtility
     public static void UpdateAsset<T>(T asset) where T : ScriptableObject
     {
 #if UNITY_EDITOR
+        EditorUtility.SetDirty(asset);
         AssetDatabase.SaveAssets();
         AssetDatabase.Refresh();
 #endif
