@@ -57,9 +57,7 @@ public class LevelData
 
     public override bool Equals(object obj)
     {
-        // Calls object.Equals, which compares by reference, so value equality only works through
-        // the typed overload.
-        return base.Equals(obj);
+        return obj is LevelData && Equals((LevelData)obj);
     }
 
     public override string ToString()
