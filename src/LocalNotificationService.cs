@@ -8,8 +8,10 @@ public class LocalNotificationService : MonoBehaviour, ILocalNotificationService
     {
         // All pending notifications are cancelled first, so only the newest stays scheduled. The
         // delay is sent in whole seconds, with fractions dropped.
-        AndroidJavaObject notifier = new AndroidJavaObject("com.zeljkosassets.notifications.Notifier");
-        notifier.CallStatic("CancelAll");
-        notifier.CallStatic("sendNotification", notifyName, title, label, (int)duration.TotalSeconds);
+        using (AndroidJavaObject notifier = new AndroidJavaObject("com.zeljkosassets.notifications.Notifier"))
+        {
+            notifier.CallStatic("CancelAll");
+            notifier.CallStatic("sendNotification", notifyName, title, label, (int)duration.TotalSeconds);
+        }
     }
 }

@@ -2,7 +2,7 @@
 // (a Java object result is a stand-in object that logs its calls likewise).
 namespace UnityEngine
 {
-    public class AndroidJavaObject
+    public class AndroidJavaObject : System.IDisposable
     {
         protected readonly string className;
         public AndroidJavaObject(string className, params object[] args) { this.className = className; Log("new", args); }
@@ -14,6 +14,7 @@ namespace UnityEngine
         public void CallStatic(string methodName, params object[] args) => Log(methodName, args);
         public T CallStatic<T>(string methodName, params object[] args) { Log(methodName, args); return Result<T>(methodName); }
         public T GetStatic<T>(string fieldName) { Log(fieldName, null); return Result<T>(fieldName); }
+        public void Dispose() { }
     }
     public class AndroidJavaClass : AndroidJavaObject
     {
