@@ -134,6 +134,7 @@ public class FaultTests
 
         var labels = new[] { "InputNameLabel", "InputFamilyNameLabel", "MobileInputLabel", "EmailInputLabel", "UncorrectInformation" }.Select(n => Make<UILabel>(n)).ToArray();
         Make<UIPopupList>("JensiatlInput");
+        Make<UIWidget>("UI Root/AchievementPlace"); // where a claimed achievement's tag shows
         var submit = Make<UIButton>("SubmitButton");
         var form = Make<CompletionProfileHandler>("Form");
         Until(() => form.SexFromServer != null);
