@@ -281,7 +281,8 @@ public abstract class BasePowerAction<TPurchasable, TPurchasableLevel> : BasePow
 
         try
         {
-            ((BasePawn)controller.Pawn).FinishPowerMode();
+            if (controller.Pawn != null)
+                ((BasePawn)controller.Pawn).FinishPowerMode();
 
             var killedEnemeyCount = 0;
             foreach (var aiController in GameInfo.AiControllers)
@@ -314,9 +315,9 @@ public abstract class BasePowerAction<TPurchasable, TPurchasableLevel> : BasePow
                         });
                     }
 
-                    // This counts every AI pawn that is present, including ones that are neither
-                    // Normal nor Boss and got no damage.
-                    killedEnemeyCount++;
+                    // Only pawns that this damage left without health count as killed.
+                    if (pawn.Health <= 0)
+                        killedEnemeyCount++;
                 }
             }
 
@@ -326,13 +327,14 @@ public abstract class BasePowerAction<TPurchasable, TPurchasableLevel> : BasePow
             }
 
             // Destroying the object triggers OnDestroy, then EndPlay, which clears
-            // IsPowerActionStarted. If anything earlier in this try throws, the object is not
-            // destroyed.
+            // IsPowerActionStarted. If anything earlier in this try throws, the error is logged
+            // and the object is destroyed all the same.
             DestroyObject(gameObject);
         }
-        catch (Exception)
+        catch (Exception e)
         {
-            // ignored
+            Debug.LogException(e);
+            DestroyObject(gameObject);
         }
     }
 
