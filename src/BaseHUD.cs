@@ -490,6 +490,7 @@ public class BaseHUD : HUD
                     if (this._reviveTimerBackGround.value >= 1f)
                     {
                         this.RemoveTimer(this._reviveTimer);
+                        this._reviveTimerBackGround.value = 0;
                         this._reviveDeferred.Resolve(ReviveStatus.None);
                     }
                 });
@@ -507,6 +508,7 @@ public class BaseHUD : HUD
         {
             case RevivePossible.Video:
                 this._reviveMe.gameObject.SetActive(false);
+                this._watchVideo.gameObject.SetActive(true);
                 this._watchVideo.transform.position = new Vector3(0, this._watchVideo.transform.position.y);
                 // The text group holds the gold price, so it is hidden when only a video revive is
                 // offered.
@@ -514,11 +516,13 @@ public class BaseHUD : HUD
                 break;
             case RevivePossible.Coin:
                 this._watchVideo.gameObject.SetActive(false);
+                this._reviveMe.gameObject.SetActive(true);
                 this._reviveMe.transform.position = new Vector3(0, this._reviveMe.transform.position.y);
                 this._reviveTextGroup.SetActive(true);
                 break;
             case RevivePossible.Both:
                 this._reviveMe.gameObject.SetActive(true);
+                this._watchVideo.gameObject.SetActive(true);
                 this._watchVideo.transform.position = new Vector3(0.8f, this._watchVideo.transform.position.y);
                 this._reviveMe.transform.position = new Vector3(-0.8f, this._reviveMe.transform.position.y);
                 this._reviveTextGroup.SetActive(true);
@@ -540,6 +544,7 @@ public class BaseHUD : HUD
             if (this._reviveTimerBackGround.value >= 1f)
             {
                 this.RemoveTimer(this._reviveTimer);
+                this._reviveTimerBackGround.value = 0;
                 this._reviveDeferred.Resolve(ReviveStatus.None);
             }
         });
