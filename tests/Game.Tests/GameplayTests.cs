@@ -104,6 +104,16 @@ public class GameplayTests
         using var level = new GameplayLevel(enemies: false);
         var game = level.GameInfo;
         var first = level.Player;
+        var hud = game.PlayerController.HUD.Cast<BaseHUD>();
+        var watchVideo = GameObject.Find("HUD UI Root").transform.FindChildRecursive("WatchVideo").gameObject;
+        var statuses = new List<ReviveStatus>();
+        hud.ShowReviveMenu(RevivePossible.Coin).Then(statuses.Add);
+        EngineLoop.Run(4);
+        hud.ShowReviveMenu(RevivePossible.Both).Then(statuses.Add);
+        EngineLoop.Run(1);
+        Assert.Equal(new[] { ReviveStatus.None }, statuses);
+        Assert.True(watchVideo.activeSelf);
+        hud.OnReviveMeClicked();
         game.Lifes = 2;
         game.Timer = 0.05f;
         EngineLoop.Run(1);
