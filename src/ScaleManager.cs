@@ -31,6 +31,7 @@ public class ScaleManager
             if (item.Value.First)
             {
                 scaleState = ScaleState.Start;
+                item.Value.First = false;
             }
             if (item.Value.Timer < item.Value.Duration / 2)
             {
