@@ -134,6 +134,23 @@ public class GameplayTests
     }
 
     [Fact]
+    public void BounceReportsItsStartOnceThenItsMiddleThenItsEnd()
+    {
+        EngineLoop.Reset();
+        var bounce = new ScaleParameterInfo(new GameObject("Bounce").transform, 0.5f, 0.2f);
+        var states = new List<ScaleState>();
+        bounce.ExtraAction = (ratio, state) => states.Add(state);
+        var scaleManager = new ScaleManager();
+        scaleManager.AddScaleParamer(bounce);
+        for (var i = 0; i < 5; i++)
+        {
+            EngineLoop.Frame(0.05f);
+            scaleManager.Tick();
+        }
+        Assert.Equal(new[] { ScaleState.Start, ScaleState.Middle, ScaleState.Middle, ScaleState.End }, states);
+    }
+
+    [Fact]
     public void WeaponRunsOutOfUsesThenRechargesAfterItsCooldown()
     {
         using var level = new GameplayLevel(false, l =>
