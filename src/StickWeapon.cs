@@ -179,9 +179,9 @@ public class StickWeapon : MeleeWeapon<Info.StickPurchasableItem, Info.StickPurc
                 _attackedAi.Clear();
                 Attached = false;
                 _lasTransform = transform.parent;
+                _lastLocalPosition = transform.localPosition;
                 transform.parent = null;
                 transform.localScale = _scale;
-                _lastLocalPosition = transform.localPosition;
                 _stickTimer = 0;
                 AnimationHelper.PlayAnimation("rotate", true);
             }, true);
