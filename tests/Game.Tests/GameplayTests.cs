@@ -174,6 +174,21 @@ public class GameplayTests
     }
 
     [Fact]
+    public void StickThrownByAnEmptySwingComesBackToItsPlaceInTheHand()
+    {
+        using var level = new GameplayLevel(false, l => ServiceLocator.Resolve<IUserProfileService>().UpdateCharacter(new CharacterConfig
+            { CharacterCode = "Kerim", PurchasableWeaponTypeName = "StickPurchasableItem", PurchasableWeaponLevel = 0 }));
+        var stick = Assert.IsType<StickWeapon>(level.Player.InventoryManager.ActiveInventory);
+        var (hand, local) = (stick.transform.parent, stick.transform.localPosition);
+        EngineLoop.Run(0.2f);
+        level.Player.TriggerWeapon(0);
+        EngineLoop.Run(1);
+        Assert.False(stick.Attached);
+        EngineLoop.Run(3);
+        Assert.Equal((true, hand, local), (stick.Attached, stick.transform.parent, stick.transform.localPosition));
+    }
+
+    [Fact]
     public void PowerModeSendsTheEnemyOffAndKillsIt()
     {
         using var level = new GameplayLevel(true, l => BuyAndEquipPowerMode("BabaKaramPurchasableItem"));
