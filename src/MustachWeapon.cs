@@ -47,6 +47,11 @@ public class MustachWeapon : RegularBossWeapon, IInventoryPowerBehaviour
         }
         InvokeLater(() =>
         {
+            // A second call before this runs finds the throw already started.
+            if (IsTriggered)
+            {
+                return;
+            }
             IsTriggered = true;
             // Starting at -1 makes a throw cover -1..1, which takes two ShootDuration periods.
             // With the default of 2 that is 4 seconds.
