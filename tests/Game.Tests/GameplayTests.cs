@@ -189,6 +189,25 @@ public class GameplayTests
     }
 
     [Fact]
+    public void MustacheThrownTwiceInAFrameMakesOneThrowAndComesBackToTheHead()
+    {
+        using var level = new GameplayLevel(enemies: false);
+        var boss = level.Spawn("characters", "SibilYeKoti", level.Player.transform.position + Vector3.right * 3).GetComponent<SibilYeKotiPawn>();
+        Controller.CreateControllerAndPosse(typeof(AiController), boss);
+        boss.CharacterInfo = InfoResolver.ThugInfo.AiCharacterInfo.First(info => info.Code == "SibilYeKoti");
+        EngineLoop.Run(0.2f);
+        var mustache = boss.InventoryManager.Inventories.OfType<MustachWeapon>().Single();
+        var head = mustache.transform.parent;
+        mustache.Trigger(0);
+        mustache.Trigger(0);
+        EngineLoop.Frame();
+        Assert.Single(Object.FindObjectsOfType<MustachWeaponPart>());
+        EngineLoop.Run(3);
+        Assert.Equal((false, head), (mustache.IsTriggered, mustache.transform.parent));
+        Assert.Empty(Object.FindObjectsOfType<MustachWeaponPart>());
+    }
+
+    [Fact]
     public void PowerModeSendsTheEnemyOffAndKillsIt()
     {
         using var level = new GameplayLevel(true, l => BuyAndEquipPowerMode("BabaKaramPurchasableItem"));
