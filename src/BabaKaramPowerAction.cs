@@ -273,8 +273,8 @@ public class BabaKaramPowerAction : BasePowerAction<BabaKaramPurchasableItem, Ba
 
                             float direction = 1;
                             var oldMaxSpeed = currentPawn.MaxSpeed;
-                            // The walk speed is lowered for the side-step and restored only when
-                            // the second animation finishes.
+                            // The walk speed is lowered for the side-step and restored when the
+                            // second animation ends, whether it finishes or fails.
                             currentPawn.MaxSpeed = 2.5f;
 
                             Action playSecondryMove = () =>
@@ -304,7 +304,13 @@ public class BabaKaramPowerAction : BasePowerAction<BabaKaramPurchasableItem, Ba
 
                                                 deferred.Resolve();
                                             },
-                                            () => deferred.Resolve());
+                                            () =>
+                                            {
+                                                currentPawn.Controller.CancelMoveTo();
+                                                currentPawn.MaxSpeed = oldMaxSpeed;
+
+                                                deferred.Resolve();
+                                            });
                             };
 
                             currentPawn.Controller.MoveTo(
