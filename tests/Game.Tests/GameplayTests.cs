@@ -222,6 +222,29 @@ public class GameplayTests
     }
 
     [Fact]
+    public void PowerModeSideStepWithoutItsSecondClipStillGivesThePlayerBackItsSpeed()
+    {
+        var info = InfoResolver.ThugInfo.PurchasableItemConfig.BabaKaramPurchasableItem;
+        var (animations, sequences) = (info.Animations, info.PurchasableLevelInfos[0].Sequences);
+        info.Animations = new[] { "Dance1", "Dance2", "", "Dance1", "Dance2", "Dance1" };
+        info.PurchasableLevelInfos[0].Sequences = new[] { 2 };
+        try
+        {
+            using var level = new GameplayLevel(true, l => BuyAndEquipPowerMode("BabaKaramPurchasableItem"));
+            EngineLoop.Run(0.5f);
+            var speed = level.Player.MaxSpeed;
+            level.GameInfo.TriggerPowerAction();
+            EngineLoop.Run(6);
+            Assert.Null(Object.FindObjectOfType<BasePowerAction>());
+            Assert.Equal(speed, level.Player.MaxSpeed);
+        }
+        finally
+        {
+            (info.Animations, info.PurchasableLevelInfos[0].Sequences) = (animations, sequences);
+        }
+    }
+
+    [Fact]
     public void BrokenGlassOnKerimsHandDealsItsDamage()
     {
         using var level = new GameplayLevel(false, l => ServiceLocator.Resolve<IUserProfileService>().UpdateCharacter(new CharacterConfig
