@@ -187,7 +187,8 @@ public class SceneCutSpawner : MonoBehaviour
         {
             _sceneCutIndex = InfoResolver.ThugInfo.Debug.StartScene;
         }
-        _sceneCutIndex = sceneIndex;
+        else
+            _sceneCutIndex = sceneIndex;
     }
 
     private void Start()
@@ -651,7 +652,7 @@ public class SceneCutSpawner : MonoBehaviour
                             break;
 
                         case CustomSpawnType.Enemy:
-                            bossCharacter = customSpawnInfo.SpawnConfig.Split(';')
+                            characters = customSpawnInfo.SpawnConfig.Split(';')
                                 .Where(s => !string.IsNullOrEmpty(s))
                                 .Select(s => _thugInfo.AiCharacterInfo.First(info => info.Code == s))
                                 .Where(info => info.CharacterType == AiCharacterType.Enemy).ToArray();
