@@ -266,9 +266,9 @@ public class SceneCutSpawner : MonoBehaviour
             InternalSpawnEnemy(_enemySpawnInfos.Dequeue());
         // Once the right camera edge passes into the last camera-movement slice of the current
         // cut, the following cut is built ahead of time so scenery exists before it scrolls into
-        // view. Example: a cut of size 120 with 4 movements triggers once the right edge passes 90
-        // (120 / 4 * 3).
-        if (_camera.Position.x + _camera.HalfWidth() >
+        // view. Example: a cut starting at 100 of size 120 with 4 movements triggers once the right
+        // edge passes 190 (100 + 120 / 4 * 3).
+        if (_camera.Position.x + _camera.HalfWidth() > _currentSceneCut.StartPoint +
             _currentSceneCut.Size / _currentSceneCut.CameraMovements.Length *
             (_currentSceneCut.CameraMovements.Length - 1))
             if (!_currentSceneCut.NextSceneCutGenerated)
