@@ -299,6 +299,30 @@ public class GameplayTests
     }
 
     [Fact]
+    public void ASecondSceneCutOfTwoMovementsBuildsTheNextCutOnlyWhenTheCameraReachesItsLastMovement()
+    {
+        var location = InfoResolver.ThugInfo.GameLevelConfig.GameLevelCategories[0].GameLevelInfos[0].LocationInfo;
+        var cuts = location.SceneCutInfos;
+        var movement = new CameraMovementInfo { EnemySpawnInfos = "L1", MinEnemyCount = 1, MaxEnemyCount = 1 };
+        location.SceneCutInfos = cuts.Append(new SceneCutInfo { Index = 1, DifficultyRatio = 30, CameraMovementInfos = new[] { movement, movement } }).ToArray();
+        try
+        {
+            using var level = new GameplayLevel();
+            int Tiles() => Object.FindObjectsOfType<Transform>().Count(t => t.name.StartsWith("PlayArea"));
+            level.PlayUntil(() => level.Spawner.CurrentSceneCutIndex == 2);
+            var tiles = Tiles();
+            EngineLoop.Frame();
+            Assert.Equal((2, tiles), (level.Spawner.CurrentSceneCutIndex, Tiles()));
+            level.PlayUntil(() => Tiles() > tiles);
+            Assert.True(Tiles() > tiles);
+        }
+        finally
+        {
+            location.SceneCutInfos = cuts;
+        }
+    }
+
+    [Fact]
     public void StickMovesThePlayerWithinTheSceneryStripWhereEnemiesSpawnAndAnLR1HitsWithItsJaroo()
     {
         using var level = new GameplayLevel(levelId: 2);
