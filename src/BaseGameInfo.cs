@@ -158,9 +158,9 @@ public class BaseGameInfo : GameInfo
             PlayerController.HUD.Cast<BaseHUD>().ClearLifes();
 
             // Despite its name, this is true when a video revive is still offered:
-            // ReviveVideoCount is 0, or the used count has not yet passed it.
+            // ReviveVideoCount is 0, or the used count is still below it.
             var noVideoLeft = InfoResolver.ThugInfo.ReviveVideoCount == 0 ||
-                !(ReviveByVideoCount > InfoResolver.ThugInfo.ReviveVideoCount);
+                ReviveByVideoCount < InfoResolver.ThugInfo.ReviveVideoCount;
             // Despite its name, this is true when a coin revive is still allowed: the balance
             // covers the current price and the coin revive count is below ReviveCoinCount, where a
             // ReviveCoinCount of 0 means no limit.
