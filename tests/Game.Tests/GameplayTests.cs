@@ -104,6 +104,16 @@ public class GameplayTests
         using var level = new GameplayLevel(enemies: false);
         var game = level.GameInfo;
         var first = level.Player;
+        var hud = game.PlayerController.HUD.Cast<BaseHUD>();
+        var watchVideo = GameObject.Find("HUD UI Root").transform.FindChildRecursive("WatchVideo").gameObject;
+        var statuses = new List<ReviveStatus>();
+        hud.ShowReviveMenu(RevivePossible.Coin).Then(statuses.Add);
+        EngineLoop.Run(4);
+        hud.ShowReviveMenu(RevivePossible.Both).Then(statuses.Add);
+        EngineLoop.Run(1);
+        Assert.Equal(new[] { ReviveStatus.None }, statuses);
+        Assert.True(watchVideo.activeSelf);
+        hud.OnReviveMeClicked();
         game.Lifes = 2;
         game.Timer = 0.05f;
         EngineLoop.Run(1);
@@ -121,6 +131,23 @@ public class GameplayTests
         game.Timer = 0.05f;
         EngineLoop.Run(5);
         Assert.Equal("GameOverScene", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void BounceReportsItsStartOnceThenItsMiddleThenItsEnd()
+    {
+        EngineLoop.Reset();
+        var bounce = new ScaleParameterInfo(new GameObject("Bounce").transform, 0.5f, 0.2f);
+        var states = new List<ScaleState>();
+        bounce.ExtraAction = (ratio, state) => states.Add(state);
+        var scaleManager = new ScaleManager();
+        scaleManager.AddScaleParamer(bounce);
+        for (var i = 0; i < 5; i++)
+        {
+            EngineLoop.Frame(0.05f);
+            scaleManager.Tick();
+        }
+        Assert.Equal(new[] { ScaleState.Start, ScaleState.Middle, ScaleState.Middle, ScaleState.End }, states);
     }
 
     [Fact]
@@ -147,6 +174,40 @@ public class GameplayTests
     }
 
     [Fact]
+    public void StickThrownByAnEmptySwingComesBackToItsPlaceInTheHand()
+    {
+        using var level = new GameplayLevel(false, l => ServiceLocator.Resolve<IUserProfileService>().UpdateCharacter(new CharacterConfig
+            { CharacterCode = "Kerim", PurchasableWeaponTypeName = "StickPurchasableItem", PurchasableWeaponLevel = 0 }));
+        var stick = Assert.IsType<StickWeapon>(level.Player.InventoryManager.ActiveInventory);
+        var (hand, local) = (stick.transform.parent, stick.transform.localPosition);
+        EngineLoop.Run(0.2f);
+        level.Player.TriggerWeapon(0);
+        EngineLoop.Run(1);
+        Assert.False(stick.Attached);
+        EngineLoop.Run(3);
+        Assert.Equal((true, hand, local), (stick.Attached, stick.transform.parent, stick.transform.localPosition));
+    }
+
+    [Fact]
+    public void MustacheThrownTwiceInAFrameMakesOneThrowAndComesBackToTheHead()
+    {
+        using var level = new GameplayLevel(enemies: false);
+        var boss = level.Spawn("characters", "SibilYeKoti", level.Player.transform.position + Vector3.right * 3).GetComponent<SibilYeKotiPawn>();
+        Controller.CreateControllerAndPosse(typeof(AiController), boss);
+        boss.CharacterInfo = InfoResolver.ThugInfo.AiCharacterInfo.First(info => info.Code == "SibilYeKoti");
+        EngineLoop.Run(0.2f);
+        var mustache = boss.InventoryManager.Inventories.OfType<MustachWeapon>().Single();
+        var head = mustache.transform.parent;
+        mustache.Trigger(0);
+        mustache.Trigger(0);
+        EngineLoop.Frame();
+        Assert.Single(Object.FindObjectsOfType<MustachWeaponPart>());
+        EngineLoop.Run(3);
+        Assert.Equal((false, head), (mustache.IsTriggered, mustache.transform.parent));
+        Assert.Empty(Object.FindObjectsOfType<MustachWeaponPart>());
+    }
+
+    [Fact]
     public void PowerModeSendsTheEnemyOffAndKillsIt()
     {
         using var level = new GameplayLevel(true, l => BuyAndEquipPowerMode("BabaKaramPurchasableItem"));
@@ -158,6 +219,29 @@ public class GameplayTests
         Assert.Null(Object.FindObjectOfType<BasePowerAction>());
         Assert.Equal(0, enemy.Health);
         Assert.InRange(level.GameInfo.PowerModeCoolDown, 0.1f, 6);
+    }
+
+    [Fact]
+    public void PowerModeSideStepWithoutItsSecondClipStillGivesThePlayerBackItsSpeed()
+    {
+        var info = InfoResolver.ThugInfo.PurchasableItemConfig.BabaKaramPurchasableItem;
+        var (animations, sequences) = (info.Animations, info.PurchasableLevelInfos[0].Sequences);
+        info.Animations = new[] { "Dance1", "Dance2", "", "Dance1", "Dance2", "Dance1" };
+        info.PurchasableLevelInfos[0].Sequences = new[] { 2 };
+        try
+        {
+            using var level = new GameplayLevel(true, l => BuyAndEquipPowerMode("BabaKaramPurchasableItem"));
+            EngineLoop.Run(0.5f);
+            var speed = level.Player.MaxSpeed;
+            level.GameInfo.TriggerPowerAction();
+            EngineLoop.Run(6);
+            Assert.Null(Object.FindObjectOfType<BasePowerAction>());
+            Assert.Equal(speed, level.Player.MaxSpeed);
+        }
+        finally
+        {
+            (info.Animations, info.PurchasableLevelInfos[0].Sequences) = (animations, sequences);
+        }
     }
 
     [Fact]
@@ -212,6 +296,30 @@ public class GameplayTests
         Assert.False(controller);
         Assert.Equal(timer + 2 - 3, level.GameInfo.Timer, 1);
         Assert.Equal(10, level.GameInfo.ScoreWhilePlaying);
+    }
+
+    [Fact]
+    public void ASecondSceneCutOfTwoMovementsBuildsTheNextCutOnlyWhenTheCameraReachesItsLastMovement()
+    {
+        var location = InfoResolver.ThugInfo.GameLevelConfig.GameLevelCategories[0].GameLevelInfos[0].LocationInfo;
+        var cuts = location.SceneCutInfos;
+        var movement = new CameraMovementInfo { EnemySpawnInfos = "L1", MinEnemyCount = 1, MaxEnemyCount = 1 };
+        location.SceneCutInfos = cuts.Append(new SceneCutInfo { Index = 1, DifficultyRatio = 30, CameraMovementInfos = new[] { movement, movement } }).ToArray();
+        try
+        {
+            using var level = new GameplayLevel();
+            int Tiles() => Object.FindObjectsOfType<Transform>().Count(t => t.name.StartsWith("PlayArea"));
+            level.PlayUntil(() => level.Spawner.CurrentSceneCutIndex == 2);
+            var tiles = Tiles();
+            EngineLoop.Frame();
+            Assert.Equal((2, tiles), (level.Spawner.CurrentSceneCutIndex, Tiles()));
+            level.PlayUntil(() => Tiles() > tiles);
+            Assert.True(Tiles() > tiles);
+        }
+        finally
+        {
+            location.SceneCutInfos = cuts;
+        }
     }
 
     [Fact]
