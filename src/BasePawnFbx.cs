@@ -23,11 +23,11 @@ public class BasePawnFbx : Pawn
         {
             // Facing follows the sign of horizontal velocity; a zero velocity keeps the last
             // facing instead of snapping back.
-            transform.localScale = new Vector3(Mathf.Abs(transform.localScale.x), transform.localScale.y);
+            transform.localScale = new Vector3(Mathf.Abs(transform.localScale.x), transform.localScale.y, transform.localScale.z);
         }
         else if (Velocity.x < 0)
         {
-            transform.localScale = new Vector3(-Mathf.Abs(transform.localScale.x), transform.localScale.y);
+            transform.localScale = new Vector3(-Mathf.Abs(transform.localScale.x), transform.localScale.y, transform.localScale.z);
         }
     }
 

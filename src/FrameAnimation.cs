@@ -36,9 +36,14 @@ public class FrameAnimation : MonoBehaviour, IAnimation
         _FrameIndex = 0;
     }
 
+    /// <summary>
+    /// Shows the named clip's last sprite, which the renderer keeps once the clip ends; Speed is
+    /// left unchanged.
+    /// </summary>
     public void PauseOnLastFrame(string animationName)
     {
-        Speed = 0;
+        _currentFrameAnim = FrameAnims.First(anim => anim.AnimationName == animationName);
+        _FrameIndex = _currentFrameAnim.Sprites.Length - 1;
     }
 
     private void Start()

@@ -251,7 +251,7 @@ public abstract class Pawn : Actor, IRenderable
                 if (transform.position.x < leftPos)
                 {
                     Velocity = new Vector3(0, Velocity.y);
-                    transform.position = new Vector3(leftPos, transform.position.y);
+                    transform.position = new Vector3(leftPos, transform.position.y, transform.position.z);
                 }
 
                 var xLimit = GameInfo.LevelInfo.SceneCutSpawner.SceneXLimit;
@@ -259,7 +259,7 @@ public abstract class Pawn : Actor, IRenderable
                 if (transform.position.x > xLimit)
                 {
                     Velocity = new Vector3(0, Velocity.y);
-                    transform.position = new Vector3(xLimit, transform.position.y);
+                    transform.position = new Vector3(xLimit, transform.position.y, transform.position.z);
                 }
             }
         }

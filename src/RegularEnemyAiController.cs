@@ -57,7 +57,8 @@ public class RegularEnemyAiController : AiController
         StateMachine.MachineConfig = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<TextAsset>("ai_enemy", "RegularAi");
         StateMachine.Name = "RegularAi";
 
-        _sceneCameraGrid = SceneCutSpawner.GetSceneCameraGrid(Pawn.Cast<RegularBossPawn>().GridSize.Y,
+        if (Pawn != null)
+            _sceneCameraGrid = SceneCutSpawner.GetSceneCameraGrid(Pawn.Cast<RegularBossPawn>().GridSize.Y,
                 Pawn.Cast<RegularBossPawn>().GridSize.X);
 
         // Detach the old handler first so a repeated BeginPlay does not subscribe twice.

@@ -283,4 +283,39 @@ public class GameplayTests
             InfoResolver.ThugInfo.Debug.SpawnPowerUpOnAllEnemyKill = false;
         }
     }
+
+    [Fact]
+    public void PawnsKeepTheirDepthAtTheStripEdgesFrameClipsHoldTheirLastSpriteAndAnAiStartsBeforeItsPawn()
+    {
+        using var level = new GameplayLevel(enemies: false);
+        var player = level.Player;
+        player.transform.position = new Vector3(player.transform.position.x, player.transform.position.y, 2);
+        Input.SetAxis("Horizontal", -1);
+        EngineLoop.Run(3);
+        Input.SetAxis("Horizontal", 0);
+        var camera = level.GameInfo.PlayerController.Camera;
+        Assert.Equal((camera.Position.x - camera.Aspect * camera.OrthographicSize, 2f), (player.transform.position.x, player.transform.position.z));
+
+        var model = new GameObject("Model");
+        model.AddComponent<Animation>();
+        model.transform.position = player.transform.position;
+        model.AddComponent<BasePawnFbx>().Velocity = new Vector3(-1, 0);
+        EngineLoop.Frame();
+        Assert.Equal(new Vector3(-1, 1, 1), model.transform.localScale);
+
+        var (dying, walk) = (new[] { new Sprite(), new Sprite() }, new[] { new Sprite(), new Sprite() });
+        var frames = new GameObject("Frames").AddComponent<FrameAnimation>();
+        frames.FrameAnims = new[] { new FrameAnim { AnimationName = "Dying", Fps = 10, Sprites = dying }, new FrameAnim { AnimationName = "Walk", Fps = 10, Sprites = walk } };
+        EngineLoop.Frame();
+        frames.PauseOnLastFrame("Dying");
+        EngineLoop.Frame();
+        Assert.Same(dying[1], frames.GetComponent<SpriteRenderer>().sprite);
+        frames.CrossFade("Walk", 0.1f);
+        EngineLoop.Run(1);
+        Assert.Equal((false, walk[1]), (frames.IsPlaying, frames.GetComponent<SpriteRenderer>().sprite));
+
+        new GameObject("RegularEnemyAiController").AddComponent<RegularEnemyAiController>();
+        EngineLoop.Frame();
+        Assert.Empty(Debug.Exceptions);
+    }
 }
