@@ -382,10 +382,12 @@ public class BaseAiController : AiController
                                 // Exact vector equality, so arrival depends on MoveToTarget
                                 // placing the pawn exactly on the point; until then movement
                                 // repeats each frame.
-                                if (_nearPositionPoints[_nextMoveInNearAreaPointIndex] != (Vector2)Pawn.transform.position &&
-                                    Pawn.Cast<BasePawn>().GetCurrentState() != Pawn.Cast<BasePawn>().AttackingState)
+                                if (_nearPositionPoints[_nextMoveInNearAreaPointIndex] != (Vector2)Pawn.transform.position)
                                 {
-                                    MoveToPoint(_nearPositionPoints[_nextMoveInNearAreaPointIndex]);
+                                    if (Pawn.Cast<BasePawn>().GetCurrentState() != Pawn.Cast<BasePawn>().AttackingState)
+                                    {
+                                        MoveToPoint(_nearPositionPoints[_nextMoveInNearAreaPointIndex]);
+                                    }
                                 }
                                 else
                                 {
