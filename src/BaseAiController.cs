@@ -545,8 +545,7 @@ public class BaseAiController : AiController
             return;
         }
 
-        var random = new System.Random();
-        var requestAttackInfo = _baseRegularAiPawn.CharacterInfo.AttackInfos[random.Next(_baseRegularAiPawn.CharacterInfo.AttackInfos.Length)];
+        var requestAttackInfo = _baseRegularAiPawn.CharacterInfo.AttackInfos[UnityEngine.Random.Range(0, _baseRegularAiPawn.CharacterInfo.AttackInfos.Length)];
         if (resetAttackCounter)
         {
             _attackCounter = 0;

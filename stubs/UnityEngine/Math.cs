@@ -125,5 +125,7 @@ namespace UnityEngine
         static readonly System.Random rng = new System.Random();
         public static float value => (float)rng.NextDouble();
         public static float Range(float min, float max) => min + (max - min) * (float)rng.NextDouble();
+        /// <summary>The maximum is exclusive, as in Unity.</summary>
+        public static int Range(int min, int max) => max > min ? rng.Next(min, max) : min;
     }
 }
