@@ -51,7 +51,6 @@ public class HeshmatGhazabPawn : RegularBossPawn
     {
         if (!IsInRush)
             return base.GetMovingAnimationName();
-        // During rush both directions use the rush move animation.
         return RushMoveAnimation;
     }
 
@@ -59,7 +58,7 @@ public class HeshmatGhazabPawn : RegularBossPawn
     {
         if (!IsInRush)
             return base.GetReverseMovingAnimationName();
-        return RushMoveAnimation;
+        return RushReverseMoveAnimation;
     }
 
     void Start()
