@@ -111,7 +111,7 @@ public class AnimationHelper : MonoBehaviour {
             }
 
             if ( animation != null ) {
-                return new LegacyAnimation( animation );
+                return _animation = new LegacyAnimation( animation );
             }
 
             FrameAnimation frameAnimation = GetComponent< FrameAnimation >();
@@ -119,7 +119,7 @@ public class AnimationHelper : MonoBehaviour {
                 frameAnimation = GetComponentInChildren< FrameAnimation >();
             }
 
-            return frameAnimation;
+            return _animation = frameAnimation;
         }
     }
 
