@@ -77,6 +77,16 @@ public class RegularEnemyAiController : AiController
         base.BeginPlay();
     }
 
+    protected override void EndPlay()
+    {
+        if (_pawnAnimationStateMachine != null)
+        {
+            _pawnAnimationStateMachine.StateChanged -= PawnAnimationStateMachineOnStateChanged;
+        }
+
+        base.EndPlay();
+    }
+
     private void PawnAnimationStateMachineOnStateChanged(object sender, StateChangedEventArgs e)
     {
     }
