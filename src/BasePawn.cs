@@ -1204,7 +1204,7 @@ public abstract class BasePawn : Pawn
                 deferred.Resolve();
                 return true;
             }
-            _animationHelper.Animation.PauseOnLastFrame(DeathAnimation);
+            _animationHelper.Animation.PauseOnLastFrame(!string.IsNullOrEmpty(DeathAnimation) ? DeathAnimation : DyingAnimation);
 
             // The flicker toggles visibility on the sign of a sine wave, so the child is hidden
             // for half of each cycle. A DeathFlickerSpeed of 4 gives sin(t·4π), which is a full
