@@ -20,7 +20,7 @@ public abstract class Pawn : Actor, IRenderable
     public Pawn()
 	{
 		Health = 100;
-		MaxHealth = 10;
+		MaxHealth = 100;
         Friction = 10;
         MaxSpeed = 15;
 	}
