@@ -382,10 +382,12 @@ public class BaseAiController : AiController
                                 // Exact vector equality, so arrival depends on MoveToTarget
                                 // placing the pawn exactly on the point; until then movement
                                 // repeats each frame.
-                                if (_nearPositionPoints[_nextMoveInNearAreaPointIndex] != (Vector2)Pawn.transform.position &&
-                                    Pawn.Cast<BasePawn>().GetCurrentState() != Pawn.Cast<BasePawn>().AttackingState)
+                                if (_nearPositionPoints[_nextMoveInNearAreaPointIndex] != (Vector2)Pawn.transform.position)
                                 {
-                                    MoveToPoint(_nearPositionPoints[_nextMoveInNearAreaPointIndex]);
+                                    if (Pawn.Cast<BasePawn>().GetCurrentState() != Pawn.Cast<BasePawn>().AttackingState)
+                                    {
+                                        MoveToPoint(_nearPositionPoints[_nextMoveInNearAreaPointIndex]);
+                                    }
                                 }
                                 else
                                 {
@@ -543,8 +545,7 @@ public class BaseAiController : AiController
             return;
         }
 
-        var random = new System.Random();
-        var requestAttackInfo = _baseRegularAiPawn.CharacterInfo.AttackInfos[random.Next(_baseRegularAiPawn.CharacterInfo.AttackInfos.Length)];
+        var requestAttackInfo = _baseRegularAiPawn.CharacterInfo.AttackInfos[UnityEngine.Random.Range(0, _baseRegularAiPawn.CharacterInfo.AttackInfos.Length)];
         if (resetAttackCounter)
         {
             _attackCounter = 0;

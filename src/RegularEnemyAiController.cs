@@ -57,7 +57,8 @@ public class RegularEnemyAiController : AiController
         StateMachine.MachineConfig = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<TextAsset>("ai_enemy", "RegularAi");
         StateMachine.Name = "RegularAi";
 
-        _sceneCameraGrid = SceneCutSpawner.GetSceneCameraGrid(Pawn.Cast<RegularBossPawn>().GridSize.Y,
+        if (Pawn != null)
+            _sceneCameraGrid = SceneCutSpawner.GetSceneCameraGrid(Pawn.Cast<RegularBossPawn>().GridSize.Y,
                 Pawn.Cast<RegularBossPawn>().GridSize.X);
 
         // Detach the old handler first so a repeated BeginPlay does not subscribe twice.
@@ -74,6 +75,16 @@ public class RegularEnemyAiController : AiController
         }
 
         base.BeginPlay();
+    }
+
+    protected override void EndPlay()
+    {
+        if (_pawnAnimationStateMachine != null)
+        {
+            _pawnAnimationStateMachine.StateChanged -= PawnAnimationStateMachineOnStateChanged;
+        }
+
+        base.EndPlay();
     }
 
     private void PawnAnimationStateMachineOnStateChanged(object sender, StateChangedEventArgs e)
