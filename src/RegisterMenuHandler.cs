@@ -165,16 +165,13 @@ public class RegisterMenuHandler : MonoBehaviour
             return;
         }
 
-        // The Android device id is used as the password, so the same device maps to the same
-        // account.
-        var jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-        var currentActivity = jc.GetStatic<AndroidJavaObject>("currentActivity");
-        var telephonyService = currentActivity.Call<AndroidJavaObject>("getSystemService", "phone");
-        var deviceId = telephonyService.Call<string>("getDeviceId");
-        password = deviceId;
+        // The password is the random secret kept with this device's stored credentials, so a
+        // later login from this device matches it.
+        var storedAuthentication = ServiceLocator.Resolve<IStorageService>().ResolveData<AuthenticationData>();
+        password = storedAuthentication == null ? null : storedAuthentication.Password;
 
-        // If there is no device id, a random GUID is used instead. A new one is made on each
-        // attempt, so later logins will not match it.
+        // Until a login or registration has stored one, a new random GUID is made; the first
+        // attempt that succeeds stores it.
         if (string.IsNullOrEmpty(password))
         {
             var guid = Guid.NewGuid();

@@ -34,6 +34,11 @@ public class MenuScreenTests
         screen.LoginClicked();
         Until(() => registered);
         Assert.Equal((2, 0), (Get<IStorageService>().ResolveData<UserManagement.UserData>().region, GameObject.Find("LoadingAndError").transform.childCount));
+        var password = Get<IStorageService>().ResolveData<AuthenticationData>().Password;
+        GameObject.Find("UsernameInput").GetComponent<UIInput>().value = "ali"; // a later login from this device keeps its password
+        screen.LoginClicked();
+        Until(() => SceneManager.GetActiveScene().name == "MainMenuScene");
+        Assert.Equal(password, Get<IStorageService>().ResolveData<AuthenticationData>().Password);
         screen.OnReturnToMainMenuClicked();
         EngineLoop.Frame();
         Assert.Empty(Debug.Exceptions);
