@@ -198,7 +198,7 @@ public class ItemPurchaseHandler : MonoBehaviour
                     detailSetTitle.text = setInfo1.Name;
 
                     var detailSetCost = Helper.FindGameObject(SetPreviewPanel, "SetCost").GetComponent<UILabel>();
-                    detailSetCost.text = cost.ToString();
+                    detailSetCost.text = CalculateCost(cost, true, id).ToString();
 
                     buySetBtn.onClick.Add(new EventDelegate(() =>
                     {
@@ -206,7 +206,7 @@ public class ItemPurchaseHandler : MonoBehaviour
                         OnBuyClicked();
                     }));
 
-                    var counter = 0;
+                    var counter = 0L;
                     foreach (var item in allSubItems)
                     {
                         var itemCost = item.Cost;
@@ -217,7 +217,7 @@ public class ItemPurchaseHandler : MonoBehaviour
                             itemOwnedByUser = purchasableInfos[item.Id].OwendByUser;
                         }
 
-                        counter += itemCost;
+                        counter += CalculateCost(itemCost, false, item.Id);
 
                         var subItemPrefab =
                             ServiceLocator.Resolve<IAssetBundleManager>()
@@ -230,7 +230,7 @@ public class ItemPurchaseHandler : MonoBehaviour
                                 singleItemDetailRow.transform.FindChildRecursive("ItemCost")
                                     .gameObject.GetComponent<UILabel>();
 
-                            singleCost.text = itemCost.ToString();
+                            singleCost.text = CalculateCost(itemCost, false, item.Id).ToString();
 
                             if (!item.ImageBundle.IsEmpty())
                             {

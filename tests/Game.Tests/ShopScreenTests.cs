@@ -36,7 +36,8 @@ public class ShopScreenTests
 
         var set = Rows("SetsTable").Single();
         set.GetComponent<UIButton>().OnClick();
-        Assert.Equal(("200", 1), (Label(Child("SetPreviewPanel(Clone)"), "SumItemCost").text, Child("PanelOfSetDetail").childCount));
+        var preview = Child("SetPreviewPanel(Clone)"); // priced as the lists price and charge
+        Assert.Equal((Label(set, "Cost").text, Label(Rows("CustomesTable").Single(), "Cost").text, 1), (Label(preview, "SetCost").text, Label(preview, "SumItemCost").text, Child("PanelOfSetDetail").childCount));
         Child("BuySetBtn").GetComponent<UIButton>().OnClick();
         EngineLoop.Frame();
         Assert.False(set.FindChildRecursive("BtnBuy").GetComponent<UIButton>().isEnabled);
