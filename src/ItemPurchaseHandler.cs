@@ -263,17 +263,15 @@ public class ItemPurchaseHandler : MonoBehaviour
                                 _uiHelperService.HideLoading();
                                 ReduceCoinForOff(cost, true, purchaseId);
                                 btnBuy.isEnabled = false;
+                                isOwnedByUser = true;
                                 CharacterConfigHelper.ConfigPurchasableSetOnCharacter(ServiceLocator.Resolve<IUserProfileService>(), InfoResolver.ThugInfo.PurchasableItemConfig.PurchasableSetInfos.First(info => info.Id == purchaseId));
                             },
                                 (error) =>
                                 {
                                     _uiHelperService.HideLoading();
-                                    if (error == PurchaseErrorType.InsufficientCash)
-                                    {
-                                        _uiHelperService.ShowMessage("خطا در خرید".Persian(),
-                                        "خطا".Persian(), MessageBoxButtonType.Ok,
-                                        MessageBoxIcon.Error);
-                                    }
+                                    _uiHelperService.ShowMessage("خطا در خرید".Persian(),
+                                    "خطا".Persian(), MessageBoxButtonType.Ok,
+                                    MessageBoxIcon.Error);
                                         
                                 });
                     });
@@ -338,12 +336,9 @@ public class ItemPurchaseHandler : MonoBehaviour
                         (error) =>
                         {
                             _uiHelperService.HideLoading();
-                            if (error == PurchaseErrorType.InsufficientCash)
-                            {
-                                _uiHelperService.ShowMessage("خطا در خرید".Persian(),
-                                "خطا".Persian(), MessageBoxButtonType.Ok,
-                                MessageBoxIcon.Error);
-                            }
+                            _uiHelperService.ShowMessage("خطا در خرید".Persian(),
+                            "خطا".Persian(), MessageBoxButtonType.Ok,
+                            MessageBoxIcon.Error);
                                 
                         });
             }));
@@ -405,12 +400,9 @@ public class ItemPurchaseHandler : MonoBehaviour
                         (error) =>
                         {
                             _uiHelperService.HideLoading();
-                            if (error == PurchaseErrorType.InsufficientCash)
-                            {
-                                _uiHelperService.ShowMessage("خطا در خرید".Persian(),
-                                "خطا".Persian(), MessageBoxButtonType.Ok,
-                                MessageBoxIcon.Error);
-                            }
+                            _uiHelperService.ShowMessage("خطا در خرید".Persian(),
+                            "خطا".Persian(), MessageBoxButtonType.Ok,
+                            MessageBoxIcon.Error);
                                 
                         });
             }));
@@ -685,6 +677,7 @@ public class ItemPurchaseHandler : MonoBehaviour
                             _uiHelperService.HideLoading();
                             ReduceCoinForOff(levelCost, false, purchasableItemCopy1.Id + nLevelIndex);
                             userLevel = userLevel == null ? 0 : userLevel.Value + 1;
+                            purchasableAttributes = purchasableItemCopy1.ResolveLevelBaseAttributes(levelBasePurchasableItems, userLevel.Value);
                             MakeLevelPurchasableStatusPurchased(purchasableLevelGameObject[purchasableLevelGameObject.Count - userLevel.Value - 1]);
                             serverItemId = purchasableItemCopy1.Id + userLevel.Value;
 
@@ -719,12 +712,9 @@ public class ItemPurchaseHandler : MonoBehaviour
                         }, (error) =>
                         {
                             _uiHelperService.HideLoading();
-                            if (error == PurchaseErrorType.InsufficientCash)
-                            {
-                                _uiHelperService.ShowMessage("خطا در خرید".Persian(),
-                                "خطا".Persian(), MessageBoxButtonType.Ok,
-                                MessageBoxIcon.Error);
-                            }
+                            _uiHelperService.ShowMessage("خطا در خرید".Persian(),
+                            "خطا".Persian(), MessageBoxButtonType.Ok,
+                            MessageBoxIcon.Error);
                                
                         });
                 }));
@@ -776,12 +766,9 @@ public class ItemPurchaseHandler : MonoBehaviour
                         (error) =>
                         {
                             _uiHelperService.HideLoading();
-                            if (error == PurchaseErrorType.InsufficientCash)
-                            {
-                                _uiHelperService.ShowMessage("خطا در خرید".Persian(),
+                            _uiHelperService.ShowMessage("خطا در خرید".Persian(),
                                "خطا".Persian(), MessageBoxButtonType.Ok,
                                MessageBoxIcon.Error);
-                            }
                                 
                         });
             }));
