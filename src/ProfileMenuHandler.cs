@@ -242,6 +242,7 @@ public class ProfileMenuHandler : MonoBehaviour
             {
                 var itemStatus = GetItemStatus();
                 InternalSetProfileMenuItem(profileMenuItem, itemStatus);
+                _profileMenuItems = _profileMenuItems.Concat(new[] { profileMenuItem }).ToArray();
             }
 
             private void InternalSetProfileMenuItem(ProfileMenuItem profileMenuItem, ItemStatus itemStatus)
@@ -328,6 +329,7 @@ public class ProfileMenuHandler : MonoBehaviour
                         {
                             customPurchasableData.UnEquip();
                         }
+                        ServiceLocator.Resolve<UserProfile.IUserProfileService>().UpdateCharacter(_purchaseItemManager._characterConfig);
                         // The set's own labels are refreshed here; each item's UnEquip has already
                         // refreshed the item itself and all sets.
                         Refresh();
@@ -480,6 +482,7 @@ public class ProfileMenuHandler : MonoBehaviour
                 {
                     case ItemStatus.Equiped:
                         UnEquip();
+                        ServiceLocator.Resolve<UserProfile.IUserProfileService>().UpdateCharacter(_purchaseItemManager._characterConfig);
                         _purchaseItemManager._characterPreview.ConfigCharacterDisplay();
                         break;
                     case ItemStatus.NotEquiped:
@@ -553,7 +556,7 @@ public class ProfileMenuHandler : MonoBehaviour
                 }
                 Refresh();
                 // Sets holding this item may drop from equipped to not equipped, so their labels
-                // are refreshed. The change is saved only on the next equip.
+                // are refreshed. The caller saves the change.
                 _purchaseItemManager.RefreshSets();
             }
 

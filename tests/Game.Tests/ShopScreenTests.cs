@@ -88,9 +88,13 @@ public class ShopScreenTests
 
         hat.FindChildRecursive("BtnBuy").GetComponent<UIButton>().OnClick();
         Assert.Equal(("بکن".Persian(), 1), (Label(hat, "BuyLabel").text, Rows("PurchasedItemsTable").Length));
+        Assert.Equal("بکن".Persian(), Label(Rows("PurchasedItemsTable")[0], "BuyLabel").text);
         Assert.Equal("Hat1(Clone)", hatRenderer.material.mainTexture.name);
         hat.FindChildRecursive("BtnBuy").GetComponent<UIButton>().OnClick();
         Assert.Null(hatRenderer.material.mainTexture);
+        Assert.Equal("تن بزن".Persian(), Label(Rows("PurchasedItemsTable")[0], "BuyLabel").text);
+        var saved = new GameObject("Disk").AddComponent<StorageService>().ResolveData<UserProfileService.UserProfileConfig>(); // as the next start reads it
+        Assert.Empty(saved.CharacterConfigs.Single().PurchasableIds);
         profile.OnCharacterTouchAreaClicked();
         Assert.Equal("KerimTouch1(Clone)", GameObject.Find("CharacterTouchArea").GetComponent<AudioSource>().clip.name);
         Assert.Empty(Debug.Exceptions);
