@@ -150,7 +150,7 @@ public class UiHelperService : MonoBehaviour, IUiHelperService
             return;
         }
 
-        UIPanel LoadingAndError = Helper.FindGameObject(GameObject.Find("UI Root"), "LoadingAndError").GetComponent<UIPanel>();
+        UIPanel LoadingAndError = Helper.FindGameObject(GameObject.Find("UI Root") ?? GameObject.Find("UI"), "LoadingAndError").GetComponent<UIPanel>();
 
 
         GameObject loadingPrefab = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<GameObject>
@@ -185,7 +185,7 @@ public class UiHelperService : MonoBehaviour, IUiHelperService
         ServiceLocator.Resolve<ISettingService>().ResolveServerSettings()
             .Then((setting) =>
             {
-                GameObject UIRoot = GameObject.Find("UI Root");
+                GameObject UIRoot = GameObject.Find("UI Root") ?? GameObject.Find("UI");
 
                 GameObject popUp = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<GameObject>
                         (

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using Info;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 using static GameServerSession;
 
@@ -31,6 +33,15 @@ public class UiPrefabTests
         ui.HideLoading();
         EngineLoop.Frame();
         Assert.Equal(0, panel.childCount);
+
+        Object.Destroy(panel.parent.gameObject); // a game level's root is named UI
+        EngineLoop.Frame();
+        var levelPanel = SceneObjects.Make("UI/LoadingAndError:UIPanel").transform;
+        ui.ShowLoading();
+        Assert.Equal(1, levelPanel.childCount);
+        ui.HideLoading();
+        ui.PurchaseItem(InfoResolver.ThugInfo.PurchasableItemConfig.KnifePurchasableItem.Id, 100); // no coins
+        Until(() => levelPanel.parent.childCount == 2);
         Assert.Empty(Debug.Exceptions);
     }
 }
