@@ -133,8 +133,8 @@ public class MainMenuHandler : MonoBehaviour
                         case RewardType.Discount:
                             var panel = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<GameObject>("ui_items", "RewardPanel");
                             panel.transform.parent = GameObject.Find("MainPanel").transform;
-                            // The Discount panel resets its scale after reparenting; the Item
-                            // panel below does not.
+                            // The panel resets its scale after reparenting, as the Item panel
+                            // below does.
                             panel.transform.localScale = new Vector3(1f,1f,1f);
                             // Without an image the panel keeps whatever textures the prefab
                             // already had.
@@ -159,6 +159,7 @@ public class MainMenuHandler : MonoBehaviour
                         case RewardType.Item:
                             var panel2 = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<GameObject>("ui_items", "RewardPanel");
                             panel2.transform.parent = GameObject.Find("MainPanel").transform;
+                            panel2.transform.localScale = new Vector3(1f,1f,1f);
                             var rewardItemAsset = result.RewardItemInfo.ResolveImage();
                             if (!rewardItemAsset.IsEmpty())
                             {

@@ -112,6 +112,7 @@ public class FaultTests
         UILabel RewardText()
         {
             SceneObjects.Make(AdAndPushTests.Scene.Select(spec => "UI Root/" + spec).ToArray());
+            GameObject.Find("UI Root").transform.localScale = Vector3.one / 2;
             new GameObject("MainMenu").AddComponent<MainMenuHandler>();
             Until(() => GameObject.Find("RewardPanel(Clone)") != null);
             return GameObject.Find("RewardPanel(Clone)").transform.FindChildRecursive("RewardText").GetComponent<UILabel>();
@@ -127,6 +128,7 @@ public class FaultTests
         var coins = Get<IThugStoreService>().Balance;
         var text = RewardText();
         Assert.EndsWith("100 سکه به مدت 0 ساعت واست باز شد".Persian(), text.text);
+        Assert.Equal(Vector3.one, GameObject.Find("RewardPanel(Clone)").transform.localScale);
         Assert.Equal(coins + 100, Get<IThugStoreService>().Balance);
         text.transform.parent.FindChildRecursive("RewardButton").GetComponent<UIButton>().OnClick();
         EngineLoop.Frame();
