@@ -37,7 +37,8 @@ public class PopUpWindowToggle : MonoBehaviour
     {
         ActivationTime = Time.time;
         DialoguePanel.SetActive(!IsDialoguePanelActive);
-        ServiceLocator.Resolve<ISceneLoader>().IsReturnActive = false;
+        // Back navigation is left to the panel only while the panel shows.
+        ServiceLocator.Resolve<ISceneLoader>().IsReturnActive = !DialoguePanel.activeSelf;
     }
 
     public void DeactivatorClicked()

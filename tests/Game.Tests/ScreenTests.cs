@@ -55,6 +55,12 @@ public class ScreenTests
         EngineLoop.Frame();
         Assert.False(toggle.DialoguePanel.activeSelf);
         Assert.True(Get<ISceneLoader>().IsReturnActive);
+
+        var shown = new GameObject("Shown").AddComponent<PopUpWindowToggle>(); // a panel that starts visible
+        (shown.DialoguePanel, shown.ActivatorButton, shown.IsDialoguePanelActive) = (new GameObject("Panel2"), new GameObject("Open2").AddComponent<UIButton>(), true);
+        EngineLoop.Frame();
+        shown.ActivatorButton.OnClick();
+        Assert.Equal((false, true), (shown.DialoguePanel.activeSelf, Get<ISceneLoader>().IsReturnActive));
     }
 
     [Fact]
