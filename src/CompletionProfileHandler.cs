@@ -60,7 +60,7 @@ public class CompletionProfileHandler : MonoBehaviour{
                 _uiName.text = string.IsNullOrEmpty(info.name) ? "ﻡﺎﻧ" : info.name;
                 _uiFamilyName.text = string.IsNullOrEmpty(info.familyName) ? "ﻰﮔﺩﺍﻮﻧﺎﺧ ﻡﺎﻧ".Persian() : info.familyName;
                 _uiMobile.text = string.IsNullOrEmpty(info.mobile) ? "ﻞﻳﺎﺑﻮﻣ" : info.mobile;
-                _uiEmail.text = string.IsNullOrEmpty(info.email) ? "ﻞﻳﺎﺑﻮﻣ" : info.email;
+                _uiEmail.text = string.IsNullOrEmpty(info.email) ? "ﻞﯿﻤﯾﺍ" : info.email;
 
              // The raw server values are kept, so Update can tell whether anything was edited.
              NameFromServer = info.name;
@@ -103,7 +103,7 @@ public class CompletionProfileHandler : MonoBehaviour{
             return true;
         }
 
-        if (_uiEmail.text != string.Empty && _uiEmail.text != "ﻞﻳﺎﺑﻮﻣ")
+        if (_uiEmail.text != string.Empty && _uiEmail.text != "ﻞﯿﻤﯾﺍ")
         {
             _submitButton.isEnabled = false;
             _uncorrectInformation.text = "ایمیل ناصحیح".Persian();
@@ -160,7 +160,7 @@ public class CompletionProfileHandler : MonoBehaviour{
         {
             userInfo.mobile = string.Empty;
         }
-        if (_uiEmail.text == "ﻞﻳﺎﺑﻮﻣ")
+        if (_uiEmail.text == "ﻞﯿﻤﯾﺍ")
         {
             userInfo.email = string.Empty;
         }
