@@ -172,6 +172,7 @@ public class CompletionProfileHandler : MonoBehaviour{
             FamilyNameFromServer = _uiFamilyName.text;
             MobileFromServer = _uiMobile.text;
             EmailFromServer = _uiEmail.text;
+            SexFromServer = userInfo.sex.ToString();
             _uncorrectInformation.text = "اطلاعات به درستی وارد شد.".Persian();
             _uncorrectInformation.color = Color.green;});
     }
@@ -181,10 +182,11 @@ public class CompletionProfileHandler : MonoBehaviour{
 	{
 
 
-      // Submit is disabled when every field equals its loaded value or a validator fails. The
-      // validators run only when something changed, and set the error label each frame.
+      // Submit is disabled when every field and the sex equal their loaded values or a validator
+      // fails. The validators run only when something changed, and set the error label each frame.
       if (_uiName.text == NameFromServer && _uiFamilyName.text == FamilyNameFromServer && _uiMobile.text == MobileFromServer
-	        && _uiEmail.text == EmailFromServer || !OnMobileChangeValue() || !OnEmailChangeValue())
+	        && _uiEmail.text == EmailFromServer && (_uiSex.value == "مرد".Persian() ? "0" : _uiSex.value == "زن".Persian() ? "1" : "-1") == SexFromServer
+	        || !OnMobileChangeValue() || !OnEmailChangeValue())
                {
                 _submitButton.isEnabled = false;
                }

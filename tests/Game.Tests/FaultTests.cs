@@ -66,7 +66,7 @@ public class FaultTests
         using var session = new GameServerSession();
         Register("ali");
         var labels = new[] { "InputNameLabel", "InputFamilyNameLabel", "MobileInputLabel", "EmailInputLabel", "UncorrectInformation" }.Select(n => Make<UILabel>(n)).ToArray();
-        Make<UIPopupList>("JensiatlInput");
+        var sex = Make<UIPopupList>("JensiatlInput");
         var submit = Make<UIButton>("SubmitButton");
         var form = Make<CompletionProfileHandler>("Form");
         Until(() => form.SexFromServer != null);
@@ -82,6 +82,13 @@ public class FaultTests
         Until(() => labels[4].color.Equals(Color.green));
         EngineLoop.Frame();
         Assert.Equal(("اطلاعات به درستی وارد شد.".Persian(), false), (labels[4].text, submit.isEnabled));
+        sex.value = "زن".Persian(); // only the sex changes
+        EngineLoop.Frame();
+        Assert.True(submit.isEnabled);
+        form.OnSubmitClicked();
+        Until(() => form.SexFromServer == "1");
+        EngineLoop.Frame();
+        Assert.False(submit.isEnabled);
     }
 
     [Fact]
