@@ -60,7 +60,7 @@ public class CompletionProfileHandler : MonoBehaviour{
                 _uiName.text = string.IsNullOrEmpty(info.name) ? "ﻡﺎﻧ" : info.name;
                 _uiFamilyName.text = string.IsNullOrEmpty(info.familyName) ? "ﻰﮔﺩﺍﻮﻧﺎﺧ ﻡﺎﻧ".Persian() : info.familyName;
                 _uiMobile.text = string.IsNullOrEmpty(info.mobile) ? "ﻞﻳﺎﺑﻮﻣ" : info.mobile;
-                _uiEmail.text = string.IsNullOrEmpty(info.email) ? "ﻞﻳﺎﺑﻮﻣ" : info.email;
+                _uiEmail.text = string.IsNullOrEmpty(info.email) ? "ﻞﯿﻤﯾﺍ" : info.email;
 
              // The raw server values are kept, so Update can tell whether anything was edited.
              NameFromServer = info.name;
@@ -103,7 +103,7 @@ public class CompletionProfileHandler : MonoBehaviour{
             return true;
         }
 
-        if (_uiEmail.text != string.Empty && _uiEmail.text != "ﻞﻳﺎﺑﻮﻣ")
+        if (_uiEmail.text != string.Empty && _uiEmail.text != "ﻞﯿﻤﯾﺍ")
         {
             _submitButton.isEnabled = false;
             _uncorrectInformation.text = "ایمیل ناصحیح".Persian();
@@ -160,7 +160,7 @@ public class CompletionProfileHandler : MonoBehaviour{
         {
             userInfo.mobile = string.Empty;
         }
-        if (_uiEmail.text == "ﻞﻳﺎﺑﻮﻣ")
+        if (_uiEmail.text == "ﻞﯿﻤﯾﺍ")
         {
             userInfo.email = string.Empty;
         }
@@ -172,6 +172,7 @@ public class CompletionProfileHandler : MonoBehaviour{
             FamilyNameFromServer = _uiFamilyName.text;
             MobileFromServer = _uiMobile.text;
             EmailFromServer = _uiEmail.text;
+            SexFromServer = userInfo.sex.ToString();
             _uncorrectInformation.text = "اطلاعات به درستی وارد شد.".Persian();
             _uncorrectInformation.color = Color.green;});
     }
@@ -181,10 +182,11 @@ public class CompletionProfileHandler : MonoBehaviour{
 	{
 
 
-      // Submit is disabled when every field equals its loaded value or a validator fails. The
-      // validators run only when something changed, and set the error label each frame.
+      // Submit is disabled when every field and the sex equal their loaded values or a validator
+      // fails. The validators run only when something changed, and set the error label each frame.
       if (_uiName.text == NameFromServer && _uiFamilyName.text == FamilyNameFromServer && _uiMobile.text == MobileFromServer
-	        && _uiEmail.text == EmailFromServer || !OnMobileChangeValue() || !OnEmailChangeValue())
+	        && _uiEmail.text == EmailFromServer && (_uiSex.value == "مرد".Persian() ? "0" : _uiSex.value == "زن".Persian() ? "1" : "-1") == SexFromServer
+	        || !OnMobileChangeValue() || !OnEmailChangeValue())
                {
                 _submitButton.isEnabled = false;
                }

@@ -66,7 +66,7 @@ public class FaultTests
         using var session = new GameServerSession();
         Register("ali");
         var labels = new[] { "InputNameLabel", "InputFamilyNameLabel", "MobileInputLabel", "EmailInputLabel", "UncorrectInformation" }.Select(n => Make<UILabel>(n)).ToArray();
-        Make<UIPopupList>("JensiatlInput");
+        var sex = Make<UIPopupList>("JensiatlInput");
         var submit = Make<UIButton>("SubmitButton");
         var form = Make<CompletionProfileHandler>("Form");
         Until(() => form.SexFromServer != null);
@@ -82,6 +82,13 @@ public class FaultTests
         Until(() => labels[4].color.Equals(Color.green));
         EngineLoop.Frame();
         Assert.Equal(("اطلاعات به درستی وارد شد.".Persian(), false), (labels[4].text, submit.isEnabled));
+        sex.value = "زن".Persian(); // only the sex changes
+        EngineLoop.Frame();
+        Assert.True(submit.isEnabled);
+        form.OnSubmitClicked();
+        Until(() => form.SexFromServer == "1");
+        EngineLoop.Frame();
+        Assert.False(submit.isEnabled);
     }
 
     [Fact]
@@ -112,6 +119,7 @@ public class FaultTests
         UILabel RewardText()
         {
             SceneObjects.Make(AdAndPushTests.Scene.Select(spec => "UI Root/" + spec).ToArray());
+            GameObject.Find("UI Root").transform.localScale = Vector3.one / 2;
             new GameObject("MainMenu").AddComponent<MainMenuHandler>();
             Until(() => GameObject.Find("RewardPanel(Clone)") != null);
             return GameObject.Find("RewardPanel(Clone)").transform.FindChildRecursive("RewardText").GetComponent<UILabel>();
@@ -127,6 +135,7 @@ public class FaultTests
         var coins = Get<IThugStoreService>().Balance;
         var text = RewardText();
         Assert.EndsWith("100 سکه به مدت 0 ساعت واست باز شد".Persian(), text.text);
+        Assert.Equal(Vector3.one, GameObject.Find("RewardPanel(Clone)").transform.localScale);
         Assert.Equal(coins + 100, Get<IThugStoreService>().Balance);
         text.transform.parent.FindChildRecursive("RewardButton").GetComponent<UIButton>().OnClick();
         EngineLoop.Frame();

@@ -36,7 +36,8 @@ public class ShopScreenTests
 
         var set = Rows("SetsTable").Single();
         set.GetComponent<UIButton>().OnClick();
-        Assert.Equal(("200", 1), (Label(Child("SetPreviewPanel(Clone)"), "SumItemCost").text, Child("PanelOfSetDetail").childCount));
+        var preview = Child("SetPreviewPanel(Clone)"); // priced as the lists price and charge
+        Assert.Equal((Label(set, "Cost").text, Label(Rows("CustomesTable").Single(), "Cost").text, 1), (Label(preview, "SetCost").text, Label(preview, "SumItemCost").text, Child("PanelOfSetDetail").childCount));
         Child("BuySetBtn").GetComponent<UIButton>().OnClick();
         EngineLoop.Frame();
         Assert.False(set.FindChildRecursive("BtnBuy").GetComponent<UIButton>().isEnabled);
@@ -87,9 +88,13 @@ public class ShopScreenTests
 
         hat.FindChildRecursive("BtnBuy").GetComponent<UIButton>().OnClick();
         Assert.Equal(("بکن".Persian(), 1), (Label(hat, "BuyLabel").text, Rows("PurchasedItemsTable").Length));
+        Assert.Equal("بکن".Persian(), Label(Rows("PurchasedItemsTable")[0], "BuyLabel").text);
         Assert.Equal("Hat1(Clone)", hatRenderer.material.mainTexture.name);
         hat.FindChildRecursive("BtnBuy").GetComponent<UIButton>().OnClick();
         Assert.Null(hatRenderer.material.mainTexture);
+        Assert.Equal("تن بزن".Persian(), Label(Rows("PurchasedItemsTable")[0], "BuyLabel").text);
+        var saved = new GameObject("Disk").AddComponent<StorageService>().ResolveData<UserProfileService.UserProfileConfig>(); // as the next start reads it
+        Assert.Empty(saved.CharacterConfigs.Single().PurchasableIds);
         profile.OnCharacterTouchAreaClicked();
         Assert.Equal("KerimTouch1(Clone)", GameObject.Find("CharacterTouchArea").GetComponent<AudioSource>().clip.name);
         Assert.Empty(Debug.Exceptions);
