@@ -147,8 +147,8 @@ public class ConnectionService : MonoBehaviour, IConnectionService
 
     /// <summary>
     /// A 401 on a call that sends the token triggers one re-login and one retry; secondaryCall
-    /// prevents a second retry. Other failures fall back to stored data when PersistType allows
-    /// loading.
+    /// prevents a second retry. A call that got no answer falls back to stored data when
+    /// PersistType allows loading; an error status from the server reaches the caller.
     /// </summary>
     private Task.Promise<Object, WebError> LoginCaptureCall(MethodData methodInfo, Dictionary<string, object> parameters, bool secondaryCall, bool isGet, Type resultType)
     {
@@ -169,10 +169,10 @@ public class ConnectionService : MonoBehaviour, IConnectionService
                                                               WebErrorType = WebErrorType.ConnectionFaild
                                                           }));
             }
-            else if (methodInfo.PersistType != default(PersistType) && methodInfo.PersistType != PersistType.SaveNotLoad)
+            else if (webError.WebErrorType == WebErrorType.ConnectionFaild && methodInfo.PersistType != default(PersistType) && methodInfo.PersistType != PersistType.SaveNotLoad)
             {
                 // Any PersistType except the default and SaveNotLoad serves stored data when a
-                // call fails.
+                // call gets no answer.
                 if (_storageService.ContainsData(resultType))
                 {
                     promise.Resolve(_storageService.ResolveData(resultType));

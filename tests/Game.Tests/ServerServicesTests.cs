@@ -31,7 +31,6 @@ public class ServerServicesTests
     {
         using var session = new GameServerSession();
         Register("ali");
-        NewDevice(); // with a stored UserData, the login's Save persist type would answer it instead
         Assert.Equal(LoginErrorResultStatus.InvalidUsernameOrPassword, Settle((ok, fail) => Get<IConnectionService>()
             .Login(new AuthenticationData { Username = "ali", Password = "wrong" }).Then(() => ok("ok"), e => fail(e))));
         Assert.Equal(RegisterationErrorResultStatus.UsernameIsInUse, Settle((ok, fail) => Get<IUserManagementService>()
