@@ -105,15 +105,7 @@ namespace Audio
           {
             fadeAudioPlayBack.AudioPlayBackData.AudioPlayBackInfo.Actor.AudioSource.Stop();
             fadeAudioPlayBack.LastAudioPlayBackData.AudioPlayBackInfo.Actor.AudioSource.volume = fadeAudioPlayBack.MainVolume;
-            if (fadeAudioPlayBack.LastAudioPlayBackData.AudioPlayBackInfo.Loop)
-            {
-              fadeAudioPlayBack.LastAudioPlayBackData.AudioPlayBackInfo.Actor.AudioSource.clip = fadeAudioPlayBack.LastAudioPlayBackData.AudioClip;
-              fadeAudioPlayBack.LastAudioPlayBackData.AudioPlayBackInfo.Actor.AudioSource.Play();
-            }
-            else
-            {
-              fadeAudioPlayBack.LastAudioPlayBackData.AudioPlayBackInfo.Actor.AudioSource.PlayOneShot(fadeAudioPlayBack.LastAudioPlayBackData.AudioClip);
-            }
+            PlayClip(fadeAudioPlayBack.LastAudioPlayBackData.AudioPlayBackInfo, fadeAudioPlayBack.LastAudioPlayBackData.AudioClip);
             fadeAudioPlayBack.LastAudioPlayBackData.AudioPlayBackInfo.Actor.IsDialogPlaying = fadeAudioPlayBack.LastAudioPlayBackData.AudioPlayBackInfo.AudioData.IsDialog;
           
             _fadeAudioPlayBacks.Remove(fadeAudioPlayBack);
@@ -424,16 +416,7 @@ if (_audioRestrictionRules.All(rule =>
 
     // Stop cuts any earlier one-shot so the clip does not overlap older sound on the same source.
     audioPlayBackInfo.Actor.AudioSource.Stop();
-    // A one-shot ignores the source's loop flag, so a looping sound plays as the source clip.
-    if (audioPlayBackInfo.Loop)
-    {
-      audioPlayBackInfo.Actor.AudioSource.clip = clip;
-      audioPlayBackInfo.Actor.AudioSource.Play();
-    }
-    else
-    {
-      audioPlayBackInfo.Actor.AudioSource.PlayOneShot(clip);
-    }
+    PlayClip(audioPlayBackInfo, clip);
     audioPlayBackInfo.Actor.IsDialogPlaying = audioPlayBackInfo.AudioData.IsDialog;
     
   
@@ -452,6 +435,22 @@ if (_audioRestrictionRules.All(rule =>
       if (_audioSourceMap.ContainsKey(actor))
       {
         _audioSourceMap.Remove(actor);
+      }
+    }
+
+    /// <summary>
+    /// A one-shot ignores the source's loop flag, so a looping sound plays as the source clip.
+    /// </summary>
+    private static void PlayClip(AudioPlayBackInfo audioPlayBackInfo, AudioClip clip)
+    {
+      if (audioPlayBackInfo.Loop)
+      {
+        audioPlayBackInfo.Actor.AudioSource.clip = clip;
+        audioPlayBackInfo.Actor.AudioSource.Play();
+      }
+      else
+      {
+        audioPlayBackInfo.Actor.AudioSource.PlayOneShot(clip);
       }
     }
 
