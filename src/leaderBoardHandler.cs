@@ -73,7 +73,7 @@ public class LeaderBoardHandler : MonoBehaviour
                         GameObject asset = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<GameObject>("ui_items", "PanelOfPlayerRankPrefab");
                         GameObject item = NGUITools.AddChild(panelOfPlayerRankPrefab.gameObject, asset);
                         DestroyObject(asset);
-                        UILabel ps5UserNameLabel = item.transform.FindChildRecursive("UserName").gameObject.GetComponent<UILabel>();
+                        UILabel userNameLabel = item.transform.FindChildRecursive("UserName").gameObject.GetComponent<UILabel>();
 
                         // The green highlight and the scroll-to-row use an exact, case-sensitive
                         // name match.
@@ -86,15 +86,15 @@ public class LeaderBoardHandler : MonoBehaviour
                                 () => UITableHelper.EnsureVisible(panelOfPlayerRankPrefab, item.transform));
                         }
 
-                        UILabel ps5CityLabel = item.transform.FindChildRecursive("LocationTitle").gameObject.GetComponent<UILabel>();
-                        UILabel ps5ScoreLabel = item.transform.FindChildRecursive("ScoreNumberLabal").gameObject.GetComponent<UILabel>();
-                        UILabel ps5OrderNumberLabel = item.transform.FindChildRecursive("OrderNumberLabel").gameObject.GetComponent<UILabel>();
-                        ps5UserNameLabel.text = data.Name.SingleLine().Persian();
-                        ps5ScoreLabel.text = data.Score.ToString();
+                        UILabel cityLabel = item.transform.FindChildRecursive("LocationTitle").gameObject.GetComponent<UILabel>();
+                        UILabel scoreLabel = item.transform.FindChildRecursive("ScoreNumberLabal").gameObject.GetComponent<UILabel>();
+                        UILabel orderNumberLabel = item.transform.FindChildRecursive("OrderNumberLabel").gameObject.GetComponent<UILabel>();
+                        userNameLabel.text = data.Name.SingleLine().Persian();
+                        scoreLabel.text = data.Score.ToString();
                         // Rank comes from the server, not from the row's position, so rows that
                         // follow the top list keep their real rank.
-                        ps5OrderNumberLabel.text = data.Rank.ToString();
-                        ps5CityLabel.text = data.Region.Persian();
+                        orderNumberLabel.text = data.Rank.ToString();
+                        cityLabel.text = data.Region.Persian();
                     }
                     panelOfPlayerRankPrefab.repositionNow = true;
                 },
@@ -126,12 +126,12 @@ public class LeaderBoardHandler : MonoBehaviour
                 GameObject item = NGUITools.AddChild(panelOfRegionScorePrefab.gameObject, asset);
                 DestroyObject(asset);
 
-                UILabel ps5RegionScore = item.transform.FindChildRecursive("RegionScoreLabel").gameObject.GetComponent<UILabel>();
-                ps5RegionScore.text = topRegion.score.ToString();
-                UILabel ps5RegionTitle = item.transform.FindChildRecursive("RegionTitle").gameObject.GetComponent<UILabel>();
-                ps5RegionTitle.text = topRegion.name.Persian();
-                UILabel ps5RegionRank = item.transform.FindChildRecursive("OrderNumberLabel").gameObject.GetComponent<UILabel>();
-                ps5RegionRank.text = i.ToString();
+                UILabel regionScoreLabel = item.transform.FindChildRecursive("RegionScoreLabel").gameObject.GetComponent<UILabel>();
+                regionScoreLabel.text = topRegion.score.ToString();
+                UILabel regionTitleLabel = item.transform.FindChildRecursive("RegionTitle").gameObject.GetComponent<UILabel>();
+                regionTitleLabel.text = topRegion.name.Persian();
+                UILabel regionRankLabel = item.transform.FindChildRecursive("OrderNumberLabel").gameObject.GetComponent<UILabel>();
+                regionRankLabel.text = i.ToString();
                 i++;
             }
             panelOfRegionScorePrefab.repositionNow = true;
@@ -155,11 +155,11 @@ public class LeaderBoardHandler : MonoBehaviour
 
                 UILabel regionTitleLabel = item.transform.FindChildRecursive("RegionTitle").gameObject.GetComponent<UILabel>();
                 regionTitleLabel.text = popularRegion.name.Persian();
-                UILabel ps5UserCountLabel = item.transform.FindChildRecursive("UserCount").gameObject.GetComponent<UILabel>();
-                ps5UserCountLabel.text = popularRegion.population.ToString();
+                UILabel userCountLabel = item.transform.FindChildRecursive("UserCount").gameObject.GetComponent<UILabel>();
+                userCountLabel.text = popularRegion.population.ToString();
 
-                UILabel ps5OrderNumberLabel = item.transform.FindChildRecursive("OrderNumberLabel").gameObject.GetComponent<UILabel>();
-                ps5OrderNumberLabel.text = i.ToString();
+                UILabel orderNumberLabel = item.transform.FindChildRecursive("OrderNumberLabel").gameObject.GetComponent<UILabel>();
+                orderNumberLabel.text = i.ToString();
                 i++;
             }
             panelPopularRegion.repositionNow = true;
