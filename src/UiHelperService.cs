@@ -95,8 +95,8 @@ public class UiHelperService : MonoBehaviour, IUiHelperService
                 // For YesNo the Cancel button is relabelled and reports No.
                 Buttons[1].gameObject.SetActive(false);
 
-                var newButton = Buttons[2].transform.FindChildRecursive("BtnLabel").GetComponent<UILabel>();
-                newButton.text = "نه".Persian();
+                var cancelButtonLabel = Buttons[2].transform.FindChildRecursive("BtnLabel").GetComponent<UILabel>();
+                cancelButtonLabel.text = "نه".Persian();
 
                 Buttons[0].onClick.Add(new EventDelegate(() =>
                 {
@@ -112,8 +112,8 @@ public class UiHelperService : MonoBehaviour, IUiHelperService
                 break;
             case MessageBoxButtonType.YesNoCancel:
                 // For YesNoCancel the Ok button is relabelled and reports No.
-                var newValue = Buttons[1].transform.FindChildRecursive("BtnLabel").GetComponent<UILabel>();
-                newValue.text = "نه".Persian();
+                var okButtonLabel = Buttons[1].transform.FindChildRecursive("BtnLabel").GetComponent<UILabel>();
+                okButtonLabel.text = "نه".Persian();
 
                 Buttons[0].onClick.Add(new EventDelegate(() =>
                 {
