@@ -29,7 +29,7 @@ public class MainMenuHandler : MonoBehaviour
     private UITexture _shaerImage;
     private UILabel _version;
     private UILabel _tarikh;
-    private int _poemAddress;
+    private int _poemIndex;
     private GameObject _updatenotif;
     private string _lastNewsLink;
     private UIWidget _registerButtonContainer;
@@ -157,15 +157,15 @@ public class MainMenuHandler : MonoBehaviour
                                 }));
                             break;
                         case RewardType.Item:
-                            var panel2 = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<GameObject>("ui_items", "RewardPanel");
-                            panel2.transform.parent = GameObject.Find("MainPanel").transform;
-                            panel2.transform.localScale = new Vector3(1f,1f,1f);
+                            var itemPanel = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<GameObject>("ui_items", "RewardPanel");
+                            itemPanel.transform.parent = GameObject.Find("MainPanel").transform;
+                            itemPanel.transform.localScale = new Vector3(1f,1f,1f);
                             var rewardItemAsset = result.RewardItemInfo.ResolveImage();
                             if (!rewardItemAsset.IsEmpty())
                             {
                                 var image = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<Texture>(rewardItemAsset);
-                                panel2.transform.FindChildRecursive("RewardImage1").GetComponent<UITexture>().mainTexture = image;
-                                panel2.transform.FindChildRecursive("RewardImage2").GetComponent<UITexture>().mainTexture = image;
+                                itemPanel.transform.FindChildRecursive("RewardImage1").GetComponent<UITexture>().mainTexture = image;
+                                itemPanel.transform.FindChildRecursive("RewardImage2").GetComponent<UITexture>().mainTexture = image;
                             }
                             // A coin reward names its coin count where an item's name stands.
                             var name = result.RewardItemInfo.RewardItemType == RewardItemType.Coin ? string.Format("{0} سکه", result.RewardItemInfo.CoinCount)
@@ -173,11 +173,11 @@ public class MainMenuHandler : MonoBehaviour
                             const string template = "{0} به مدت {1} ساعت واست باز شد";
                             // RentDuration is divided by 3600 as a float, so it is taken as
                             // seconds and can show a fractional hour. Example: 5400 gives 1.5.
-                            var rewardText2 = string.Format(template, name, result.RewardItemInfo.RentDuration/(60f*60));
-                            panel2.transform.FindChildRecursive("RewardText").GetComponent<UILabel>().text = rewardCauseMessage.Persian() + "\n" + rewardText2.Persian();
-                            panel2.transform.FindChildRecursive("RewardButton").GetComponent<UIButton>().onClick.Add(new EventDelegate(() =>
+                            var itemRewardText = string.Format(template, name, result.RewardItemInfo.RentDuration/(60f*60));
+                            itemPanel.transform.FindChildRecursive("RewardText").GetComponent<UILabel>().text = rewardCauseMessage.Persian() + "\n" + itemRewardText.Persian();
+                            itemPanel.transform.FindChildRecursive("RewardButton").GetComponent<UIButton>().onClick.Add(new EventDelegate(() =>
                                 {
-                                    GameObject.DestroyObject(panel2);
+                                    GameObject.DestroyObject(itemPanel);
                                     // The game level must be chosen before TestLevel loads, since
                                     // that scene reads it from LevelStartupInfo.
                                     LevelStartupInfo.Instance.LevelData.GameLevelId = ServiceLocator.Resolve<ILevelManagementService>().GetLastPlayableGameLevelId();
@@ -257,7 +257,7 @@ public class MainMenuHandler : MonoBehaviour
         // Next(n) picks from 0 to n - 1. The index is kept so OnPoemClicked opens the same poem's
         // address, and an empty poem list throws ArgumentOutOfRangeException.
         var r = rand.Next(InfoResolver.ThugInfo.Poems.Length);
-        _poemAddress = r;
+        _poemIndex = r;
         _shaer.text = InfoResolver.ThugInfo.Poems[r].PoemBy;
         _mesra1.text = InfoResolver.ThugInfo.Poems[r].Mesra1;
         _mesra2.text = InfoResolver.ThugInfo.Poems[r].Mesra2;
@@ -669,7 +669,7 @@ public class MainMenuHandler : MonoBehaviour
 
     public void OnPoemClicked()
     {
-        Application.OpenURL(InfoResolver.ThugInfo.Poems[_poemAddress].Address);
+        Application.OpenURL(InfoResolver.ThugInfo.Poems[_poemIndex].Address);
     }
 
     public void OnLastNewsClicked()
