@@ -17,7 +17,7 @@ public class AboutMenuHandler : MonoBehaviour
 
     private UnityEngine.AudioSource _musicObject;
     private AudioSource _kerimStorySound;
-    private int _i = 1;
+    private int _storyState = 1;
 
     private UISprite _backButtonSprite;
 
@@ -67,12 +67,12 @@ public class AboutMenuHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// Toggles on _i. At 1 it plays the story and pauses the music. At 2 it stops the story and
+    /// Toggles on _storyState. At 1 it plays the story and pauses the music. At 2 it stops the story and
     /// resumes the music. The achievement is claimed only once.
     /// </summary>
     public void KerimStoryPlay()
     {
-        if (_i == 1)
+        if (_storyState == 1)
         {
             if (!ServiceLocator.Resolve<IUserProfileService>().IsAchievementClaimed<PlayGheisarDialogAchievement>())
             {
@@ -80,14 +80,14 @@ public class AboutMenuHandler : MonoBehaviour
             }
             _kerimStorySound.Play();
             _musicObject.Pause();
-            _i++;
+            _storyState++;
         }
-        else if (_i == 2)
+        else if (_storyState == 2)
         {
 
             _kerimStorySound.Stop();
             _musicObject.Play();
-            _i--;
+            _storyState--;
         }
     }
 }
