@@ -78,7 +78,7 @@ public class GearMenuHandler : MonoBehaviour
                 });
             }).OrderBy(arg => arg.IsBouth ? arg.Index + 1 : (arg.Index + 1) * 10000)
             .ToList()
-            .ForEach(obj =>
+            .ForEach(weaponLevel =>
             {
                 GameObject prefab = ServiceLocator.Resolve<IAssetBundleManager>()
                     .ResolveObject<GameObject>("ui_items", "GearItemSelectRow_Pref");
@@ -93,20 +93,20 @@ public class GearMenuHandler : MonoBehaviour
                 // its own.
                 _weapons.Add(itemCheckMark);
                 UIButton button = child.GetComponent<UIButton>();
-                lable.text = obj.LevelInfo.DisplayName;
+                lable.text = weaponLevel.LevelInfo.DisplayName;
                 // The level label shows the 0-based level index.
-                levelLable.text = obj.Index.ToString();
-                if (!obj.LevelInfo.ImageBundle.IsEmpty())
+                levelLable.text = weaponLevel.Index.ToString();
+                if (!weaponLevel.LevelInfo.ImageBundle.IsEmpty())
                 {
                     icon.mainTexture = ServiceLocator.Resolve<IAssetBundleManager>()
-                        .ResolveObject(obj.LevelInfo.ImageBundle);
+                        .ResolveObject(weaponLevel.LevelInfo.ImageBundle);
                 }
                 // A row is checked only when both the weapon type name and the level index match
                 // the saved config.
                 itemCheckMark.SetActive(characterConfig != null &&
                                         characterConfig.PurchasableWeaponTypeName ==
-                                        obj.Purchasable.GetType().Name &&
-                                        characterConfig.PurchasableWeaponLevel == obj.Index);
+                                        weaponLevel.Purchasable.GetType().Name &&
+                                        characterConfig.PurchasableWeaponLevel == weaponLevel.Index);
                 if (itemCheckMark.activeSelf)
                 {
                     // Scrolling to the selected row waits so the table has repositioned its rows
@@ -114,7 +114,7 @@ public class GearMenuHandler : MonoBehaviour
                     ServiceLocator.Resolve<ITimeOutService>().TimeOut(TimeSpan.FromMilliseconds(100))
                         .Then(() => { weaponTable.EnsureVisible(child.transform); });
                 }
-                if (!obj.IsBouth)
+                if (!weaponLevel.IsBouth)
                 {
                     var sprite = child.GetComponent<UISprite>();
                     // Unowned rows are tinted and dimmed, and clicking them opens the weapon shop
@@ -143,8 +143,8 @@ public class GearMenuHandler : MonoBehaviour
                                     CharacterCode = _characterCode,
                                 };
                             }
-                            characterConfig.PurchasableWeaponTypeName = obj.Purchasable.GetType().Name;
-                            characterConfig.PurchasableWeaponLevel = obj.Index;
+                            characterConfig.PurchasableWeaponTypeName = weaponLevel.Purchasable.GetType().Name;
+                            characterConfig.PurchasableWeaponLevel = weaponLevel.Index;
                             ServiceLocator.Resolve<IUserProfileService>().UpdateCharacter(characterConfig);
                             itemCheckMark.SetActive(true);
                         }
