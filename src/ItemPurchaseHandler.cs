@@ -154,10 +154,10 @@ public class ItemPurchaseHandler : MonoBehaviour
             var btnBuy = itemPrefab.transform.FindChildRecursive("BtnBuy").gameObject.GetComponent<UIButton>();
 
             
-            var MyTable = itemPrefab.GetComponent<UIButton>();
+            var itemButton = itemPrefab.GetComponent<UIButton>();
             var id = setInfo.Id;
-            var setInfo1 = setInfo;
-            MyTable.onClick.Add(new EventDelegate(() =>
+            var setInfoCopy = setInfo;
+            itemButton.onClick.Add(new EventDelegate(() =>
                 {
                     var SetPreviewPanel =
                     ServiceLocator.Resolve<IAssetBundleManager>()
@@ -171,12 +171,12 @@ public class ItemPurchaseHandler : MonoBehaviour
                     var allSubItems = InfoResolver.ThugInfo.GetPurchasableItemInfos().OfType<CustomPurchasableItem>().Where(info => info.SetId == id).ToArray();
                     var ItemsInPack = Helper.FindGameObject(SetPreviewPanel, "PanelOfSetDetail").GetComponent<UIGrid>();
 
-                    if (!setInfo1.ImageBundle.IsEmpty())
+                    if (!setInfoCopy.ImageBundle.IsEmpty())
                     {
                         var PreviewCatImage = Helper.FindGameObject(SetPreviewPanel, "SetPreviewTexture")
                             .GetComponent<UITexture>();
                         PreviewCatImage.mainTexture =
-                            ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject(setInfo1.ImageBundle);
+                            ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject(setInfoCopy.ImageBundle);
                     }
 
                     
@@ -195,7 +195,7 @@ public class ItemPurchaseHandler : MonoBehaviour
                     }));
 
                     var detailSetTitle = Helper.FindGameObject(SetPreviewPanel, "SetTitle").GetComponent<UILabel>();
-                    detailSetTitle.text = setInfo1.Name;
+                    detailSetTitle.text = setInfoCopy.Name;
 
                     var detailSetCost = Helper.FindGameObject(SetPreviewPanel, "SetCost").GetComponent<UILabel>();
                     detailSetCost.text = CalculateCost(cost, true, id).ToString();
@@ -302,11 +302,11 @@ public class ItemPurchaseHandler : MonoBehaviour
             var itemPrefab = NGUITools.AddChild(CustomesTable.gameObject, go);
             GameObject.DestroyObject(go);
 
-            var successLabel = itemPrefab.transform.FindChildRecursive("Cost").gameObject.GetComponent<UILabel>();
+            var costLabel = itemPrefab.transform.FindChildRecursive("Cost").gameObject.GetComponent<UILabel>();
 
-            _costInfos.Add(successLabel, new CostInfo() { IsSet = false, ItemId = x.Id, Label = successLabel, MainPrice = cost });
+            _costInfos.Add(costLabel, new CostInfo() { IsSet = false, ItemId = x.Id, Label = costLabel, MainPrice = cost });
 
-            successLabel.text = CalculateCost(cost, false, x.Id).ToString();
+            costLabel.text = CalculateCost(cost, false, x.Id).ToString();
 
             var ItemImage = itemPrefab.transform.FindChildRecursive("ItemImage").gameObject.GetComponent<UITexture>();
             if (!x.ImageBundle.IsEmpty())
@@ -368,11 +368,11 @@ public class ItemPurchaseHandler : MonoBehaviour
             var itemPrefab = NGUITools.AddChild(CustomesTable.gameObject, go);
             GameObject.DestroyObject(go);
 
-            var successLabel = itemPrefab.transform.FindChildRecursive("Cost").gameObject.GetComponent<UILabel>();
+            var costLabel = itemPrefab.transform.FindChildRecursive("Cost").gameObject.GetComponent<UILabel>();
 
-            _costInfos.Add(successLabel, new CostInfo() {IsSet = false, ItemId = x.Id, Label = successLabel, MainPrice = cost});
+            _costInfos.Add(costLabel, new CostInfo() {IsSet = false, ItemId = x.Id, Label = costLabel, MainPrice = cost});
 
-            successLabel.text = CalculateCost(cost, false, x.Id).ToString();
+            costLabel.text = CalculateCost(cost, false, x.Id).ToString();
 
             var ItemImage = itemPrefab.transform.FindChildRecursive("ItemImage").gameObject.GetComponent<UITexture>();
             if (!x.ImageBundle.IsEmpty())
@@ -735,9 +735,9 @@ public class ItemPurchaseHandler : MonoBehaviour
             var itemPrefab = NGUITools.AddChild(CharacterPanelTable.gameObject, go);
             GameObject.DestroyObject(go);
 
-            var successLabel = itemPrefab.transform.FindChildRecursive("Cost").gameObject.GetComponent<UILabel>();
+            var costLabel = itemPrefab.transform.FindChildRecursive("Cost").gameObject.GetComponent<UILabel>();
 
-            successLabel.text = x.Cost.ToString();
+            costLabel.text = x.Cost.ToString();
             var itemCost = x.Cost;
 
             var ItemImage = itemPrefab.transform.FindChildRecursive("ItemImage").gameObject.GetComponent<UITexture>();
