@@ -744,7 +744,7 @@ public class ItemPurchaseHandler : MonoBehaviour
             if (!x.ImageBundle.IsEmpty())
             {
                 ItemImage.mainTexture =
-                    ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject((AssetPrefabInfo)x.ImageBundle);
+                    ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject(x.ImageBundle);
             }
             var ItemLabel = itemPrefab.transform.FindChildRecursive("ItemLabel").gameObject.GetComponent<UILabel>();
             ItemLabel.text = x.Name;
