@@ -119,19 +119,19 @@ public class SkinnerBoxHandler : Actor
                     itemPrice.GetComponent<UILabel>().text = packageInfo.price.ToString();
                     var button = newItem.GetComponent<UIButton>();
                     // Captured per iteration so each button's click handler buys its own package.
-                    var packageId = packageInfo;
+                    var purchasePackage = packageInfo;
 
                     button.onClick.Add(new EventDelegate(() =>
                     {
                         _uiHelperService.ShowLoading();
-                        ServiceLocator.Resolve<IThugStoreService>().PurchaseCoinPack(packageId.id)
+                        ServiceLocator.Resolve<IThugStoreService>().PurchaseCoinPack(purchasePackage.id)
                             .Then(() =>
                             {
                                 _uiHelperService.HideLoading();
                                 // The chest is granted only after the coin-pack purchase succeeds,
                                 // and loading is hidden first.
-                                ServiceLocator.Resolve<ISkinnerBoxService>().PurchaseBox(packageId.info.SkinnerBoxId,
-                                    packageId);
+                                ServiceLocator.Resolve<ISkinnerBoxService>().PurchaseBox(purchasePackage.info.SkinnerBoxId,
+                                    purchasePackage);
                             },
                             (e) =>
                             {
@@ -227,9 +227,9 @@ public class SkinnerBoxHandler : Actor
     {
         _usernameLabel.text = ServiceLocator.Resolve<IUserManagementService>().Username.SingleLine().Persian();
         _coinLabel.text = ServiceLocator.Resolve<IThugStoreService>().Balance.ToString();
-        int _boxCount = ServiceLocator.Resolve<ISkinnerBoxService>().BoxCount(InfoResolver.ThugInfo.SkinnerBoxInfo.Purchasable.Id);
-        _rightBoghcheRemain.text = _boxCount.ToString();
-        if (_boxCount == 0)
+        int boxCount = ServiceLocator.Resolve<ISkinnerBoxService>().BoxCount(InfoResolver.ThugInfo.SkinnerBoxInfo.Purchasable.Id);
+        _rightBoghcheRemain.text = boxCount.ToString();
+        if (boxCount == 0)
         {
             _rightOpenTreasureButtn.isEnabled = false;
         }
@@ -237,22 +237,22 @@ public class SkinnerBoxHandler : Actor
         {
             _rightOpenTreasureButtn.isEnabled = true;
         }
-        int _leftBoxCount = ServiceLocator.Resolve<ISkinnerBoxService>().BoxCount(InfoResolver.ThugInfo.SkinnerBoxInfo.Free.Id);
+        int leftBoxCount = ServiceLocator.Resolve<ISkinnerBoxService>().BoxCount(InfoResolver.ThugInfo.SkinnerBoxInfo.Free.Id);
         // With no free chest left the remaining count is hidden and a countdown to the next one is
         // shown instead.
-        if (_leftBoxCount == 0)
+        if (leftBoxCount == 0)
         {
             _leftOpenTreasureButtn.isEnabled = false;
             _leftBoghcheTimer.gameObject.SetActive(true);
             _leftBoghcheRemain.gameObject.SetActive(false);
 
-            TimeSpan _boxActivityDelay = ServiceLocator.Resolve<ISkinnerBoxService>().GetBoxActivityDelay(InfoResolver.ThugInfo.SkinnerBoxInfo.Free.Id);
+            TimeSpan boxActivityDelay = ServiceLocator.Resolve<ISkinnerBoxService>().GetBoxActivityDelay(InfoResolver.ThugInfo.SkinnerBoxInfo.Free.Id);
             // Splits whole seconds into h:m:s; e.g. 3725 s gives 01:02:05. Hours are not wrapped,
             // so 100 h shows as 100:00:00.
-            int t_seconds = (int)_boxActivityDelay.TotalSeconds;
-            int seconds = t_seconds % 60; t_seconds = t_seconds / 60;
-            int minutes = t_seconds % 60; t_seconds = t_seconds / 60;
-            int hours = t_seconds;
+            int timeLeft = (int)boxActivityDelay.TotalSeconds;
+            int seconds = timeLeft % 60; timeLeft = timeLeft / 60;
+            int minutes = timeLeft % 60; timeLeft = timeLeft / 60;
+            int hours = timeLeft;
             _leftBoghcheTimer.text = String.Format("{0:00}:{1:00}:{2:00}", hours, minutes, seconds);
         }
         else
@@ -261,7 +261,7 @@ public class SkinnerBoxHandler : Actor
             _leftBoghcheTimer.gameObject.SetActive(false);
             _leftBoghcheRemain.gameObject.SetActive(true);
         }
-        _leftBoghcheRemain.text = _leftBoxCount.ToString();
+        _leftBoghcheRemain.text = leftBoxCount.ToString();
     }
 
     public void OnReturnToMainMenuClicked()
