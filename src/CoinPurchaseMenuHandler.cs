@@ -106,11 +106,11 @@ private void ArrangeCoinPackage()
 
         // Old entries are detached before Destroy, so the grid stops counting them this frame.
         // Destroy is deferred.
-        var frandChildren = uiWrapContent.transform.Children().ToArray();
-        foreach (var frandChild in frandChildren)
+        var oldChildren = uiWrapContent.transform.Children().ToArray();
+        foreach (var oldChild in oldChildren)
         {
-            frandChild.parent = null;
-            GameObject.DestroyObject(frandChild.gameObject);
+            oldChild.parent = null;
+            GameObject.DestroyObject(oldChild.gameObject);
         }
 
     // Cheapest pack first.
