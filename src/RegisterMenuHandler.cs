@@ -190,7 +190,7 @@ public class RegisterMenuHandler : MonoBehaviour
                     // updated before the main menu loads.
                     ServiceLocator.Resolve<IRewardService>().ClearRewardForLogin();
                     ServiceLocator.Resolve<IUserProfileService>().UpdateUserDataForFirstLogin().Then(() => ServiceLocator.Resolve<ISceneLoader>().LoadScene("MainMenuScene"));
-                }, (Action<LoginErrorResultStatus>)(errorStatus =>
+                }, errorStatus =>
                     {
                         switch (errorStatus)
                         {
@@ -220,7 +220,7 @@ public class RegisterMenuHandler : MonoBehaviour
                                             // Registration reports true to the scene loader rather
                                             // than loading a scene itself.
                                             ServiceLocator.Resolve<ISceneLoader>().ResolveSceneStatus(true);
-                                        }, (Action<RegisterationErrorResultStatus>)(status =>
+                                        }, status =>
                                             {
                                                 _uiHelperService.HideLoading();
                                                 switch (status)
@@ -241,7 +241,7 @@ public class RegisterMenuHandler : MonoBehaviour
                                                     default:
                                                         throw new ArgumentOutOfRangeException();
                                                 }
-                                            }));
+                                            });
                                 break;
                             default:
                                 throw new ArgumentOutOfRangeException();
@@ -250,7 +250,7 @@ public class RegisterMenuHandler : MonoBehaviour
                         // pending, so the input is cleared and re-enabled straight away.
                         _usernameInput.enabled = true;
                         _usernameInput.value = string.Empty;
-                    }));
+                    });
     }
 
 
