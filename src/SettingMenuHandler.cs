@@ -23,7 +23,7 @@ public class SettingMenuHandler : MonoBehaviour
     /// </summary>
     private PseudoRandom _pseudoRandom=new PseudoRandom();
 
-    private IUiHelperService _uihelperservice;
+    private IUiHelperService _uiHelperService;
     private UISlider _musicSlider;
     private UISlider _gameSoundSlider;
     private UIToggle _vibrationToggle;
@@ -48,7 +48,7 @@ public class SettingMenuHandler : MonoBehaviour
         ServiceInitializer.Initialize();
         // Blocks the slider change handlers while their starting values are loaded from settings.
         _ignoreChange = true;
-        _uihelperservice = ServiceLocator.Resolve<IUiHelperService>();
+        _uiHelperService = ServiceLocator.Resolve<IUiHelperService>();
         _settingService = ServiceLocator.Resolve<ISettingService>();
         _audioService = ServiceLocator.Resolve<IAudioService>();
         _musicSlider = GameObject.Find("UI Root").transform.FindChildRecursive("OptMusic").FindChild("Slider").GetComponent<UISlider>();
@@ -83,7 +83,7 @@ public class SettingMenuHandler : MonoBehaviour
 
     private void FillSamples()
     {
-        bool backWardGameSound = false;
+        bool isGameSound = false;
         float[] inputBuffer = new float[500];
         float multiplier = 3f;
 
@@ -94,12 +94,12 @@ public class SettingMenuHandler : MonoBehaviour
         if (_testGameSoundVolume.isPlaying)
         {
             source = _testGameSoundVolume;
-            backWardGameSound = true;
+            isGameSound = true;
         }
         else if (_recordBtn.GetComponent<AudioSource>().isPlaying)
         {
             source = _recordBtn.GetComponent<AudioSource>();
-            backWardGameSound = true;
+            isGameSound = true;
         }
         else
         {
@@ -116,7 +116,7 @@ public class SettingMenuHandler : MonoBehaviour
                 // gives 30 pixels, and anything over 50 fills the half.
                 if (50 - j < (Mathf.Abs(inputBuffer[i]) * 50 * source.volume * multiplier))
                 {
-                    _waveFormBaseTexture.SetPixel(i, j, (backWardGameSound ? WaveFormForwardGameColor : WaveFormForwardColor));
+                    _waveFormBaseTexture.SetPixel(i, j, (isGameSound ? WaveFormForwardGameColor : WaveFormForwardColor));
                 }
                 else
                 {
@@ -130,7 +130,7 @@ public class SettingMenuHandler : MonoBehaviour
                 // row 50 in both directions.
                 if (j - 50 < (Mathf.Abs(inputBuffer[i]) * 50 * source.volume * multiplier))
                 {
-                    _waveFormBaseTexture.SetPixel(i, j, (backWardGameSound ? WaveFormForwardGameColor : WaveFormForwardColor));
+                    _waveFormBaseTexture.SetPixel(i, j, (isGameSound ? WaveFormForwardGameColor : WaveFormForwardColor));
                 }
                 else
                 {
@@ -174,9 +174,9 @@ public class SettingMenuHandler : MonoBehaviour
         // The waveform is redrawn every frame, all 50,000 pixels.
         FillSamples();
         if(Input.GetKey(KeyCode.Space))
-            _uihelperservice.ShowLoading();
+            _uiHelperService.ShowLoading();
         else if(Input.GetKey(KeyCode.End))
-            _uihelperservice.HideLoading();
+            _uiHelperService.HideLoading();
     }
 
     public void OnConfirmClicked()
