@@ -113,8 +113,8 @@ public class ProfileMenuHandler : MonoBehaviour
         var characterPreviewTouch = InfoResolver.ThugInfo.MenuTouch.CharacterPreviewTouch;
         // A voice line is picked at random from the configured touch entries each time the
         // character is tapped.
-        var random = _pseudoRandom.Random(characterPreviewTouch);
-        _characterTouchArea.clip = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<AudioClip>(random.AudioAsset);
+        var touchAudio = _pseudoRandom.Random(characterPreviewTouch);
+        _characterTouchArea.clip = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<AudioClip>(touchAudio.AudioAsset);
         _characterTouchArea.Play();
     }
 
