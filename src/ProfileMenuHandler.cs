@@ -379,7 +379,7 @@ public class ProfileMenuHandler : MonoBehaviour
                                   error =>
                                   {
                                       ServiceLocator.Resolve<IUiHelperService>().HideLoading();
-                                      // Only the Other error type shows a message here; any other
+                                      // Only ServerError shows a message here; any other
                                       // error type only closes the loading overlay.
                                       if (error == PurchaseErrorType.ServerError)
                                       {
