@@ -56,22 +56,22 @@ public class LevelSelectionMenuHandler : MonoBehaviour
 
 			foreach (var levelInfo in levelCategory.GameLevelInfos)
 			{
-				GameObject gameInfoGO = ServiceLocator.Resolve<IAssetBundleManager> ().ResolveObject<GameObject> ("ui_items", "LevelPrefab"); ; 
-				var gameInfo = NGUITools.AddChild (levelPackTable.gameObject, gameInfoGO);
-				DestroyObject(gameInfoGO);
+				GameObject gameLevelGo = ServiceLocator.Resolve<IAssetBundleManager> ().ResolveObject<GameObject> ("ui_items", "LevelPrefab"); ; 
+				var gameLevel = NGUITools.AddChild (levelPackTable.gameObject, gameLevelGo);
+				DestroyObject(gameLevelGo);
 				
-				UILabel levelLabel = gameInfo.transform.FindChildRecursive ("LevelName").GetComponent<UILabel> ();
+				UILabel levelLabel = gameLevel.transform.FindChildRecursive ("LevelName").GetComponent<UILabel> ();
 				levelLabel.text = levelInfo.Name;
 
-				var starsCategory = gameInfo.transform.FindChildRecursive ("StarsCat").gameObject;
+				var starsCategory = gameLevel.transform.FindChildRecursive ("StarsCat").gameObject;
 
-				var endlessLabelGo = gameInfo.transform.FindChildRecursive ("EndLessLabel").gameObject;
+				var endlessLabelGo = gameLevel.transform.FindChildRecursive ("EndLessLabel").gameObject;
 
-				var levelNumberLabel = gameInfo.transform.FindChildRecursive ("LevelNumber").GetComponent<UILabel> ();
+				var levelNumberLabel = gameLevel.transform.FindChildRecursive ("LevelNumber").GetComponent<UILabel> ();
 
 				// Collects "Star1" to "Star3" in order so index i shows the star for i+1 earned
 				// stars.
-				var starIconsGoCollection = Enumerable.Range (1, 3).Select (i => string.Format ("Star{0}", i)).Select (s=>gameInfo.transform.FindChildRecursive (s).gameObject).ToArray();
+				var starIconsGoCollection = Enumerable.Range (1, 3).Select (i => string.Format ("Star{0}", i)).Select (s=>gameLevel.transform.FindChildRecursive (s).gameObject).ToArray();
 
 				int starCount = 0;
 				GameLevelSavedData gameLevelData;
@@ -86,7 +86,7 @@ public class LevelSelectionMenuHandler : MonoBehaviour
 					starIconsGoCollection[i].SetActive(i<starCount);
 				}
 
-				UITexture levelIconSprite = gameInfo.transform.FindChildRecursive ("LevelIcon").GetComponent<UITexture>();
+				UITexture levelIconSprite = gameLevel.transform.FindChildRecursive ("LevelIcon").GetComponent<UITexture>();
 				// The level's own icon wins; the category icon is the fallback, and with neither
 				// the prefab texture stays.
 				if(!levelInfo.Icon.IsEmpty())
@@ -100,18 +100,18 @@ public class LevelSelectionMenuHandler : MonoBehaviour
 				
 				// A level is playable only when both its pack is unlocked and the level itself is
 				// not locked.
-				var isNotAllPackLocked = isLevelPackUnlocked && !ServiceLocator.Resolve<ILevelManagementService> ().IsLevelLocked (levelInfo.Id);
+				var isLevelUnlocked = isLevelPackUnlocked && !ServiceLocator.Resolve<ILevelManagementService> ().IsLevelLocked (levelInfo.Id);
 				
-				if(!isNotAllPackLocked)
+				if(!isLevelUnlocked)
 				{
-					gameInfo.transform.FindChildRecursive ("LockIcon").gameObject.SetActive(true);
+					gameLevel.transform.FindChildRecursive ("LockIcon").gameObject.SetActive(true);
 				}
 				else
 				{
 					// Copies the loop variable so each click handler keeps its own level rather
 					// than the last one.
 					var levelInfoCache = levelInfo;
-					gameInfo.GetComponent<UIButton> ().onClick.Add (new EventDelegate (() => {
+					gameLevel.GetComponent<UIButton> ().onClick.Add (new EventDelegate (() => {
 						
 						LevelStartupInfo.Instance.LevelData.GameLevelId = levelInfoCache.Id;
 						
