@@ -154,8 +154,8 @@ public class LevelFinishedMenuHandler : Actor
                 }
                 // Linear count-up. Example: ItemCounterDuration 2 s, elapsed 0.5 s, score 1000
                 // gives 250, shown as "0000250".
-                int oldValue = (int)(span.TotalSeconds / InfoResolver.ThugInfo.LevelFinishConfig.ItemCounterDuration * levelFinishStat.ScoreCollected);
-                string value = oldValue.ToString("0000000");
+                int shownValue = (int)(span.TotalSeconds / InfoResolver.ThugInfo.LevelFinishConfig.ItemCounterDuration * levelFinishStat.ScoreCollected);
+                string value = shownValue.ToString("0000000");
 
                 AssignStringToLabels(value, _scores);
                 return false;
@@ -186,8 +186,8 @@ public class LevelFinishedMenuHandler : Actor
                     ShowStarOne(levelFinishStat);
                     return true;
                 }
-                int oldValue = (int)(span.TotalSeconds / InfoResolver.ThugInfo.LevelFinishConfig.ItemCounterDuration * levelFinishStat.CoinCollected);
-                string value = oldValue.ToString("00000");
+                int shownValue = (int)(span.TotalSeconds / InfoResolver.ThugInfo.LevelFinishConfig.ItemCounterDuration * levelFinishStat.CoinCollected);
+                string value = shownValue.ToString("00000");
 
                 AssignStringToLabels(value, _coins);
                 return false;
