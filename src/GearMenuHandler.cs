@@ -68,7 +68,7 @@ public class GearMenuHandler : MonoBehaviour
                 {
                     Item = info,
                     Index = i,
-                    IsBouth = level.HasValue && level.HasValue && level.Value >= i
+                    IsBouth = level.HasValue && level.Value >= i
                 }).Select(purchasable => new
                 {
                     Purchasable = item,
