@@ -48,7 +48,7 @@ public class SceneLoader : MonoBehaviour, ISceneLoader
 
     public const string MainGameScene = "TestLevel";
 
-    public const string AlneNixVideoSceneScene = "AlneNixVideoScene";
+    public const string AlneNixVideoScene = "AlneNixVideoScene";
 
     public const string LevelFinishedScene = "LevelFinishedScene";
 
@@ -113,7 +113,7 @@ public class SceneLoader : MonoBehaviour, ISceneLoader
                 OnRequestExit();
             else if (this._currentScene == this._lastExSceneName)
                 this.OnRequestExit();
-            else if(_currentScene == AlneNixVideoSceneScene)
+            else if(_currentScene == AlneNixVideoScene)
             {
                 ((AdvertisementService)ServiceLocator.Resolve<IAdvertisementService>()).OnAlneNixVideoFinished(false);
                 // Reports the video as not finished before leaving. Expects a scene on the stack,
