@@ -161,7 +161,7 @@ public class AdvertisementService : MonoBehaviour, IAdvertisementService
             // The id is stored before the scene loads, so the startup check returns false from
             // then on, whether or not the video is finished.
             profileService.SetLastAlneNixAdvertisementVideoId(setting.AlneNixVideoAdvertisementId);
-            ServiceLocator.Resolve<ISceneLoader>().LoadScene("AlneNixVideoScene");
+            ServiceLocator.Resolve<ISceneLoader>().LoadScene(SceneLoader.AlneNixVideoScene);
         });
     }
 
