@@ -55,7 +55,7 @@ namespace Audio
       _isInitialized = true;
       foreach (var audioCategory in (AudioCategory[])Enum.GetValues(typeof(AudioCategory)))
       {
-        UpdateVolume((AudioCategory)audioCategory, _settingService.GetVolume(audioCategory));
+        UpdateVolume(audioCategory, _settingService.GetVolume(audioCategory));
       }
     }
 
@@ -205,14 +205,14 @@ namespace Audio
     {
       // True when the state changes, on the first call, or while paused, so these cases restart
       // music even for the same state.
-      var oldMusicState = _musicState != state || _firstMusicStateSet || _paused;
+      var restartMusic = _musicState != state || _firstMusicStateSet || _paused;
       _firstMusicStateSet = false;
       if (resumePlay)
       {
         _paused = false;
       }
       _musicState = state;
-      if (oldMusicState)
+      if (restartMusic)
       {
         if (!_paused)
         {
