@@ -190,11 +190,11 @@ public class ConnectionService : MonoBehaviour, IConnectionService
         return promise.Promise();
     }
 
-    private string ToQueryString(Dictionary<string, object> nvc)
+    private string ToQueryString(Dictionary<string, object> parameters)
     {
         // Keys and values are URL-escaped. A null value throws at ToString.
-        var array = nvc.Keys.Select(key => String.Format("{0}={1}", WWW.EscapeURL(key), WWW.EscapeURL(nvc[key].ToString()))).ToArray();
-        return "?" + String.Join("&", array);
+        var pairs = parameters.Keys.Select(key => String.Format("{0}={1}", WWW.EscapeURL(key), WWW.EscapeURL(parameters[key].ToString()))).ToArray();
+        return "?" + String.Join("&", pairs);
     }
 
     public bool IsConnected
@@ -229,7 +229,7 @@ public class ConnectionService : MonoBehaviour, IConnectionService
             parameters = parameters.ToDictionary(pair => pair.Key, pair => pair.Value);
 
             // A query string is appended only when there are parameters.
-            var aaa = (parameters.Count > 0)
+            var url = (parameters.Count > 0)
                           ? string.Format("{0}://{1}/thug/services/{2}{3}", ServerInfo.Protocol, ServerInfo.ServerAddress,
                                           methodInfo.ServiceAddress, ToQueryString(parameters))
                           : string.Format("{0}://{1}/thug/services/{2}", ServerInfo.Protocol, ServerInfo.ServerAddress, methodInfo.ServiceAddress);
@@ -247,7 +247,7 @@ public class ConnectionService : MonoBehaviour, IConnectionService
 
             headers.Add("Version", ServiceLocator.Resolve<ISettingService>().GetServerCorrespondingVersionToClient().ToString());
             headers.Add("VersionCode", ServiceLocator.Resolve<ISettingService>().GetBundleVersionCode().ToString());
-            www = new WWW(aaa, null, headers);
+            www = new WWW(url, null, headers);
         }
         else
         {
