@@ -56,12 +56,12 @@ public class SettingService : MonoBehaviour, ISettingService
 
     public void SetVolume(AudioCategory audioCategory, float volume)
     {
-        var volumes = ResolveSettingInfo();
+        var settingInfo = ResolveSettingInfo();
         // A category missing from the dictionary is added here. GetVolume throws
         // KeyNotFoundException for a category that was never stored; the defaults hold GameSound
         // and Music.
-        volumes.Volumes[audioCategory] = volume;
-        _storageService.UpdateData(volumes);
+        settingInfo.Volumes[audioCategory] = volume;
+        _storageService.UpdateData(settingInfo);
         // Storage is updated first, then the live audio volume.
         _audioService.UpdateVolume(audioCategory, volume);
     }
@@ -128,21 +128,21 @@ public class SettingService : MonoBehaviour, ISettingService
 
         ServiceLocator.Resolve<IConnectionService>()
             .Get<ServerSettingInfoes>(new MethodData { PersistType = PersistType.Save, ServiceAddress = "params/settings", ContainLoginInfo = false }, new Dictionary<string, object>())
-                .Then(list =>
+                .Then(serverSettingInfoes =>
                 {
                     // Copy and clear before resolving, so a callback that calls
                     // ResolveServerSettings again cannot change the list during ForEach.
                     var complitionDeferreds = _suspendeDeferreds.ToList();
                     _suspendeDeferreds.Clear();
-                    _serverSetting = ServerSetting.FromSerSettingInfoes(list);
-                    complitionDeferreds.ForEach(complitionDeferred1 => complitionDeferred1.Resolve(_serverSetting));
+                    _serverSetting = ServerSetting.FromSerSettingInfoes(serverSettingInfoes);
+                    complitionDeferreds.ForEach(waiter => waiter.Resolve(_serverSetting));
                 }, o =>
                 {
                     // On failure, waiters get defaults and nothing is cached, so the next call
                     // retries. The promise is never rejected.
                     var complitionDeferreds = this._suspendeDeferreds.ToList();
                     this._suspendeDeferreds.Clear();
-                    complitionDeferreds.ForEach(complitionDeferred1 => complitionDeferred1.Resolve(new ServerSetting()));
+                    complitionDeferreds.ForEach(waiter => waiter.Resolve(new ServerSetting()));
                 });
 
 
