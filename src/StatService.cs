@@ -16,11 +16,11 @@ public class StatService : MonoBehaviour, IStatService {
 	public T GetStat<T>() where T : IStat {
 		// Storage returns null for a stat that was never stored, so a fresh default instance is
 		// returned; that instance is not added to storage until UpdateStat.
-		var resolveData = ServiceLocator.Resolve<IStorageService>().ResolveData<T>();
-		if (resolveData == null) {
-			resolveData = Activator.CreateInstance<T>();
+		var stat = ServiceLocator.Resolve<IStorageService>().ResolveData<T>();
+		if (stat == null) {
+			stat = Activator.CreateInstance<T>();
 		}
-		return resolveData;
+		return stat;
 	}
 
 	public void UpdateStat<T>(T stat) where T : IStat {
