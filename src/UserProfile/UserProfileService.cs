@@ -152,18 +152,18 @@ namespace UserProfile
 			LoadUserProfileConfig();
 			// Levels are matched by Name. A replaced entry is removed and re-added, so it moves to
 			// the end of the array.
-			var list = _userProfileConfig.Levels.ToList();
-			var loaded = list.FirstOrDefault(lvl => lvl.Name == level.Name);
+			var levels = _userProfileConfig.Levels.ToList();
+			var loaded = levels.FirstOrDefault(lvl => lvl.Name == level.Name);
 			if (loaded == null)
 			{
-				list.Add(level);
+				levels.Add(level);
 			}
 			else
 			{
-				list.Remove(loaded);
-				list.Add(level);
+				levels.Remove(loaded);
+				levels.Add(level);
 			}
-			_userProfileConfig.Levels = list.ToArray();
+			_userProfileConfig.Levels = levels.ToArray();
 			SaveUserProfileConfig();
 			
 		}
@@ -181,18 +181,18 @@ namespace UserProfile
 			LoadUserProfileConfig();
 			// Matched by CharacterCode, like UpdateLevel. The avatar is then pushed to the server,
 			// which happens only for registered users.
-			var list = _userProfileConfig.CharacterConfigs.ToList();
-			var loaded = list.FirstOrDefault(config => config.CharacterCode == characterConfig.CharacterCode);
+			var characterConfigs = _userProfileConfig.CharacterConfigs.ToList();
+			var loaded = characterConfigs.FirstOrDefault(config => config.CharacterCode == characterConfig.CharacterCode);
 			if (loaded == null)
 			{
-				list.Add(characterConfig);
+				characterConfigs.Add(characterConfig);
 			}
 			else
 			{
-				list.Remove(loaded);
-				list.Add(characterConfig);
+				characterConfigs.Remove(loaded);
+				characterConfigs.Add(characterConfig);
 			}
-			_userProfileConfig.CharacterConfigs = list.ToArray();
+			_userProfileConfig.CharacterConfigs = characterConfigs.ToArray();
 			SaveUserProfileConfig();
 			UpdateAvatarInfo();
 		}
@@ -400,9 +400,9 @@ namespace UserProfile
 		public Task.ComplitionPromise<long[]> GetUserAchivements()
 		{
 			Task.ComplitionDeferred<long[]> deferred = new Task.ComplitionDeferred<long[]>();
-			_connectionService.Get<UserAchievements>(new MethodData { ContainLoginInfo = true, PersistType = PersistType.None, ServiceAddress = "achievements/user-achievements" }, new Dictionary<string, object> { { "userId", _storageService.ResolveData<UserManagement.UserData>().userId } }).Then(ua =>
+			_connectionService.Get<UserAchievements>(new MethodData { ContainLoginInfo = true, PersistType = PersistType.None, ServiceAddress = "achievements/user-achievements" }, new Dictionary<string, object> { { "userId", _storageService.ResolveData<UserManagement.UserData>().userId } }).Then(userAchievements =>
 			{
-				deferred.Resolve(ua.achievements);
+				deferred.Resolve(userAchievements.achievements);
 			}, error =>
 			{
 				deferred.Reject();
@@ -417,13 +417,13 @@ namespace UserProfile
 			// failure at either step rejects.
 			ServiceLocator.Resolve<IThugStoreService>().ResolvePurchaseItemInfoes().Then(collection =>
 			{
-				GetUserAchivements().Then(longs =>
+				GetUserAchivements().Then(achievementIds =>
 					{
 						_userAchivementConfig = new UserAchivementConfig();
 						var achievementInfos = InfoResolver.ThugInfo.Achievements;
 						// Server ids that match no known achievement are dropped. Matches are
 						// marked uploaded because they came from the server.
-						_userAchivementConfig.Achievements = longs.Select(l =>
+						_userAchivementConfig.Achievements = achievementIds.Select(achievementId =>
 							{
 								var data = new AchievementData { IsUploaded = true };
 								var found = false;
@@ -432,7 +432,7 @@ namespace UserProfile
 									var noneLeveled = achievementInfo as NoneLevelBaseAchievementInfo;
 									if (noneLeveled != null)
 									{
-										if (noneLeveled.AchievementId == l)
+										if (noneLeveled.AchievementId == achievementId)
 										{
 											data.Name = noneLeveled.Name;
 											found = true;
@@ -451,7 +451,7 @@ namespace UserProfile
 												// per level. With AchievementId 300 and three
 												// levels, the ids are 300, 301 and 302, and 302 maps
 												// to level index 2.
-												if (achievementInfo.AchievementId + i == l)
+												if (achievementInfo.AchievementId + i == achievementId)
 												{
 													data.Name = achievementInfo.Name;
 													data.AchievementLevelIndex = i;
@@ -573,8 +573,8 @@ namespace UserProfile
 			LoadUserProfileConfig();
 			// These are the stored config objects themselves, so the edits below change the
 			// profile in place.
-			var chars = ResolveCharactersConfig();
-			foreach (var characterConfig in chars)
+			var characterConfigs = ResolveCharactersConfig();
+			foreach (var characterConfig in characterConfigs)
 			{
 				characterConfig.PurchasableIds = characterConfig.PurchasableIds.Where(purchasableId =>
 				{
@@ -638,7 +638,7 @@ namespace UserProfile
 			}
 
 			// Each call re-saves the profile and pushes the avatar again.
-			foreach (var characterConfig in chars)
+			foreach (var characterConfig in characterConfigs)
 			{
 				UpdateCharacter(characterConfig);
 			}
