@@ -12,7 +12,7 @@ using UserProfile;
 /// </summary>
 public class RewardService : MonoBehaviour, IRewardService
 {
-    private RewardData _resolveData;
+    private RewardData _rewardData;
     private Task.ComplitionDeferred<RewardResult> _lastCheckDeferred;
 
     public Task.ComplitionPromise<RewardResult> CheckForReward()
@@ -27,7 +27,7 @@ public class RewardService : MonoBehaviour, IRewardService
         LoadRewardData();
 
         // Inside the RewardDelay window after the last reward, the result is None.
-        if (_resolveData.LastRewardDate != null && _resolveData.LastRewardDate.Value +
+        if (_rewardData.LastRewardDate != null && _rewardData.LastRewardDate.Value +
             TimeSpan.FromSeconds(InfoResolver.ThugInfo.RewardInfo.RewardDelay) > DateTime.Now)
         {
             _lastCheckDeferred.Resolve(new RewardResult(null) { RewardType = RewardType.None});
@@ -49,7 +49,7 @@ public class RewardService : MonoBehaviour, IRewardService
 
         var rankRewardIds = new List<int>();
 
-        if (_resolveData.LastUserRankId == null)
+        if (_rewardData.LastUserRankId == null)
         {
             // Highest configured reward rank is checked first.
             rankRewardIds.AddRange(InfoResolver.ThugInfo.RewardInfo.UserRankIds.Reverse());
@@ -60,7 +60,7 @@ public class RewardService : MonoBehaviour, IRewardService
             {
                 // Stops at the last rewarded rank, so only ranks configured after it are
                 // candidates.
-                if (InfoResolver.ThugInfo.RewardInfo.UserRankIds[i] == _resolveData.LastUserRankId.Value)
+                if (InfoResolver.ThugInfo.RewardInfo.UserRankIds[i] == _rewardData.LastUserRankId.Value)
                     break;
                 rankRewardIds.Add(InfoResolver.ThugInfo.RewardInfo.UserRankIds[i]);
             }
@@ -79,7 +79,7 @@ public class RewardService : MonoBehaviour, IRewardService
         
         if (rankReward != null)
         {
-            _resolveData.LastUserRankId = rankReward;
+            _rewardData.LastUserRankId = rankReward;
             SaveRewardData();
             if(getReward)
                 RewardAchieved(new UserRankRewardCause(rankReward.Value));
@@ -88,7 +88,7 @@ public class RewardService : MonoBehaviour, IRewardService
         }
 
         var starCount = ServiceLocator.Resolve<ILevelManagementService>().ResolveGameSavedData().TotalStars;
-        var lastStarCount = (_resolveData.LastStarCount == null) ? 0 : _resolveData.LastStarCount.Value;
+        var lastStarCount = (_rewardData.LastStarCount == null) ? 0 : _rewardData.LastStarCount.Value;
         for (int i = InfoResolver.ThugInfo.RewardInfo.StarsCollected.Length - 1; i >= 0; i--)
         {
             // A star milestone is due when reached but above the stored count. With milestones 10
@@ -96,7 +96,7 @@ public class RewardService : MonoBehaviour, IRewardService
             if (InfoResolver.ThugInfo.RewardInfo.StarsCollected[i] <= starCount &&
                 InfoResolver.ThugInfo.RewardInfo.StarsCollected[i] > lastStarCount)
             {
-                _resolveData.LastStarCount = starCount;
+                _rewardData.LastStarCount = starCount;
                 SaveRewardData();
                 if(getReward)
                     RewardAchieved(new StarCollectedRewardCause(InfoResolver.ThugInfo.RewardInfo.StarsCollected[i]));
@@ -107,7 +107,7 @@ public class RewardService : MonoBehaviour, IRewardService
         var unlockedLevelIds = ServiceLocator.Resolve<ILevelManagementService>().GetUnlockedLevelIds();
 
         var levelRewardIds = new List<long>();
-        if (_resolveData.LastLevelId == null)
+        if (_rewardData.LastLevelId == null)
         {
             levelRewardIds.AddRange(InfoResolver.ThugInfo.RewardInfo.LevelIds.Reverse());
         }
@@ -118,7 +118,7 @@ public class RewardService : MonoBehaviour, IRewardService
                 // Stops at the last rewarded level, so only levels configured after it are
                 // candidates.
                 if (InfoResolver.ThugInfo.RewardInfo.LevelIds[i] ==
-                    _resolveData.LastLevelId.Value) 
+                    _rewardData.LastLevelId.Value) 
                     break;
                 levelRewardIds.Add(InfoResolver.ThugInfo.RewardInfo.LevelIds[i]);
             }
@@ -128,7 +128,7 @@ public class RewardService : MonoBehaviour, IRewardService
         {
             if (unlockedLevelIds.Contains(l))
             {
-                _resolveData.LastLevelId = l;
+                _rewardData.LastLevelId = l;
                 SaveRewardData();
                 if(getReward)
                     RewardAchieved(new GameLevelRewardCause(l));
@@ -156,7 +156,7 @@ public class RewardService : MonoBehaviour, IRewardService
         LoadRewardData();
         // LastDiscountExpireTime defaults to DateTime.MinValue, so null is returned until a
         // discount is granted.
-        if (_resolveData.LastDiscountExpireTime < DateTime.Now)
+        if (_rewardData.LastDiscountExpireTime < DateTime.Now)
         {
             return null;
         }
@@ -164,34 +164,34 @@ public class RewardService : MonoBehaviour, IRewardService
         return new DiscountInfo
                    {
                        Cause = DiscountCause.Reward,
-                       DiscountRatio = _resolveData.LastDiscount,
-                       ExpireTime = _resolveData.LastDiscountExpireTime
+                       DiscountRatio = _rewardData.LastDiscount,
+                       ExpireTime = _rewardData.LastDiscountExpireTime
                    };
     }
 
     public void StatPurchase()
     {
         LoadRewardData();
-        _resolveData.LastPurchaseDate = DateTime.Now;
+        _rewardData.LastPurchaseDate = DateTime.Now;
         SaveRewardData();
     }
 
     private void SaveRewardData()
     {
-        ServiceLocator.Resolve<IStorageService>().UpdateData(_resolveData);
+        ServiceLocator.Resolve<IStorageService>().UpdateData(_rewardData);
     }
 
     private void LoadRewardData()
     {
-        if (_resolveData != null) return;
+        if (_rewardData != null) return;
 
-        _resolveData = ServiceLocator.Resolve<IStorageService>().ResolveData<RewardData>() ?? new RewardData();
+        _rewardData = ServiceLocator.Resolve<IStorageService>().ResolveData<RewardData>() ?? new RewardData();
     }
 
     private void RewardAchieved(RewardCause rewardCause)
     {
         LoadRewardData();
-        switch (_resolveData.LastRewardType)
+        switch (_rewardData.LastRewardType)
         {
             case RewardType.None:
                 GetDiscountReward(rewardCause);
@@ -199,11 +199,11 @@ public class RewardService : MonoBehaviour, IRewardService
             // After a discount, another discount follows only if a purchase came after it;
             // otherwise an item is granted.
             case RewardType.Discount:
-                if (_resolveData.LastRewardDate != null)
+                if (_rewardData.LastRewardDate != null)
                 {
-                    if (_resolveData.LastPurchaseDate != null)
+                    if (_rewardData.LastPurchaseDate != null)
                     {
-                        if (_resolveData.LastPurchaseDate.Value > _resolveData.LastRewardDate.Value)
+                        if (_rewardData.LastPurchaseDate.Value > _rewardData.LastRewardDate.Value)
                         {
                             GetDiscountReward(rewardCause);
                         }
@@ -232,19 +232,19 @@ public class RewardService : MonoBehaviour, IRewardService
 
     private void GetDiscountReward(RewardCause rewardCause)
     {
-        _resolveData.LastRewardDate = DateTime.Now;
-        _resolveData.LastRewardType = RewardType.Discount;      
+        _rewardData.LastRewardDate = DateTime.Now;
+        _rewardData.LastRewardType = RewardType.Discount;      
 
         // Discounts escalate to the first offer above the last one, and stay at the last offer
         // once none is higher.
-        var rewardOfferInfo = InfoResolver.ThugInfo.RewardInfo.RewardOfferInfos.FirstOrDefault(info => info.Discount > _resolveData.LastDiscount);
+        var rewardOfferInfo = InfoResolver.ThugInfo.RewardInfo.RewardOfferInfos.FirstOrDefault(info => info.Discount > _rewardData.LastDiscount);
         if (rewardOfferInfo == null)
         {
             rewardOfferInfo = InfoResolver.ThugInfo.RewardInfo.RewardOfferInfos.Last();
         }
 
-        _resolveData.LastDiscount = rewardOfferInfo.Discount;
-        _resolveData.LastDiscountExpireTime = DateTime.Now + TimeSpan.FromSeconds(rewardOfferInfo.ActiveDuration);
+        _rewardData.LastDiscount = rewardOfferInfo.Discount;
+        _rewardData.LastDiscountExpireTime = DateTime.Now + TimeSpan.FromSeconds(rewardOfferInfo.ActiveDuration);
         _lastCheckDeferred.Resolve(new RewardResult(rewardCause)
         {
             RewardType = RewardType.Discount,
@@ -255,8 +255,8 @@ public class RewardService : MonoBehaviour, IRewardService
 
     private void GetItemReward(RewardCause rewardCause)
     {
-        _resolveData.LastRewardDate = DateTime.Now;
-        _resolveData.LastRewardType = RewardType.Item;
+        _rewardData.LastRewardDate = DateTime.Now;
+        _rewardData.LastRewardType = RewardType.Item;
 
         // Non-coin items the user already owns are excluded, so the ordered sequence skips them.
         var rewardItemInfos =
@@ -271,7 +271,7 @@ public class RewardService : MonoBehaviour, IRewardService
 
         RewardItemInfo resultInfo;
 
-        if (_resolveData.LastRewardItemId == null)
+        if (_rewardData.LastRewardItemId == null)
         {
             if (rewardItemInfos.Length == 0)
             {
@@ -286,7 +286,7 @@ public class RewardService : MonoBehaviour, IRewardService
         }
         else
         {
-            var indexOf = rewardItemInfos.IndexOf(info => info.RewardId == _resolveData.LastRewardItemId.Value);
+            var indexOf = rewardItemInfos.IndexOf(info => info.RewardId == _rewardData.LastRewardItemId.Value);
             // After the last item in the sequence, or when the last id is no longer listed, a
             // random coin reward is given; with no coin rewards configured this throws.
             if (indexOf < 0 || indexOf == rewardItemInfos.Length - 1)
@@ -300,7 +300,7 @@ public class RewardService : MonoBehaviour, IRewardService
             }   
         }
 
-        _resolveData.LastRewardItemId = resultInfo.RewardId;
+        _rewardData.LastRewardItemId = resultInfo.RewardId;
 
         if (resultInfo.RewardItemType != RewardItemType.Coin)
         {
