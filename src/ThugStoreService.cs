@@ -265,11 +265,11 @@ public class ThugStoreService : MonoBehaviour, IThugStoreService {
         if (ServiceLocator.Resolve<IUserProfileService> ().IsAchievementClaimed<UpgradeAllPowerModeToEndAchievement> ()) {
             return;
         }
-        var b = InfoResolver.ThugInfo.GetPurchasableItemInfos ().OfType<PowerModePurchasableItem> ().All (info => {
+        var all = InfoResolver.ThugInfo.GetPurchasableItemInfos ().OfType<PowerModePurchasableItem> ().All (info => {
             var levelBasePurchasableItemLevel = ServiceLocator.Resolve<IUserProfileService> ().GetLevelBasePurchasableItemLevel (info.GetType ());
             return levelBasePurchasableItemLevel.HasValue && levelBasePurchasableItemLevel.Value == info.GetPurchasableLevelInfos().Length - 1;
         });
-        if (b) {
+        if (all) {
             ServiceLocator.Resolve<IUserProfileService> ().ClaimAchievement<UpgradeAllPowerModeToEndAchievement> ();
         }
     }
@@ -291,8 +291,8 @@ public class ThugStoreService : MonoBehaviour, IThugStoreService {
         if (ServiceLocator.Resolve<IUserProfileService> ().IsAchievementClaimed<OpenAllPowerModesAchievement> ()) {
             return;
         }
-        var b = InfoResolver.ThugInfo.GetPurchasableItemInfos ().OfType<PowerModePurchasableItem> ().All (info => ServiceLocator.Resolve<IUserProfileService> ().GetLevelBasePurchasableItemLevel (info.GetType ()).HasValue);
-        if (b) {
+        var all = InfoResolver.ThugInfo.GetPurchasableItemInfos ().OfType<PowerModePurchasableItem> ().All (info => ServiceLocator.Resolve<IUserProfileService> ().GetLevelBasePurchasableItemLevel (info.GetType ()).HasValue);
+        if (all) {
             ServiceLocator.Resolve<IUserProfileService> ().ClaimAchievement<OpenAllPowerModesAchievement> ();
         }
     }
