@@ -310,8 +310,8 @@ public class AssetBundleManager : MonoBehaviour, IAssetBundleManager {
                 int count = Math.Min( _loadAssetInfos.Count - _lastAssetIndex, SimultaneousAssetLoadCount );
                 List< AssetBundleRequest > assetBundleRequests = new List< AssetBundleRequest >();
                 for ( int i = 0; i < count; i++ ) {
-                    AssetBundle assetAbundle = _loadAssetInfos[ _lastAssetIndex + i ].AssetBundleResolcer();
-                    AssetBundleRequest request = assetAbundle.LoadAssetAsync( _loadAssetInfos[ _lastAssetIndex + i ].Name );
+                    AssetBundle assetBundle = _loadAssetInfos[ _lastAssetIndex + i ].AssetBundleResolcer();
+                    AssetBundleRequest request = assetBundle.LoadAssetAsync( _loadAssetInfos[ _lastAssetIndex + i ].Name );
                     request.AssignAssetInfo( new AssetPrefabInfo() {
                         AssetName = _loadAssetInfos[ _lastAssetIndex + i ].Name, BundleName = _loadAssetInfos[ _lastAssetIndex + i ].AssetBundleName
                     } );
