@@ -49,8 +49,7 @@ public class AssetBundleVersion {
 
             string path = string.Format( "LocalBundle/{0}/{1}", bundlePlatform, BundlePath );
             TextAsset assetBundleTextAsset = Resources.Load< TextAsset >( path );
-            AssetBundle assetBundle = ResolveAssetBundleFromTextAsset( assetBundleTextAsset );
-            _assetBundle = assetBundle;
+            _assetBundle = ResolveAssetBundleFromTextAsset( assetBundleTextAsset );
             return _assetBundle;
         }
         private set { _assetBundle = value; }
@@ -58,8 +57,6 @@ public class AssetBundleVersion {
 
     public static AssetBundle ResolveAssetBundleFromTextAsset( TextAsset asset ) {
         // A null asset throws here.
-        AssetBundle assetBundle = AssetBundle.LoadFromMemory( asset.bytes );
-        
-        return assetBundle;
+        return AssetBundle.LoadFromMemory( asset.bytes );
     }
 }
