@@ -33,9 +33,9 @@ public class AssetPrefabInfo {
 }
 
 public static class AssetPrefabInfoExtentions {
-    public static bool IsEmpty( this AssetPrefabInfo assetBundleInfo ) {
+    public static bool IsEmpty( this AssetPrefabInfo assetPrefabInfo ) {
         // Empty only if the info is null or both names are empty; one name alone makes it
         // non-empty.
-        return assetBundleInfo == null || string.IsNullOrEmpty(assetBundleInfo.AssetName) && string.IsNullOrEmpty(assetBundleInfo.BundleName);
+        return assetPrefabInfo == null || string.IsNullOrEmpty(assetPrefabInfo.AssetName) && string.IsNullOrEmpty(assetPrefabInfo.BundleName);
     }
 }
