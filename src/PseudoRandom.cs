@@ -29,7 +29,7 @@ public class PseudoRandom
         {
             sudoRandom = new SudoRandom
             {
-                PickedData = array.Distinct().ToDictionary(arg1 => (object) arg1, arg1 => (object) arg1)
+                PickedData = array.Distinct().ToDictionary(element => (object) element, element => (object) element)
             };
             _sudoRandoms[array] = sudoRandom;
         }
@@ -37,7 +37,7 @@ public class PseudoRandom
         // Once every element has been drawn, the pool refills from the array.
         if (sudoRandom.PickedData.Count == 0)
         {
-            sudoRandom.PickedData = array.Distinct().ToDictionary(arg1 => (object) arg1, arg1 => (object) arg1);
+            sudoRandom.PickedData = array.Distinct().ToDictionary(element => (object) element, element => (object) element);
         }
 
         var random = new System.Random();
