@@ -5,9 +5,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using UnityEngine;
 
-#region using
-#endregion
-
 /// <summary>
 /// Drives State objects built from XML in MachineConfig, or from a state passed to ConfigureStates.
 /// The XML is parsed on first use.
@@ -95,7 +92,7 @@ public class StateMachine : MonoBehaviour
     public void CallEvent(string eventName)
     {
 
-        var eventTransition = (EventTransition)this._currentState.Transitions.OfType<EventTransition>().FirstOrDefault(transition => transition.EventName == eventName);
+        var eventTransition = this._currentState.Transitions.OfType<EventTransition>().FirstOrDefault(transition => transition.EventName == eventName);
         if (eventTransition != null)
             InternalSetState(eventTransition.DestinationState);
 
@@ -163,23 +160,23 @@ public class StateMachine : MonoBehaviour
         // MachineConfig it does nothing.
         if (this.MachineConfig != null && !this._stateInfoResolved)
         {
-            StateMachineInfo stateMachine;
+            StateMachineInfo stateMachineInfo;
             if (!string.IsNullOrEmpty(Name) && _stateMachineInfos.ContainsKey(Name))
-                stateMachine = _stateMachineInfos[Name];
+                stateMachineInfo = _stateMachineInfos[Name];
             else
             {
                 var serializer = new XmlSerializer(typeof(StateMachineInfo));
                 TextReader reader = new StringReader(this.MachineConfig.text);
-                stateMachine = (StateMachineInfo)serializer.Deserialize(reader);
+                stateMachineInfo = (StateMachineInfo)serializer.Deserialize(reader);
                 if (!string.IsNullOrEmpty(Name))
-                    _stateMachineInfos[Name] = stateMachine;
+                    _stateMachineInfos[Name] = stateMachineInfo;
             }
             // Two passes: all states are created by id first, then transitions are linked, so a
             // transition may point to a state defined later in the file.
             var states = new List<State>();
 
             var id_state = new Dictionary<int, State>();
-            foreach (var stateInfo in stateMachine.StateInfos)
+            foreach (var stateInfo in stateMachineInfo.StateInfos)
             {
 
                 states.Add(new State { Name = stateInfo.StateName });
@@ -188,7 +185,7 @@ public class StateMachine : MonoBehaviour
                 id_state.Add(stateInfo.Id, states[states.Count - 1]);
             }
 
-            foreach (var stateInfo in stateMachine.StateInfos)
+            foreach (var stateInfo in stateMachineInfo.StateInfos)
             {
                 var currentState = id_state[stateInfo.Id];
                 var newTransitions = new List<Transition>();
@@ -204,7 +201,7 @@ public class StateMachine : MonoBehaviour
             }
             _States = states.ToDictionary(state => state.Name);
             // First throws InvalidOperationException when no state carries InitialStateName.
-            this.ConfigureStates(states.First(state => state.Name == stateMachine.InitialStateName));
+            this.ConfigureStates(states.First(state => state.Name == stateMachineInfo.InitialStateName));
         }
     }
 
