@@ -250,12 +250,12 @@ public abstract class BasePawn : Pawn
         {
             if (GameInfo.PlayerController.Pawn != null)
                 (GameInfo.PlayerController as BasePlayerController).OnAttackedOnAi(this, damageInfo);
-            GameObject dmgGo = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<GameObject>("ui_items", "DecreasedHealth");
-            GameObject mtGo = new GameObject("Mover");
+            GameObject damageGameObject = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<GameObject>("ui_items", "DecreasedHealth");
+            GameObject moverGameObject = new GameObject("Mover");
             // The mover starts at the highest transform found in BeginPlay, so the number rises
             // from the top of the character.
-            mtGo.transform.position = _topTransform.position;
-            UILabel label= dmgGo.GetComponent<UILabel>();
+            moverGameObject.transform.position = _topTransform.position;
+            UILabel label= damageGameObject.GetComponent<UILabel>();
             // The number uses the death colour when this hit is at least the remaining health.
             // This is checked before the health is reduced.
             label.color = Health > damageInfo.Amount
@@ -265,12 +265,12 @@ public abstract class BasePawn : Pawn
             label.alpha = 0;
             _damageDatas.Add(new DamageData
             {
-                MoverGameObject = mtGo,
-                GameObject = dmgGo,
+                MoverGameObject = moverGameObject,
+                GameObject = damageGameObject,
                 Label = label,
                 Duration = InfoResolver.ThugInfo.DamageHitDisplayInfo.Duration,
                 Timer = 0,
-                Transform = mtGo.transform,
+                Transform = moverGameObject.transform,
                 DamageAmount = (int)(damageInfo.Amount * InfoResolver.ThugInfo.DamageHitDisplayInfo.DamageRatio)
             });
         }
@@ -434,14 +434,14 @@ public abstract class BasePawn : Pawn
             if (ApplyMeleeDamage(attackInfo, this).Length > 0 ||
                 attackInfo.PlayAudioOnNotAffectedAttack)
             {
-                var attac = attackInfo.AttackAudio != null && attackInfo.AttackAudio.Length > 0
+                var attackAudio = attackInfo.AttackAudio != null && attackInfo.AttackAudio.Length > 0
                     ? this.Random(attackInfo.AttackAudio)
                     : this.Random(GetAudioInfo().Attack);
                 ServiceLocator.Resolve<IAudioService>()
                     .Play(new GameAudioPlayBackInfo
                     {
                         Actor = Controller,
-                        AudioData = attac.Cast<AudioData>(),
+                        AudioData = attackAudio,
                         GameCategory = AudioGameCategory.Attack
                     });
             }
@@ -451,7 +451,7 @@ public abstract class BasePawn : Pawn
                     .Play(new GameAudioPlayBackInfo
                     {
                         Actor = Controller,
-                        AudioData = this.Random(GetAudioInfo().NoneAffectedAttack).Cast<AudioData>(),
+                        AudioData = this.Random(GetAudioInfo().NoneAffectedAttack),
                         GameCategory = AudioGameCategory.Attack
                     });
             }
@@ -532,18 +532,18 @@ public abstract class BasePawn : Pawn
 
         // Only living pawns other than this one are candidates. All pawns of this type in the
         // scene are searched on every attack.
-        var list = FindObjectsOfType(typeof(BasePawn))
+        var pawnObjects = FindObjectsOfType(typeof(BasePawn))
             .Where(o => ((BasePawn)o).Health > 0f)
             .Select(o => ((BasePawn)o).gameObject)
             .Except(new[] { gameObject }).ToArray();
 
-        foreach (var @object in list)
+        foreach (var pawnObject in pawnObjects)
         {
-            if (IsInYDistance(@object.transform.position.y, transform.position.y))
+            if (IsInYDistance(pawnObject.transform.position.y, transform.position.y))
             {
-                if (Mathf.Abs(@object.transform.position.x - transform.position.x) < attackInfo.Distance)
+                if (Mathf.Abs(pawnObject.transform.position.x - transform.position.x) < attackInfo.Distance)
                 {
-                    var otherPawn = @object.GetComponent<Pawn>();
+                    var otherPawn = pawnObject.GetComponent<Pawn>();
                     // Players never hit players and AI never hits AI, so each side only damages
                     // the other.
                     if (otherPawn.Controller is PlayerController && Controller is PlayerController ||
@@ -551,16 +551,15 @@ public abstract class BasePawn : Pawn
 
                     // A target on the side the scale points to counts as "opposite". Only targets
                     // on the other side are hit, so a positive scale.x means facing left.
-                    if (((transform.localScale.x > 0) && @object.transform.position.x > transform.position.x) ||
-                        ((transform.localScale.x < 0) && @object.transform.position.x < transform.position.x))
+                    if (((transform.localScale.x > 0) && pawnObject.transform.position.x > transform.position.x) ||
+                        ((transform.localScale.x < 0) && pawnObject.transform.position.x < transform.position.x))
                     {
                         oppositeExists = true;
                     }
                     else
                     {
                         exists = true;
-                        var otherPawn1 = @object.GetComponent<Pawn>();
-                        controllers.Add(otherPawn1.Controller);
+                        controllers.Add(otherPawn.Controller);
                     }
                 }
             }
@@ -575,23 +574,22 @@ public abstract class BasePawn : Pawn
             Controller.transform.rotation = new Quaternion(-Controller.transform.rotation.x, 0, 0, 0);
             transform.localScale = new Vector3(-transform.localScale.x, transform.localScale.y,
                         transform.localScale.z);
-            foreach (var @object in list)
+            foreach (var pawnObject in pawnObjects)
             {
-                if (IsInYDistance(@object.transform.position.y, transform.position.y))
+                if (IsInYDistance(pawnObject.transform.position.y, transform.position.y))
                 {
-                    if (Mathf.Abs(@object.transform.position.x - transform.position.x) < attackInfo.Distance)
+                    if (Mathf.Abs(pawnObject.transform.position.x - transform.position.x) < attackInfo.Distance)
                     {
-                        var otherPawn = @object.GetComponent<Pawn>();
+                        var otherPawn = pawnObject.GetComponent<Pawn>();
                         if (otherPawn.Controller is PlayerController && Controller is PlayerController ||
                             otherPawn.Controller is AiController && Controller is AiController) continue;
 
-                        if (((transform.localScale.x > 0) && @object.transform.position.x > transform.position.x) ||
-                            ((transform.localScale.x < 0) && @object.transform.position.x < transform.position.x))
+                        if (((transform.localScale.x > 0) && pawnObject.transform.position.x > transform.position.x) ||
+                            ((transform.localScale.x < 0) && pawnObject.transform.position.x < transform.position.x))
                         {
                             continue;
                         }
-                        var otherPawn1 = @object.GetComponent<Pawn>();
-                        controllers.Add(otherPawn1.Controller);
+                        controllers.Add(otherPawn.Controller);
                     }
                 }
             }
@@ -630,9 +628,9 @@ public abstract class BasePawn : Pawn
                 part => part.Name == characterPartConfig.PartName);
             for (int i = 0; i < characterDisplayPart.Transforms.Length; i++)
             {
-                var findChildStartWithRecursive = transform.FindChildStartWithRecursive(characterDisplayPart.Transforms[i]);
+                var partTransform = transform.FindChildStartWithRecursive(characterDisplayPart.Transforms[i]);
 
-                var r = findChildStartWithRecursive.GetComponent<Renderer>();
+                var r = partTransform.GetComponent<Renderer>();
                 if (r != null)
                     r.material.mainTexture = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<Texture>(
                         characterPartConfig.Parts[i]);
@@ -679,7 +677,7 @@ public abstract class BasePawn : Pawn
         List<Transform> transforms=new List<Transform>();
         MergeAllTransforms(transforms, transform);
         // The topmost transform, taken by world height at start, anchors the damage numbers.
-        _topTransform = transforms.OrderByDescending(transform1 => transform1.position.y).First();
+        _topTransform = transforms.OrderByDescending(t => t.position.y).First();
     }
 
     protected void MergeAllTransforms(List<Transform> transforms, Transform trn)
@@ -739,7 +737,7 @@ public abstract class BasePawn : Pawn
             _lastFrenze = false;
             ApplyFreez(GameInfo.Cast<BaseGameInfo>().FreezSpeedScale);
         }
-        _increaser += Time.deltaTime;
+        _lifeTime += Time.deltaTime;
 
 
 
@@ -1097,7 +1095,7 @@ public abstract class BasePawn : Pawn
                         {
                             LevelInfo.SceneCutSpawner.PawnDied(this);
                             if (Controller is BaseAiController)
-                                GameInfo.Cast<BaseGameInfo>().AiDied(this, _increaser);
+                                GameInfo.Cast<BaseGameInfo>().AiDied(this, _lifeTime);
                             // The base always flickers before Died. Subclasses can return false to
                             // die at once.
                             if (!TriggerDeathFlicker())
@@ -1116,16 +1114,16 @@ public abstract class BasePawn : Pawn
                     var powerAction = FindObjectOfType<BasePowerAction>();
                     if (powerAction != null)
                     {
-                        var ksd =
+                        var powerActionAudioData =
                             GetAudioInfo().PowerAction.Where(
                                 data =>
                                     string.IsNullOrEmpty(data.PowerActionName) ||
                                     data.PowerActionName == powerAction.GetType().Name).ToArray();
-                        if (ksd.Length > 0)
+                        if (powerActionAudioData.Length > 0)
                             ServiceLocator.Resolve<IAudioService>().Play(new GameAudioPlayBackInfo
                             {
                                 Actor = this,
-                                AudioData = this.Random(ksd),
+                                AudioData = this.Random(powerActionAudioData),
                                 GameCategory = AudioGameCategory.PowerAction
                             });
 
@@ -1168,7 +1166,7 @@ public abstract class BasePawn : Pawn
 
     private Controller _lasDamager;
 
-    private float _increaser;
+    private float _lifeTime;
 
     private AttackInfo _lastAttackingInfo;
 
