@@ -11,7 +11,7 @@ public class BaseRegularAiPawn : BaseAiPawn
     public BaseRegularAiConfig AiConfig
     {
         // Throws if CharacterInfo is not an AiCharacterInfo.
-        get { return ((Info.AiCharacterInfo)(object)CharacterInfo).AiConfig; } 
+        get { return ((Info.AiCharacterInfo)CharacterInfo).AiConfig; } 
     }
 
     public override void ApplyDamage(DamageInfo damageInfo)
@@ -35,10 +35,10 @@ public class BaseRegularAiPawn : BaseAiPawn
     protected override void BeginPlay()
     {
         base.BeginPlay();
-        var list = new List<Transform>();
-        MergeAllTransforms(list, transform);
+        var transforms = new List<Transform>();
+        MergeAllTransforms(transforms, transform);
         // The highest transform by world y at startup. The bar follows it afterwards.
-        _topTransform = list.OrderByDescending(transform1 => transform1.position.y).First();
+        _topTransform = transforms.OrderByDescending(t => t.position.y).First();
         _healthBarGameObject = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<GameObject>("ui_items", "EnemyHealthBarBack");
         // Parked off-screen until the first hit.
         _healthBarGameObject.transform.position = new Vector3(1000, 0);
@@ -57,7 +57,7 @@ public class BaseRegularAiPawn : BaseAiPawn
             _healthBarTimer -= Time.deltaTime;
             _healthBarGameObject.SetActive(true);
             _healthBarGameObject.transform.localPosition = GameInfo.PlayerController.Camera.GetNGuiScreenPosition(new Vector3(_topTransform.position.x, _topTransform.position.y + _healthBarYOffset));
-            _healthBarGameObject.GetComponent<UISlider>().value = Health / (float)MaxHealth;
+            _healthBarGameObject.GetComponent<UISlider>().value = Health / MaxHealth;
             // Above 66% of MaxHealth uses the full colour, above 33% medium, otherwise low. At 50
             // of 100 it is medium.
             if (Health > 0.66 * MaxHealth)
