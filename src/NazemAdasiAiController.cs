@@ -63,7 +63,7 @@ public class NazemAdasiAiController : RegularBossAiController
                                              _rushFrameToken = null;
 
                                              AiPurgeTasks();
-                                             DirectSetState(StateMachine["Attack"]);
+                                             DirectSetState(StateMachine[AttackState]);
                                              result.Resolve();
                                          }
                                          else

@@ -351,14 +351,14 @@ public abstract class RegularBossAiController : AiController, Task.IPromiseCaptu
 
 	private void PawnAnimationStateMachineOnStateChanged(object sender, StateChangedEventArgs e)
 	{
-		var characterController = Pawn.Cast<BasePawn> ();
-		if (e.OldState == characterController.SpawnState && e.NewState == characterController.StandState) {
+		var basePawn = Pawn.Cast<BasePawn> ();
+		if (e.OldState == basePawn.SpawnState && e.NewState == basePawn.StandState) {
 			CallStateEvent (EnterEvent);
             return;
 		}
 		// Each hit bumps the chain count, restarts the latency window, cancels pending AI work and
 		// movement, and forces UnderAttack so no queued action fires during stun.
-		if (e.NewState == characterController.UnderAttackState) {
+		if (e.NewState == basePawn.UnderAttackState) {
 			this._continousAttackCount++;
 			this._underAttackTimer = Pawn.Cast<RegularBossPawn> ().BreakCounterLatancy;
 			AiPurgeTasks ();
@@ -366,11 +366,11 @@ public abstract class RegularBossAiController : AiController, Task.IPromiseCaptu
             this.StateMachine.DirectSetState(this.StateMachine[UnderAttackState]);
 			return;
 		}
-		if (e.OldState == characterController.UnderAttackState && e.NewState == characterController.StandState) {
+		if (e.OldState == basePawn.UnderAttackState && e.NewState == basePawn.StandState) {
 			this.StateMachine.DirectSetState (this.StateMachine [UnderAttackOverState]);
 			return;
 		}
-		if (e.NewState == characterController.PoweModeState) {
+		if (e.NewState == basePawn.PoweModeState) {
 			this._continousAttackCount	 = 0;
 			this._underAttackTimer = 0;
 			AiPurgeTasks ();
@@ -380,11 +380,11 @@ public abstract class RegularBossAiController : AiController, Task.IPromiseCaptu
 		}
 		// No return here: leaving power mode forces Stand, and the death check below still runs
 		// for the same event.
-		if (e.OldState == characterController.PoweModeState) {
-			this.StateMachine.DirectSetState (this.StateMachine ["Stand"]);
+		if (e.OldState == basePawn.PoweModeState) {
+			this.StateMachine.DirectSetState (this.StateMachine [StandState]);
 		}
 		// Dying reuses UnderAttack after purging tasks, so no AI transition runs on a dead boss.
-		if (e.NewState == characterController.DyingState) {
+		if (e.NewState == basePawn.DyingState) {
 			AiPurgeTasks ();
             Pawn.Controller.CancelMoveTo();
             this.StateMachine.DirectSetState(this.StateMachine[UnderAttackState]);
@@ -450,7 +450,7 @@ public abstract class RegularBossAiController : AiController, Task.IPromiseCaptu
 		var farthestPosition = points.Select (position => new {
 			Position = position,
 			Distance = (position - playerPawnPosition).sqrMagnitude
-		}).OrderBy (arg1 => arg1.Distance).Last ().Position;
+		}).OrderBy (candidate => candidate.Distance).Last ().Position;
         MoveTo(farthestPosition).Then(() => deferred.Resolve(), type => deferred.Resolve());
         return deferred.Promise();
 	}

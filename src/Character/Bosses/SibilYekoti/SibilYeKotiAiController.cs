@@ -58,15 +58,15 @@ namespace Character.Bosses.SibilYekoti
                     RemoveTimer(_rushFrameToken);
                     _rushFrameToken = null;
                     AiPurgeTasks();
-                    DirectSetState(StateMachine["Attack"]);
+                    DirectSetState(StateMachine[AttackState]);
                     deferred.Resolve();
                 }
                 else
                 {
                     // Converting to Vector2 drops z, so the push stays in the x/y plane. The force
                     // is the unit direction times 100.
-                    Vector2 vector2 = GameInfo.PlayerController.Pawn.transform.position - Pawn.transform.position;
-                    Pawn.AddForce(vector2.normalized * 100);
+                    Vector2 toPlayerVector = GameInfo.PlayerController.Pawn.transform.position - Pawn.transform.position;
+                    Pawn.AddForce(toPlayerVector.normalized * 100);
                 }
             });
             // The rush ends after MoveDuration seconds even if melee range is never reached.
