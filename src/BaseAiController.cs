@@ -158,13 +158,13 @@ public class BaseAiController : AiController
     private void ExecuteNextMoveInNearArea()
     {
         // Other foes currently heading in to attack; this controller is excluded.
-        var aiControllers = GameInfo.AiControllers.OfType<BaseAiController>()
+        var attackingPawns = GameInfo.AiControllers.OfType<BaseAiController>()
             .Where(aiController => aiController.Pawn != null && aiController != this && aiController._nearAreaMoveType == NearAreaMoveRandomType.MoveToAttackArea).Select(controller => controller.Pawn)
             .Cast<BasePawn>()
             .ToArray();
         // When exactly two others are already closing in, this foe always circles instead, so no
         // more than three close in at once.
-        if (aiControllers.Length == 2 || Random(_nearAreaMoveRandoms).Transition == NearAreaMoveRandomType.MoveToNearPoint)
+        if (attackingPawns.Length == 2 || Random(_nearAreaMoveRandoms).Transition == NearAreaMoveRandomType.MoveToNearPoint)
         {
             _nearAreaMoveType = NearAreaMoveRandomType.MoveToNearPoint;
             var pointIndex = PickNearAreaPosition();
@@ -212,9 +212,9 @@ public class BaseAiController : AiController
             _nearAreaMoveType = NearAreaMoveRandomType.MoveToAttackArea;
             // With one partner attacking, take the opposite side of the player so the two flank
             // rather than stack.
-            if (aiControllers.Length == 1)
+            if (attackingPawns.Length == 1)
             {
-                _forwardPoint = !((BaseAiController)aiControllers[0].Controller)._forwardPoint;
+                _forwardPoint = !((BaseAiController)attackingPawns[0].Controller)._forwardPoint;
             }
             else
             {
