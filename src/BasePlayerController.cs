@@ -529,7 +529,7 @@ public class BasePlayerController : PlayerController
             patternReversedDifferenceToPatters.Add(touchPattern.Key, patternReversedDifference);
         }
 
-        var minimumBoundary = float.MaxValue;
+        var minimumDifference = float.MaxValue;
         TouchPatternType pattern = TouchPatternType.Horizantal;
 
         foreach (var differenceToPatter in differenceToPatters)
@@ -537,28 +537,28 @@ public class BasePlayerController : PlayerController
             // The summed x and y errors are ranked by squared length, which orders the results the
             // same as the true length.
             var magnitude = differenceToPatter.Value.sqrMagnitude;
-            if (magnitude < minimumBoundary)
+            if (magnitude < minimumDifference)
             {
-                minimumBoundary = magnitude;
+                minimumDifference = magnitude;
                 pattern = differenceToPatter.Key;
             }
         }
 
-        var minimumBoundaryReversed = float.MaxValue;
+        var minimumDifferenceReversed = float.MaxValue;
         TouchPatternType patternReversed = TouchPatternType.Horizantal;
 
         foreach (var differenceToPatter in patternReversedDifferenceToPatters)
         {
             var magnitude = differenceToPatter.Value.sqrMagnitude;
-            if (magnitude < minimumBoundaryReversed)
+            if (magnitude < minimumDifferenceReversed)
             {
-                minimumBoundaryReversed = magnitude;
+                minimumDifferenceReversed = magnitude;
                 patternReversed = differenceToPatter.Key;
             }
         }
 
         // On a tie, the forward direction wins.
-        if (minimumBoundaryReversed < minimumBoundary)
+        if (minimumDifferenceReversed < minimumDifference)
         {
             PatternDetected(patternReversed, true);
         }
