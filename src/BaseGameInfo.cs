@@ -157,29 +157,28 @@ public class BaseGameInfo : GameInfo
         {
             PlayerController.HUD.Cast<BaseHUD>().ClearLifes();
 
-            // Despite its name, this is true when a video revive is still offered:
+            // True when a video revive is still offered:
             // ReviveVideoCount is 0, or the used count is still below it.
-            var noVideoLeft = InfoResolver.ThugInfo.ReviveVideoCount == 0 ||
+            var videoReviveLeft = InfoResolver.ThugInfo.ReviveVideoCount == 0 ||
                 ReviveByVideoCount < InfoResolver.ThugInfo.ReviveVideoCount;
-            // Despite its name, this is true when a coin revive is still allowed: the balance
+            // True when a coin revive is still allowed: the balance
             // covers the current price and the coin revive count is below ReviveCoinCount, where a
             // ReviveCoinCount of 0 means no limit.
-            var noCoinLefts = ServiceLocator.Resolve<IThugStoreService>().Balance >= ((BaseGameInfo) GameInfo).GetRevivePrice() &&
+            var coinReviveLeft = ServiceLocator.Resolve<IThugStoreService>().Balance >= ((BaseGameInfo) GameInfo).GetRevivePrice() &&
                 (InfoResolver.ThugInfo.ReviveCoinCount == 0 || ReviveByCoinCount < InfoResolver.ThugInfo.ReviveCoinCount);
             // Both flags false means neither revive is offered, so the game ends without showing
             // the menu.
-            if (!noVideoLeft && !noCoinLefts)
+            if (!videoReviveLeft && !coinReviveLeft)
             {
                 GameOver();
             } else
             {
-                // When only one flag is true, the menu offers just that option. The assignment
-                // looks inverted only because the flag names read opposite to their values.
+                // When only one flag is true, the menu offers just that option.
                 var revivePossiblity = RevivePossible.Both;
-                if (!noVideoLeft)
+                if (!videoReviveLeft)
                 {
                     revivePossiblity = RevivePossible.Coin;
-                } else if (!noCoinLefts)
+                } else if (!coinReviveLeft)
                 {
                     revivePossiblity = RevivePossible.Video;
                 }
