@@ -44,10 +44,10 @@ public class BaseCameraManager : CameraManager
             _currentSceneXposition = currentPosition.x;
         }
 
-        var leftLimit = Pawn.GameInfo.LevelInfo.SceneCutSpawner.SceneXLimit - Camera.HalfWidth();
-        if (_currentSceneXposition > leftLimit)
+        var rightLimit = Pawn.GameInfo.LevelInfo.SceneCutSpawner.SceneXLimit - Camera.HalfWidth();
+        if (_currentSceneXposition > rightLimit)
         {
-            _currentSceneXposition = leftLimit;
+            _currentSceneXposition = rightLimit;
         }
 
         // Y is fixed at 0; only x follows the player.

@@ -27,8 +27,8 @@ public class CurveManager
         {
             return CurvePoints.Last();
         }
-        var number = CurvePoints.Length - 1;
-        var scale = 1f / number;
+        var segmentCount = CurvePoints.Length - 1;
+        var scale = 1f / segmentCount;
         var subNormalValue = (normalValue - index * scale) / scale;
         return CurvePoints[index] + ((CurvePoints[index + 1] - CurvePoints[index]) * subNormalValue);
     }

@@ -89,9 +89,9 @@ public class KaftarPowerAction : BasePowerAction<KaftarPurchasableItem, KaftarPu
         {
             // When the median pigeon passes the right edge of the camera view, the camera is sent
             // back to the scene.
-            float firstKaftarX = _kaftars[_kaftars.Length/2].transform.position.x;
+            float middleKaftarX = _kaftars[_kaftars.Length/2].transform.position.x;
 
-            if (firstKaftarX >= (GameInfo.PlayerController.Camera.Position.x + GameInfo.PlayerController.Camera.HalfWidth()))
+            if (middleKaftarX >= (GameInfo.PlayerController.Camera.Position.x + GameInfo.PlayerController.Camera.HalfWidth()))
             {
                 _cameraBackedToScene = true;
 
