@@ -460,7 +460,7 @@ public class BaseHUD : HUD
         // promise resolved, so the countdown cannot also resolve it with None.
         this.FinalRevive();
         // The revive price is taken as a negative coin amount with zero score.
-        ServiceLocator.Resolve<IUserProfileService>().AddScoreAndCoin(0, -GameInfo.Cast<BaseGameInfo>().GetRevivePrice());
+        ServiceLocator.Resolve<IUserProfileService>().AddScoreAndCoin(0, -GameInfo.GetRevivePrice());
         this._reviveDeferred.Resolve(ReviveStatus.Coin);
     }
 
@@ -783,7 +783,7 @@ public class BaseHUD : HUD
         // The combined score is padded to exactly ten digits, one per label found under "Score";
         // for example 4213 becomes "0000004213". A total past ten digits would give a longer
         // string and index past the ten labels.
-        var score = (ServiceLocator.Resolve<IUserManagementService>().Score + this.GameInfo.Cast<BaseGameInfo>().ScoreWhilePlaying).ToString("0000000000");
+        var score = (ServiceLocator.Resolve<IUserManagementService>().Score + this.GameInfo.ScoreWhilePlaying).ToString("0000000000");
 
         for (var i = 0; i < score.Length; i++)
         {
@@ -859,7 +859,7 @@ public class BaseHUD : HUD
         if (this._coinLabel != null)
         {
             // The coin label shows the stored balance plus coins collected in this level.
-            var newVal = this._thugStoreService.Balance + this.GameInfo.Cast<BaseGameInfo>().CoinWhilePlaying;
+            var newVal = this._thugStoreService.Balance + this.GameInfo.CoinWhilePlaying;
             if (newVal != this._ballance)
             {
                 this._ballance = newVal;

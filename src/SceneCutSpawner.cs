@@ -433,7 +433,7 @@ public class SceneCutSpawner : MonoBehaviour
             {
                 _enemySpawnPowerActionCheck.Add(() =>
                 {
-                    character = (GameObject)Instantiate(character);
+                    character = Instantiate(character);
                     // Z is set equal to Y so that pawns lower on screen get the same depth
                     // ordering as their vertical position.
                     character.transform.position = new Vector3(spawnInfo.XSpawnPosition,
