@@ -40,8 +40,7 @@ public class ScaleManager
                 ratio = item.Value.Timer / item.Value.Duration * 2;
                 float scale = ratio * item.Value.ScaleRatio;
                 // Z stays 0, so only x and y grow.
-                Vector3 temp = new Vector3(scale, scale);
-                item.Value.Transform.localScale = item.Value.BaseScale + temp;
+                item.Value.Transform.localScale = item.Value.BaseScale + new Vector3(scale, scale);
 
             }
             else
@@ -50,8 +49,7 @@ public class ScaleManager
                 // ratio is 1 - 0.25 * 2 = 0.5.
                 ratio = 1 - (item.Value.Timer - item.Value.Duration / 2) / item.Value.Duration * 2;
                 float scale = ratio * item.Value.ScaleRatio;
-                Vector3 temp = new Vector3(scale, scale);
-                item.Value.Transform.localScale = item.Value.BaseScale + temp;
+                item.Value.Transform.localScale = item.Value.BaseScale + new Vector3(scale, scale);
             }
             if (item.Value.ExtraAction != null)
                 item.Value.ExtraAction(ratio, scaleState);
