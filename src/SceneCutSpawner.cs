@@ -522,13 +522,13 @@ public class SceneCutSpawner : MonoBehaviour
         // the last pick may overshoot it. A ratio of 0 or less yields no regular enemies.
         while (ratio > 0f)
         {
-            var z = random.Next(maximunChance);
+            var roll = random.Next(maximunChance);
             var sum = 0;
 
             var index = 0;
             for (var i = 0; i < enemies.Length; i++)
             {
-                if (z < sum + (int) (enemies[i].Chance * 1000))
+                if (roll < sum + (int) (enemies[i].Chance * 1000))
                 {
                     index = i;
                     break;
@@ -761,10 +761,10 @@ public class SceneCutSpawner : MonoBehaviour
         return null;
     }
 
-    private Vector2 ResolveSpawnableAssetSize(SpawnableAsset spawnableAsset, GameObject o)
+    private Vector2 ResolveSpawnableAssetSize(SpawnableAsset spawnableAsset, GameObject instance)
     {
         var result = new Vector2(spawnableAsset.Width, spawnableAsset.Height);
-        var renderer = ResolveTransformRenderer(o.transform);
+        var renderer = ResolveTransformRenderer(instance.transform);
         // An explicit size wins; a zero width or height falls back to the first renderer found
         // depth first, and throws if still zero.
         if (result.x == 0 && renderer != null)
@@ -835,12 +835,12 @@ public class SceneCutSpawner : MonoBehaviour
             {
                 var spawnable =
                     GetOverrideLocationInfo(_locationInfo).Streams[rand.Next(GetOverrideLocationInfo(_locationInfo).Streams.Length)];
-                var obj = ServiceLocator.Resolve<IAssetBundleManager>()
+                var stream = ServiceLocator.Resolve<IAssetBundleManager>()
                     .ResolveObject<GameObject>(spawnable.AssetPrefabInfo);
-                if (sceneCut != null) sceneCut.AddSceneCutElement(obj);
-                var size = ResolveSpawnableAssetSize(spawnable, obj);
+                if (sceneCut != null) sceneCut.AddSceneCutElement(stream);
+                var size = ResolveSpawnableAssetSize(spawnable, stream);
                 _lastStreamTopPosition = _lastPlayerAreaTopPosition + size.y;
-                obj.transform.position =
+                stream.transform.position =
                     new Vector3(_streamXPosition + size.x / 2f, _lastPlayerAreaTopPosition + size.y / 2f, 500f);
                 _streamXPosition += size.x;
             }
@@ -857,16 +857,16 @@ public class SceneCutSpawner : MonoBehaviour
             {
                 var spawnable = GetOverrideLocationInfo(_locationInfo).PlayAreaBackGround[
                     rand.Next(GetOverrideLocationInfo(_locationInfo).PlayAreaBackGround.Length)];
-                var obj = ServiceLocator.Resolve<IAssetBundleManager>()
+                var playArea = ServiceLocator.Resolve<IAssetBundleManager>()
                     .ResolveObject<GameObject>(spawnable.AssetPrefabInfo);
-                if (sceneCut != null) sceneCut.AddSceneCutElement(obj);
-                var size = ResolveSpawnableAssetSize(spawnable, obj);
+                if (sceneCut != null) sceneCut.AddSceneCutElement(playArea);
+                var size = ResolveSpawnableAssetSize(spawnable, playArea);
                 // The play strip bottom is pinned to the lower camera edge and its height comes
                 // from the last placed tile, which sets the range enemies spawn in.
                 _lastPlayerAreaTopPosition = -_camera.HalfHeight() + size.y;
                 MinPlayAreaY = -_camera.HalfHeight();
                 MaxPlayAreaY = MinPlayAreaY + size.y;
-                obj.transform.position =
+                playArea.transform.position =
                     new Vector3(_playAreaXPosition + size.x / 2f, -_camera.HalfHeight() + size.y / 2f, 500f);
                 _playAreaXPosition += size.x;
             }
@@ -883,11 +883,11 @@ public class SceneCutSpawner : MonoBehaviour
             {
                 var spawnable =
                     GetOverrideLocationInfo(_locationInfo).Stores[rand.Next(GetOverrideLocationInfo(_locationInfo).Stores.Length)];
-                var obj = ServiceLocator.Resolve<IAssetBundleManager>()
+                var store = ServiceLocator.Resolve<IAssetBundleManager>()
                     .ResolveObject<GameObject>(spawnable.AssetPrefabInfo);
-                if (sceneCut != null) sceneCut.AddSceneCutElement(obj);
-                var size = ResolveSpawnableAssetSize(spawnable, obj);
-                obj.transform.position =
+                if (sceneCut != null) sceneCut.AddSceneCutElement(store);
+                var size = ResolveSpawnableAssetSize(spawnable, store);
+                store.transform.position =
                     new Vector3(_storeXPosition + size.x / 2f, _lastSideWalkTopPosition + size.y / 2f, 500f);
                 _storeXPosition += size.x;
             }
@@ -904,11 +904,11 @@ public class SceneCutSpawner : MonoBehaviour
             {
                 var spawnable =
                     GetOverrideLocationInfo(_locationInfo).Trees[rand.Next(GetOverrideLocationInfo(_locationInfo).Trees.Length)];
-                var obj = ServiceLocator.Resolve<IAssetBundleManager>()
+                var tree = ServiceLocator.Resolve<IAssetBundleManager>()
                     .ResolveObject<GameObject>(spawnable.AssetPrefabInfo);
-                if (sceneCut != null) sceneCut.AddSceneCutElement(obj);
-                var size = ResolveSpawnableAssetSize(spawnable, obj);
-                obj.transform.position =
+                if (sceneCut != null) sceneCut.AddSceneCutElement(tree);
+                var size = ResolveSpawnableAssetSize(spawnable, tree);
+                tree.transform.position =
                     new Vector3(_treeXPosition + size.x / 2f, _lastStreamTopPosition + size.y / 2f, 500f);
                 // Trees get a random gap of 12 to 44 units after each one.
                 _treeXPosition += size.x + randOffset.Next(12, 45);
@@ -927,11 +927,11 @@ public class SceneCutSpawner : MonoBehaviour
             {
                 var spawnable = GetOverrideLocationInfo(_locationInfo).ForwardObj[
                     rand.Next(GetOverrideLocationInfo(_locationInfo).ForwardObj.Length)];
-                var obj = ServiceLocator.Resolve<IAssetBundleManager>()
+                var forwardObj = ServiceLocator.Resolve<IAssetBundleManager>()
                     .ResolveObject<GameObject>(spawnable.AssetPrefabInfo);
-                if (sceneCut != null) sceneCut.AddSceneCutElement(obj);
-                var size = ResolveSpawnableAssetSize(spawnable, obj);
-                obj.transform.position =
+                if (sceneCut != null) sceneCut.AddSceneCutElement(forwardObj);
+                var size = ResolveSpawnableAssetSize(spawnable, forwardObj);
+                forwardObj.transform.position =
                     new Vector3(_forwardObjXPosition + size.x / 2f, -_camera.HalfHeight() + size.y / 2f, 500f);
                 _forwardObjXPosition += size.x;
             }
@@ -1014,26 +1014,26 @@ public class SceneCutSpawner : MonoBehaviour
 
     private void SpawnPowerUp(Vector3 position)
     {
-        var obj = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<GameObject>(_pseudoRandom.Random(_powerUpTypes));
-        if (obj == null) Debug.Log("Null");
-        obj.transform.position = position;
-        var component = obj.GetComponent<IPowerUp>();
+        var powerUpObject = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<GameObject>(_pseudoRandom.Random(_powerUpTypes));
+        if (powerUpObject == null) Debug.Log("Null");
+        powerUpObject.transform.position = position;
+        var powerUp = powerUpObject.GetComponent<IPowerUp>();
 
-        if (component == null) return;
-        _currentSceneCut.PowerUps.Add(component);
-        PowerUps.Add(component);
+        if (powerUp == null) return;
+        _currentSceneCut.PowerUps.Add(powerUp);
+        PowerUps.Add(powerUp);
     }
 
     private void SpawnCoinPack(AssetPrefabInfo item, Vector3 position)
     {
-        var obj = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<GameObject>(item);
-        if (obj == null)
+        var coinPackObject = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<GameObject>(item);
+        if (coinPackObject == null)
         {
             Debug.Log("Null");
             return;
         }
-        obj.transform.position = position;
-        CoinPacks.Add(obj.GetComponent<CoinPack>());
+        coinPackObject.transform.position = position;
+        CoinPacks.Add(coinPackObject.GetComponent<CoinPack>());
     }
 
     private void TrySpawnPowerUp(PowerUpSpawnCause spawnCause, Actor causedBy)
@@ -1052,7 +1052,7 @@ public class SceneCutSpawner : MonoBehaviour
                 else
                 {
                     var characterCode = causedBy.Cast<BasePawn>().CharacterInfo.Code;
-                    var drop = _thugInfo.CoinDropInfo.EnemyCoinDrops.FirstOrDefault(_drop => _drop.CharacterCodes.Any(s => s == characterCode));
+                    var drop = _thugInfo.CoinDropInfo.EnemyCoinDrops.FirstOrDefault(coinDrop => coinDrop.CharacterCodes.Any(s => s == characterCode));
                     CoinItem coinItem = null;
                     if (drop != null)
                     {
