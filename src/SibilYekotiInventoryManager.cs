@@ -16,16 +16,16 @@ public class SibilYekotiInventoryManager : InventoryManager
     {
         if (InventoryPrefabs != null)
         {
-            foreach (var current in InventoryPrefabs)
+            foreach (var inventoryPrefab in InventoryPrefabs)
             {
-                var inventoryGameObject = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<GameObject>(current);
+                var inventoryGameObject = ServiceLocator.Resolve<IAssetBundleManager>().ResolveObject<GameObject>(inventoryPrefab);
                 var inventory = inventoryGameObject.GetComponent<Inventory>();
                 inventory.InventoryManager = this;
                 var pawnWeaponAttachment = inventory.PawnWeaponAttachments.FirstOrDefault(attachment => attachment.PawnCodeNames.Contains(Pawn.Cast<BasePawn>().CharacterInfo.Code));
                 if (pawnWeaponAttachment != null)
                 {
-                    var transform = Pawn.transform.FindChildStartWithRecursive(pawnWeaponAttachment.AttachmentBone);
-                    inventoryGameObject.transform.parent = transform;
+                    var bone = Pawn.transform.FindChildStartWithRecursive(pawnWeaponAttachment.AttachmentBone);
+                    inventoryGameObject.transform.parent = bone;
                     // Added inactive; the pawn's InventoryInitialized decides what to activate.
                     inventoryGameObject.SetActive(false);
                     _inventories.Add(inventory);

@@ -14,7 +14,7 @@ public abstract class Weapon : Inventory
     /// </summary>
     public virtual string OverrideAttackAnimation(BasePawn pawn, int triggerIndex)
     {
-        var attachment = PawnWeaponAttachments.FirstOrDefault(attack => attack.PawnCodeNames.Contains(pawn.CharacterInfo.Code));
+        var attachment = PawnWeaponAttachments.FirstOrDefault(attachmentItem => attachmentItem.PawnCodeNames.Contains(pawn.CharacterInfo.Code));
         return attachment != null && triggerIndex < attachment.CharacterAttackAnimations.Length ? attachment.CharacterAttackAnimations[triggerIndex] : string.Empty;
     }
 
