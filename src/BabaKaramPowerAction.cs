@@ -61,8 +61,8 @@ public class BabaKaramPowerAction : BasePowerAction<BabaKaramPurchasableItem, Ba
             // Orders living enemies by character type, so which ones dance and which run away
             // depends on type, not on spawn order.
             aiControllers = aiControllers.Select(controller => new { Type = (int)((AiCharacterInfo)((BasePawn)controller.Pawn).CharacterInfo).CharacterType, Controller = controller })
-                                         .OrderBy(arg1 => arg1.Type)
-                                         .Select(arg1 => arg1.Controller)
+                                         .OrderBy(entry => entry.Type)
+                                         .Select(entry => entry.Controller)
                                          .ToArray();
 
             int aiDancingCount = aiControllers.Length;
@@ -105,8 +105,8 @@ public class BabaKaramPowerAction : BasePowerAction<BabaKaramPurchasableItem, Ba
                 var token = pickListCache.First();
                 selectedPointTokens.Add(token);
 
-                pickListCache.RemoveAll(token1 => token1.AiController == token.AiController); 
-                pickListCache.RemoveAll(token1 => token1.PointIndex == token.PointIndex); 
+                pickListCache.RemoveAll(candidate => candidate.AiController == token.AiController); 
+                pickListCache.RemoveAll(candidate => candidate.PointIndex == token.PointIndex); 
             }
 
             int aiMoveCount = 0;

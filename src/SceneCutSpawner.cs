@@ -943,14 +943,14 @@ public class SceneCutSpawner : MonoBehaviour
         _aiCharacterSortedInfos =
             _thugInfo.AiCharacterInfo.Where(info => info.CharacterType == AiCharacterType.Enemy)
                 .Select(info => new {Info = info, Difficulty = info.DifficultyRatio})
-                .OrderBy(arg1 => arg1.Difficulty)
-                .Select(arg1 => arg1.Info)
+                .OrderBy(entry => entry.Difficulty)
+                .Select(entry => entry.Info)
                 .ToArray();
         _aiBossesCharacterSortedInfos =
             _thugInfo.AiCharacterInfo.Where(info => info.CharacterType == AiCharacterType.Boss)
                 .Select(info => new { Info = info, Difficulty = info.DifficultyRatio })
-                .OrderBy(arg1 => arg1.Difficulty)
-                .Select(arg1 => arg1.Info)
+                .OrderBy(entry => entry.Difficulty)
+                .Select(entry => entry.Info)
                 .ToArray();
     }
 
