@@ -94,8 +94,8 @@ namespace Info {
         }
 
         public void CreateAchivementsCsvFile(string basePath) {
-            using (var achovmentcsvStreamWriter = File.Create(Path.Combine(basePath, "Achievements.csv"))) {
-                using (var streamWriter = new StreamWriter(achovmentcsvStreamWriter, Encoding.UTF8)) {
+            using (var csvFileStream = File.Create(Path.Combine(basePath, "Achievements.csv"))) {
+                using (var streamWriter = new StreamWriter(csvFileStream, Encoding.UTF8)) {
                     streamWriter.WriteLine("id,name,score,coin");
                     // Reads the config directly instead of the cached Achievements, so it reflects
                     // the current field values.
@@ -129,8 +129,8 @@ namespace Info {
         /// Exports one row per fixed item and one row per level of each leveled item.
         /// </summary>
         public void CreatePurchasableCsvFile(string basePath) {
-            using (var achovmentcsvStreamWriter = File.Create(Path.Combine(basePath, "PurchaseItem.csv"))) {
-                using (var streamWriter = new StreamWriter(achovmentcsvStreamWriter, Encoding.UTF8)) {
+            using (var csvFileStream = File.Create(Path.Combine(basePath, "PurchaseItem.csv"))) {
+                using (var streamWriter = new StreamWriter(csvFileStream, Encoding.UTF8)) {
                     streamWriter.WriteLine("product_id,cat_id,name,type,cost,image_bundle_id,set_id");
                     foreach (var purchasableItemInfo in ResolvePurchasableItemInfos()) {
                         var noneLevel = purchasableItemInfo as NoneLevelBasePurchasableItem;
@@ -140,14 +140,14 @@ namespace Info {
                             streamWriter.WriteLine("{0},1,{1},0,{2},1,{3}", noneLevel.Id, noneLevel.GetName(),
                                 noneLevel.Cost, noneLevel.SetId);
                         } else {
-                            var levelInfos = purchasableItemInfo as LevelBasePurchasableItem;
-                            if (levelInfos != null) {
+                            var levelBaseItem = purchasableItemInfo as LevelBasePurchasableItem;
+                            if (levelBaseItem != null) {
                                 int counter = 0;
-                                foreach (var info in levelInfos.GetPurchasableLevelInfos()) {
+                                foreach (var info in levelBaseItem.GetPurchasableLevelInfos()) {
                                     // Leveled rows use id base + level and set_id 0; e.g. Knife
                                     // level 2 becomes 4000002,Knife_2.
-                                    streamWriter.WriteLine("{0},1,{1}_{2},0,{3},1,0", levelInfos.Id + counter,
-                                        levelInfos.GetName(), counter, info.Cost);
+                                    streamWriter.WriteLine("{0},1,{1}_{2},0,{3},1,0", levelBaseItem.Id + counter,
+                                        levelBaseItem.GetName(), counter, info.Cost);
                                     counter++;
                                 }
                             }
@@ -161,8 +161,8 @@ namespace Info {
         /// The set id is written into both the id and name columns.
         /// </summary>
         public void CreateSetCsvFile(string basePath) {
-            using (var achovmentcsvStreamWriter = File.Create(Path.Combine(basePath, "Sets.csv"))) {
-                using (var streamWriter = new StreamWriter(achovmentcsvStreamWriter, Encoding.UTF8)) {
+            using (var csvFileStream = File.Create(Path.Combine(basePath, "Sets.csv"))) {
+                using (var streamWriter = new StreamWriter(csvFileStream, Encoding.UTF8)) {
                     streamWriter.WriteLine("set_id,cat_id,name,cost,image_bundle_id");
                     // Throws a NullReferenceException when PurchasableItemConfig is null.
                     foreach (var info in PurchasableItemConfig.PurchasableSetInfos) {
