@@ -18,9 +18,9 @@ namespace Info {
 		/// </summary>
 		public BoxInfo GetBoxInfo(int boxId) {
 			foreach (var field in GetType().GetFields().Where(info => typeof(BoxInfo).IsAssignableFrom(info.FieldType))) {
-				var tbInfo = (BoxInfo) field.GetValue(this);
-				if (tbInfo.Id == boxId) {
-					return tbInfo;
+				var boxInfo = (BoxInfo) field.GetValue(this);
+				if (boxInfo.Id == boxId) {
+					return boxInfo;
 				}
 			}
 			// Returns null when no box matches the id.
