@@ -119,7 +119,6 @@ namespace Info
 
             var levelInfosFieldInfo = purchasableItem.GetType().GetField("PurchasableLevelInfos");
             var levelInfoType = levelInfosFieldInfo.FieldType.GetElementType();
-            var bindingFlags = BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Instance;
             var infos = new List<LevelBaseAttributeInfo>();
             var purchasableLevels = purchasableItem.GetPurchasableLevelInfos();
             // Throws when levelIndex falls outside the item's level range.
