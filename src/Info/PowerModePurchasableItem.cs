@@ -11,8 +11,8 @@ namespace Info
 
         public string GetSpawnablePowerModeName()
         {
-            // Class names must end in "PurchasableItem", e.g. KnifePurchasableItem becomes
-            // KnifePowerAction; a shorter name makes Substring throw.
+            // Class names must end in "PurchasableItem", e.g. OochPurchasableItem becomes
+            // OochPowerAction; a shorter name makes Substring throw.
             return GetType().Name.Substring(0, GetType().Name.Length - "PurchasableItem".Length) + "PowerAction";
         }
     }
